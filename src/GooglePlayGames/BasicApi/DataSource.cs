@@ -1,0 +1,11 @@
+/*
+ * Chooses whether a read may use the cache or must go to the network.
+ */
+namespace GooglePlayGames.BasicApi
+{
+    public enum DataSource
+    {
+        ReadCacheOrNetwork,
+        ReadNetworkOnly,
+    }
+}

@@ -1,0 +1,22 @@
+/*
+ * Static Serialise and Deserialise pass straight through to Json.Serialize and Json.Deserialize.
+ */
+namespace MelriLor.Core
+{
+    public class JSON
+    {
+        public JSON()
+        {
+        }
+
+        public static string Serialise(object obj)
+        {
+            return Json.Serialize(obj);
+        }
+
+        public static object Deserialise(string json)
+        {
+            return Json.Deserialize(json);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelriLor.Notifications.Platform {
+	public interface IPushNotificationsPlatform : System.IDisposable {
+		void RegisterDevice();
+		void UnregisterDevice();
+	}
+}

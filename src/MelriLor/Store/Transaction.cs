@@ -1,0 +1,7 @@
+namespace MelriLor.Store {
+	public struct Transaction {
+		public string ProductId;
+		public string Receipt;
+		public string TransactionId;
+	}
+}

@@ -1,0 +1,37 @@
+/*
+ * Shuffles a list or a char array in place. Each index is swapped with a random index at or after
+ * it, using Unity's random generator.
+ */
+using UnityEngine;
+using System.Collections;
+
+public static class Utility
+{
+    public static void Shuffle<T>(this System.Collections.Generic.IList<T> list)  
+    {
+        for (int i = 0; i < list.Count; i++) 
+        {
+            int valA = i;
+            // With int arguments, Range excludes the upper bound, so valB stays between i and
+            // Count-1. An empty list skips the loop.
+            int valB = UnityEngine.Random.Range(i, list.Count);
+ 
+            T temp = list[valA];
+            list[valA] = list[valB];
+            list[valB] = temp;
+        }
+    }
+        
+    public static void ShuffleArray(char[] char_array)  
+    {
+        for (int i = 0; i < char_array.Length; i++) 
+        {
+            int valA = i;
+            int valB = UnityEngine.Random.Range(i, char_array.Length);
+ 
+            char temp = char_array[valA];
+            char_array[valA] = char_array[valB];
+            char_array[valB] = temp;
+        }
+    }
+}
