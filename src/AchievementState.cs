@@ -260,7 +260,7 @@ public class AchievementState {
 
         foreach (DictionaryManager.SingleWord single_word in dictionary_entry.words)
         {
-            if (single_word.classification == DictionaryManager.WordClassification.Dertermined)
+            if (single_word.classification == DictionaryManager.WordClassification.Normal)
             {
                 if (single_word.spell_count > 0)
                 {
@@ -299,7 +299,7 @@ public class AchievementState {
 
         foreach(DictionaryManager.SingleWord single_word in dictionary_words)
         {
-			if (single_word.classification == DictionaryManager.WordClassification.Dertermined
+			if (single_word.classification == DictionaryManager.WordClassification.Normal
 					|| (single_word.classification == DictionaryManager.WordClassification.Hidden && is_secret_edgy))
 			{
                 if (single_word.spell_count > 0)

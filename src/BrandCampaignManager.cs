@@ -320,7 +320,7 @@ public class BrandCampaignManager : MonoBehaviour
 
         if (campaign_data.upsell_popup_bubble_string_key != null)
         {
-            campaign_upsell.SetBubbleText(zenmeza_is_available ? campaign_data.upsell_popup_bubble_string_key : campaign_data.upsell_popup_bubble_non_zenmeza_string_key);
+            campaign_upsell.SetBubbleText(zenmeza_is_available ? campaign_data.upsell_popup_bubble_string_key : campaign_data.upsell_popup_bubble_non_zenmeza_string_key, null, false);
         }
 		
 		if (campaign_words.Count > 0)

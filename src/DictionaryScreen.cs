@@ -3,6 +3,7 @@ using System.Collections;
 using           System.Collections.Generic;
 using           UnityEngine.UI;
 using           MelriLor;
+using Core = MelriLor.Core;
 
 //==============================================================================================
 public class DictionaryScreen : UISceneBase
@@ -74,8 +75,9 @@ public class DictionaryScreen : UISceneBase
     }
 
     //----------------------------------------------------------------------------------------------
-    public void Update()
+    public override void Update()
     {
+        base.Update();
         if (entries != null &&
             entries.Count < num_entries_per_page)
         {
@@ -116,7 +118,7 @@ public class DictionaryScreen : UISceneBase
         {
             foreach (DictionaryManager.SingleWord word in entry.words)
             {
-                if (word.classification == DictionaryManager.SingleWordClassification.Regular)
+                if (word.classification == DictionaryManager.WordClassification.Normal)
                 {
                     sorted_dictionary.Add( new SortedDictionaryEntry( entry, word ) );
                 }

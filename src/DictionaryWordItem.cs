@@ -68,7 +68,7 @@ public class DictionaryWordItem : MonoBehaviour
             int circle_index                        = 0;
             foreach (DictionaryManager.SingleWord single_word in current_entry.words)
             {
-                if (single_word.classification != DictionaryManager.SingleWordClassification.Regular)
+                if (single_word.classification != DictionaryManager.WordClassification.Normal)
                 {
                     continue;
                 }

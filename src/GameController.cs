@@ -903,7 +903,7 @@ public class GameController : Singleton<GameController>
 
         // A mode of None means SetupGame never ran, so it is called here with Normal to cache the
         // managers.
-        if (game_mode == GameDefines.EGameMode.None)
+        if (game_mode == GameDefines.EGameMode.NotSet)
         {
             Log.Debug("GameController.StartGame - Game not set up, defaulting to 'normal'");
             SetupGame(GameDefines.EGameMode.Normal);
@@ -1441,7 +1441,7 @@ public class GameController : Singleton<GameController>
             {
                 // Other entries get a random order on each reset, so a wrong guess also reshuffles
                 // the letters.
-                Utility.ShuffleArray<char>(shuffled_letters);
+                Utility.ShuffleArray(shuffled_letters);
             }
             else
             {

@@ -475,6 +475,6 @@ public class LeaderboardManager : Singleton< LeaderboardManager >
 
 		MessagingService messageService = CoreObjectManager.ServiceManager.GetService< MessagingService >();
 		// The message title is a fixed literal, while only the body text is localized.
-		messageService.SendUserMessageWithPush( user_id, null, MessagingService.MessageCategory.None, MessagingService.MessageType.All, "Four Letters", textToSend, null, null );
+		messageService.SendUserMessageWithPush( user_id, null, MessageTypes.MessageTypeInbox, 7, "Four Letters", textToSend, null, null );
 	}
 }

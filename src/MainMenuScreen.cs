@@ -14,6 +14,7 @@ using System;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using MelriLor;
+using FenbeLio = MelriLor.FenbeLio;
 
 using MelriLor.Core;
 

@@ -287,7 +287,7 @@ public class SocialShareScreen : UISceneBase
 		Destroy(tex);
 
 		// Get the text we want to share
-		Data.StringTableData stringTable = MelriLor.Data.Database.Instance.GetData<Data.StringTableData> ();
+		Data.StringTableData stringTable = Data.Database.Instance.GetData<Data.StringTableData> ();
 		string share_text_generic = string.Empty;
 		string share_text_generic_twitter = string.Empty;
 
@@ -337,7 +337,7 @@ public class SocialShareScreen : UISceneBase
 	public void DoShare(MelriLor.Social.FacebookRequest request)
 	{
 		// Need this value to show correct message
-		Data.StringTableData stringTable = MelriLor.Data.Database.Instance.GetData<Data.StringTableData> ();
+		Data.StringTableData stringTable = Data.Database.Instance.GetData<Data.StringTableData> ();
 
 		// Get the size of the screenshot zone
 		Vector3[] edgeCoords = new Vector3[ 4 ];

@@ -405,7 +405,7 @@ public class WatchStatsTracker : Singleton<WatchStatsTracker>
 			//
 			// Count spells
 			//
-			SingleWord word = dictionary_manager.GetSpecificSingleWord(entry.word);
+			DictionaryManager.SingleWord word = dictionary_manager.GetSpecificSingleWord(entry.word);
 			// Adds one per entry, so a word spelled twice in a game is counted twice.
 			word.spell_count++;
 		}

@@ -3,7 +3,7 @@
  */
 namespace MelriLor.Core
 {
-    public class Debug
+    internal class Debug
     {
 		#region Construction
 		public Debug ()

@@ -1,6 +1,8 @@
 /*
  * Static Serialise and Deserialise pass straight through to Json.Serialize and Json.Deserialize.
  */
+using MiniJSON;
+
 namespace MelriLor.Core
 {
     public class JSON

@@ -129,7 +129,7 @@ namespace MelriLor.FenbeLio.Services
         {
             Request req = new Request("/user/login/attach", m_currentUser);
             var asyncOp = new AsyncFenbeLioOperation<UserOpCompleted>(req);
-            req.SetCompleteCallback((Request r) => OnUpgradeComplete(r, asyncOp, callback));
+            req.SetCompleteCallback((Request r) => OnAttachComplete(r, asyncOp, callback));
 
             req.SetArgument("login", new Dictionary<string, object> {
                 { "type", authType },

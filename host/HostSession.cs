@@ -1,0 +1,216 @@
+// The engine's part of the game: the scene, the stand-in servers, the frames and the commands read from standard input.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HostSession
+{
+	public const float FrameTime = 1.0f / 30.0f;
+
+	private readonly string m_dataFolder;
+	private readonly TextWriter m_out;
+
+	public bool Ended { get; private set; }
+	public Scene Scene { get; private set; }
+
+	public HostSession(string dataFolder, TextWriter output = null)
+	{
+		m_dataFolder = string.IsNullOrEmpty(dataFolder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "wordgame") : dataFolder;
+		m_out = output ?? Console.Out;
+	}
+
+	public void Start()
+	{
+		EngineHost.Reset();
+		EngineHost.DataPath = Path.Combine(m_dataFolder, "data");
+		EngineHost.CachePath = Path.Combine(m_dataFolder, "cache");
+		EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+		Directory.CreateDirectory(EngineHost.DataPath);
+		Directory.CreateDirectory(EngineHost.CachePath);
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Animator.TriggerSet += OnTriggerSet;
+		Scene = new Scene(m_dataFolder);
+		Scene.Build();
+		RunFrames(30, FrameTime);
+	}
+
+	public void Stop()
+	{
+		Animator.TriggerSet -= OnTriggerSet;
+		if (Scene != null)
+		{
+			Scene.Stop();
+		}
+		Ended = true;
+	}
+
+	private void OnTriggerSet(Animator animator, string trigger)
+	{
+		if (Scene != null && animator == Scene.MainFlow)
+		{
+			m_out.WriteLine("trigger: " + trigger);
+		}
+	}
+
+	public void RunFrames(int count, float seconds)
+	{
+		for (int i = 0; i < count && !Ended; i++)
+		{
+			EngineHost.RunFrame(seconds);
+			if (EngineHost.QuitRequested)
+			{
+				m_out.WriteLine("quit");
+				Ended = true;
+			}
+		}
+	}
+
+	public void Execute(string line)
+	{
+		string[] words = line.Trim().Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0 || words[0].StartsWith("#"))
+		{
+			return;
+		}
+		try
+		{
+			switch (words[0])
+			{
+			case "send":
+				if (words.Length < 3)
+				{
+					throw new ArgumentException("usage: send <path> <method> [arg]");
+				}
+				Send(words[1], words[2], words.Length > 3 ? words[3] : null);
+				RunFrames(1, FrameTime);
+				break;
+			case "frames":
+				RunFrames(int.Parse(words[1], CultureInfo.InvariantCulture), words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : FrameTime);
+				break;
+			case "key":
+				EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+				RunFrames(1, FrameTime);
+				break;
+			case "net":
+				Application.internetReachability = words[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+				RunFrames(1, FrameTime);
+				break;
+			case "show":
+				m_out.Write(Show(words.Length > 1 ? words[1] : null));
+				break;
+			case "quit":
+				Ended = true;
+				break;
+			default:
+				throw new ArgumentException("unknown command: " + words[0]);
+			}
+		}
+		catch (Exception e)
+		{
+			m_out.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException.Message : e.Message));
+		}
+	}
+
+	// Finds an object by slash path from a root object, without making placeholders.
+	public static GameObject Find(string path)
+	{
+		string[] names = path.Trim('/').Split('/');
+		Transform current = null;
+		foreach (GameObject root in EngineHost.Roots)
+		{
+			if (root.name == names[0])
+			{
+				current = root.transform;
+				break;
+			}
+		}
+		for (int i = 1; i < names.Length && current != null; i++)
+		{
+			Transform next = null;
+			for (int c = 0; c < current.childCount && next == null; c++)
+			{
+				if (current.GetChild(c).name == names[i])
+				{
+					next = current.GetChild(c);
+				}
+			}
+			current = next;
+		}
+		if (current == null)
+		{
+			throw new ArgumentException("no object at " + path);
+		}
+		return current.gameObject;
+	}
+
+	public void Send(string path, string method, string argument)
+	{
+		GameObject target = Find(path);
+		MethodInfo found = target.GetComponents<MonoBehaviour>()
+			.SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			.FirstOrDefault(m => m.Name == method && m.GetParameters().Length == (argument == null ? 0 : 1));
+		if (found == null)
+		{
+			throw new ArgumentException("no method " + method + (argument == null ? "()" : "(arg)") + " on " + path);
+		}
+		if (argument == null)
+		{
+			target.SendMessage(method, SendMessageOptions.RequireReceiver);
+			return;
+		}
+		Type type = found.GetParameters()[0].ParameterType;
+		object value = type.IsEnum ? Enum.Parse(type, argument, true) : type == typeof(string) || type == typeof(object) ? argument : Convert.ChangeType(argument, type, CultureInfo.InvariantCulture);
+		target.SendMessage(method, value, SendMessageOptions.RequireReceiver);
+	}
+
+	public string Show(string path)
+	{
+		StringBuilder text = new StringBuilder();
+		if (path == null)
+		{
+			foreach (GameObject root in EngineHost.Roots)
+			{
+				Show(root.transform, 0, text);
+			}
+		}
+		else
+		{
+			Show(Find(path).transform, 0, text);
+		}
+		return text.ToString();
+	}
+
+	private static void Show(Transform node, int depth, StringBuilder text)
+	{
+		GameObject go = node.gameObject;
+		text.Append(' ', depth * 2).Append(go.name).Append(go.activeSelf ? "" : " (inactive)");
+		foreach (Component component in go.GetComponents<Component>())
+		{
+			if (component is Text label)
+			{
+				text.Append(" text=\"").Append(label.text).Append('"');
+			}
+			else if (component is Image image && image.fillAmount < 1.0f)
+			{
+				text.Append(" fill=").Append(image.fillAmount.ToString("0.###", CultureInfo.InvariantCulture));
+			}
+			else if (component is Animator animator)
+			{
+				foreach (var parameter in animator.Parameters)
+				{
+					text.Append(' ').Append(parameter.Key).Append('=').Append(Convert.ToString(parameter.Value, CultureInfo.InvariantCulture));
+				}
+			}
+		}
+		text.AppendLine();
+		for (int i = 0; i < node.childCount; i++)
+		{
+			Show(node.GetChild(i), depth + 1, text);
+		}
+	}
+}
