@@ -20,23 +20,43 @@ public class HostSession
 
 	public HostSession(string dataFolder, TextWriter output = null)
 	{
-		m_dataFolder = string.IsNullOrEmpty(dataFolder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "wordgame") : dataFolder;
+		m_dataFolder = Path.GetFullPath(string.IsNullOrEmpty(dataFolder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "wordgame") : dataFolder);
 		m_out = output ?? Console.Out;
 	}
 
 	public void Start()
 	{
 		EngineHost.Reset();
+		ClearStaticEvents();
 		EngineHost.DataPath = Path.Combine(m_dataFolder, "data");
 		EngineHost.CachePath = Path.Combine(m_dataFolder, "cache");
 		EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		Directory.CreateDirectory(EngineHost.DataPath);
 		Directory.CreateDirectory(EngineHost.CachePath);
+		// The game's relative file paths (the watch games folder) are in its data folder, as in the app's own folder.
+		Directory.SetCurrentDirectory(EngineHost.DataPath);
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		Animator.TriggerSet += OnTriggerSet;
 		Scene = new Scene(m_dataFolder);
 		Scene.Build();
 		RunFrames(30, FrameTime);
+	}
+
+	// A start is a new process to the game: the static events of the game, framework and plug-ins lose the subscribers of an
+	// earlier start in this process.
+	private static void ClearStaticEvents()
+	{
+		foreach (Type type in new[] { typeof(GameController), typeof(MelriLor.FenbeLio.FenbeLioManager), typeof(GoogleIABManager) }.SelectMany(t => t.Assembly.GetTypes()))
+		{
+			foreach (EventInfo e in type.ContainsGenericParameters ? new EventInfo[0] : type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				FieldInfo field = type.GetField(e.Name, BindingFlags.Static | BindingFlags.NonPublic);
+				if (field != null)
+				{
+					field.SetValue(null, null);
+				}
+			}
+		}
 	}
 
 	public void Stop()
@@ -96,6 +116,24 @@ public class HostSession
 				EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
 				RunFrames(1, FrameTime);
 				break;
+			case "pointer":
+				// pointer <x> <y> holds the touch at that screen point; pointer up lifts it.
+				EngineHost.SetPointer(words[1] == "up" ? Input.mousePosition : new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0), words[1] != "up");
+				RunFrames(1, FrameTime);
+				break;
+			case "click":
+				// click <path> taps the button there: its onClick listeners run.
+				if (!UnityEngine.EventSystems.ExecuteEvents.Execute(Find(words[1]), null, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler))
+				{
+					throw new ArgumentException("nothing to click at " + words[1]);
+				}
+				RunFrames(1, FrameTime);
+				break;
+			case "type":
+				// type <path> <text> fills the input field there.
+				TypeText(Find(words[1]), string.Join(" ", words.Skip(2)));
+				RunFrames(1, FrameTime);
+				break;
 			case "net":
 				Application.internetReachability = words[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 				RunFrames(1, FrameTime);
@@ -131,10 +169,14 @@ public class HostSession
 		}
 		for (int i = 1; i < names.Length && current != null; i++)
 		{
+			// "name#n" is the n-th (from 0) of the children with that name.
+			int hash = names[i].LastIndexOf('#');
+			int skip = 0;
+			string name = hash > 0 && int.TryParse(names[i].Substring(hash + 1), out skip) ? names[i].Substring(0, hash) : names[i];
 			Transform next = null;
 			for (int c = 0; c < current.childCount && next == null; c++)
 			{
-				if (current.GetChild(c).name == names[i])
+				if (current.GetChild(c).name == name && skip-- == 0)
 				{
 					next = current.GetChild(c);
 				}
@@ -166,6 +208,25 @@ public class HostSession
 		Type type = found.GetParameters()[0].ParameterType;
 		object value = type.IsEnum ? Enum.Parse(type, argument, true) : type == typeof(string) || type == typeof(object) ? argument : Convert.ChangeType(argument, type, CultureInfo.InvariantCulture);
 		target.SendMessage(method, value, SendMessageOptions.RequireReceiver);
+	}
+
+	// Types into the input field there (a placeholder gets the field its scene would have); the field shows the text in its
+	// "Text" child, as the engine's input field does.
+	private static void TypeText(GameObject target, string text)
+	{
+		InputField field = target.GetComponent<InputField>();
+		if (field == null)
+		{
+			throw new ArgumentException("no input field at " + target.name);
+		}
+		field.text = text;
+		for (int i = 0; i < target.transform.childCount; i++)
+		{
+			if (target.transform.GetChild(i).name == "Text")
+			{
+				target.transform.GetChild(i).gameObject.GetComponent<Text>().text = text;
+			}
+		}
 	}
 
 	public string Show(string path)

@@ -13,7 +13,7 @@ public class AchievementState {
 	private UnlockState unlock_state;
 	private float completion_fraction;
 	private int completion_int;
-	private string completion_string;
+	private string completion_string = string.Empty;
 
 	//Extra data
 	public DictionaryManager.DictionaryEntry dictionary_entry;

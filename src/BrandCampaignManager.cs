@@ -166,6 +166,7 @@ public class BrandCampaignManager : MonoBehaviour
         }
 
         LoadBrandCampaignStringTable();
+        Log.Debug("BrandCampaignManager: campaign " + campaign_data.analytics_campaign_id + " active with " + string.Join(" ", campaign_words.ToArray()));
 
         Singleton<GameController>.Instance.OnGameStartEvent += OnGameStart;
         Singleton<GameController>.Instance.OnWordSpelledEvent += OnWordSpelled;
@@ -325,7 +326,7 @@ public class BrandCampaignManager : MonoBehaviour
 		
 		if (campaign_words.Count > 0)
 		{
-			string word = campaign_words[(int)(UnityEngine.Random.value * (campaign_words.Count - 1))];
+			string word = campaign_words[UnityEngine.Random.Range(0, campaign_words.Count)];
 			campaign_upsell.SetExampleWord(word);
 
             if (campaign_data.upsell_popup_word_subtext_string_key != null)

@@ -90,10 +90,10 @@ public class GameStatsRecorder : Singleton<GameStatsRecorder>
 			cur_record.stat_slowest_solve_word = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_slowest_solve_word, (MelriLor.Core.Storage.Value)(string.Empty));
 			string key_words_made_list = string.Format(ProfileKey_WordsMadeList, profile_prefix);
 			string read_data_words_made_list = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_words_made_list, (MelriLor.Core.Storage.Value)(string.Empty));
-			cur_record.stat_words_made_list = new List<string>(read_data_words_made_list.Split(','));
+			cur_record.stat_words_made_list = new List<string>(read_data_words_made_list.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 			string key_new_words_made_list = string.Format(ProfileKey_NewWordsMadeList, profile_prefix);
 			string read_data_new_words_made_list = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_new_words_made_list, (MelriLor.Core.Storage.Value)(string.Empty));
-			cur_record.stat_new_words_made_list = new List<string>(read_data_new_words_made_list.Split(','));
+			cur_record.stat_new_words_made_list = new List<string>(read_data_new_words_made_list.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 		}
 	}
 

@@ -130,7 +130,7 @@ public class GameStatsTracker : Singleton<GameStatsTracker>
 		int score = 0;
 		foreach(GameStatsTracker.GameStatEntry stat_entry in game_stat_entries)
 		{
-			if(stat_entry.time_elapsed < 1f)
+			if(stat_entry.success && stat_entry.time_elapsed != -1f && stat_entry.time_elapsed < 1f)
 				++score;
 		}
 		return score;

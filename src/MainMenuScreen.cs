@@ -421,8 +421,8 @@ public class MainMenuScreen : UISceneBase
         }
 
         // Rows 1 onward form a window of at most 20 in the scroll list. With 10 scores and the
-        // player at 5, the else branch gives end 6, start Max(1, -14)=1, then end Min(20, 9)=9, so
-        // rows 1 to 9. With 30 scores and the player last at 29, rows 9 to 29. With no scores,
+        // player at 5, the else branch gives end 6, start Max(1, -13)=1, then end Min(20, 9)=9, so
+        // rows 1 to 9. With 30 scores and the player last at 29, rows 10 to 29. With no scores,
         // my_index -1 equals Count-1, giving end -1, so no rows are added.
         int range_start = 1;
         int range_end = 20;
@@ -433,13 +433,13 @@ public class MainMenuScreen : UISceneBase
         }
         else if(my_index == result.Scores.Count - 1)
         {
-            range_start = Mathf.Max(1, my_index - 20);
+            range_start = Mathf.Max(1, my_index - 19);
             range_end = my_index;
         }
         else 
         {
             range_end = Mathf.Min(result.Scores.Count - 1, my_index + 1);
-            range_start = Mathf.Max(1, range_end - 20);
+            range_start = Mathf.Max(1, range_end - 19);
             range_end = Mathf.Min(range_start + 19, result.Scores.Count - 1);
         }
 

@@ -221,6 +221,11 @@ public class OverallStatsTracker : Singleton<OverallStatsTracker>
 			if (stat_rolling_average_scores[index] == -1)	//empty slot
 			{
 				stat_rolling_average_scores[index] = score;
+				break;
+			}
+			else if (stat_rolling_average_scores[OverallStatsTracker.NumRollingAverageGames-1] == -1)	//slots not all filled yet, keep this score
+			{
+				continue;
 			}
 			else if (index < (OverallStatsTracker.NumRollingAverageGames-1))	//this score isnt the last one
 			{

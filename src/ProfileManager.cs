@@ -53,7 +53,8 @@ public class ProfileManager : Singleton<ProfileManager>
 		ProfileKeyID_RateGameRated,
 		ProfileKeyID_LastRateGameTime,
 		ProfileKeyID_LastDisableAdsUpsellTime,
-		ProfileKeyID_LastPushNotificationUpsellTime
+		ProfileKeyID_LastPushNotificationUpsellTime,
+		ProfileKeyID_LastFacebookConnectUpsellTime
 	};
 
 	private FenbeLioManager m_FenbeLioManager;

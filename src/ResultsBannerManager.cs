@@ -147,7 +147,7 @@ public class ResultsBannerManager : MonoBehaviour
 		}
 
 		//if campaign logo set, and showing campaign banner, use campaign logo
-		if( brand_campaign_logo != null && campaign_data != null && campaign_data.results_banner_image != null )
+		if( !is_zenmeza_version && brand_campaign_logo != null && campaign_data != null && campaign_data.results_banner_image != null )
 		{
 			brand_campaign_logo.sprite = campaign_data.results_banner_image;
 			brand_campaign_logo.gameObject.SetActive( true );

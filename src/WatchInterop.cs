@@ -1,23 +1,46 @@
 /*
- * Reports no watch games: the count is always zero, each record string is empty, and clearing does
- * nothing.
+ * The bridge to the watch: each watch game waits as a WatchGameRecord XML file in the WatchGames
+ * folder (where the debug screen's add-watch-game action writes too) and is handed on as the
+ * comma-separated record string that WatchStatsTracker parses; clearing deletes the files.
  */
 using UnityEngine;
+using System.IO;
+using System.Xml.Serialization;
 
 public class WatchInterop : Singleton<WatchInterop>
 {
+	private const string RecordFolder = "WatchGames";
+
+	void Awake()
+	{
+		Directory.CreateDirectory(RecordFolder);
+	}
+
 	public int GetNumWatchGames()
 	{
-		return 0;
+		return Directory.GetFiles(RecordFolder, "*.xml").Length;
 	}
 	
 	public string GetWatchGameString(int index)
 	{
-		return string.Empty;
+		WatchGameRecord record;
+		using (Stream stream = File.OpenRead(Directory.GetFiles(RecordFolder, "*.xml")[index]))
+		{
+			record = (WatchGameRecord)new XmlSerializer(typeof(WatchGameRecord)).Deserialize(stream);
+		}
+		string record_string = string.Join(",", "watch", record.score, record.bonus_points, record.best_speed_combo, record.play_time);
+		foreach (WatchGameRecordEntry entry in record.entries)
+		{
+			record_string += "," + entry.word + "," + entry.spell_time;
+		}
+		return record_string;
 	}
 	
 	public void ClearWatchGames()
 	{
-		
+		foreach (string file in Directory.GetFiles(RecordFolder, "*.xml"))
+		{
+			File.Delete(file);
+		}
 	}
 }

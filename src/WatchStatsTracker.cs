@@ -374,13 +374,17 @@ public class WatchStatsTracker : Singleton<WatchStatsTracker>
 		//
 		for(int i=0; i<NumRollingAverageGames; ++i)
 		{
-			// Empty slots all take the new score in a single pass, so the first game fills all
-			// five slots. Once the slots are filled, each slot takes its right neighbour and the
-			// last slot takes the new score. For example, after scores 10 and then 20 the slots
-			// hold 10, 10, 10, 10, 20.
+			// The new score fills the first empty slot. Once the slots are filled, each slot takes
+			// its right neighbour and the last slot takes the new score. For example, after scores
+			// 10 and then 20 the slots hold 10, 20, -1, -1, -1.
 			if(stat_rolling_average_scores[i] == -1)
 			{
 				stat_rolling_average_scores[i] = record.score;
+				break;
+			}
+			else if(stat_rolling_average_scores[NumRollingAverageGames-1] == -1)
+			{
+				continue;
 			}
 			else
 			{

@@ -75,6 +75,9 @@ public class ZenmezaAccountData : ZenmezaGui_BaseAccountPage {
 		if (MelriLor.Core.NetworkState.CurrentState != MelriLor.Core.NetworkState.Status.Online) {
 			ZenmezaManager zenmezaManager = GameObject.Find("ZenmezaManager").GetComponent<ZenmezaManager>();
 			zenmezaManager.LaunchFeedbackPopup("ID_LOGIN_OFFLINE");
+			if (zenmezaManager.input_shield != null) {
+				zenmezaManager.input_shield.SetActive(false);
+			}
 			return;
 		}
 

@@ -32,7 +32,7 @@ public class ZenmezaAchievementBanner : MonoBehaviour {
 			if (brandManager != null)
 			{
 				brandManager.OnBrandURLPressed();
-				brandManager.SendAnalyticsEvent("Results", "Results Banner URL", "Bottom Middle", true);
+				brandManager.SendAnalyticsEvent("Results", "Results Banner URL", "Bottom Middle", true, 1);
 			}		
 		}
 	}

@@ -230,7 +230,7 @@ public class ZenmezaManager : MonoBehaviour
         upsell_popup.SetMelriLorPointsImageVisible(true);
         upsell_popup.SetBubbleText("ID_ZENMEZA_UPSELL_POPUP_DESC", current_zenmeza_words_desc, true);
 
-        String example_word = current_zenmeza_words[(int)(UnityEngine.Random.value * (current_zenmeza_words.Count - 1))];
+        String example_word = current_zenmeza_words[UnityEngine.Random.Range(0, current_zenmeza_words.Count)];
 
         upsell_popup.SetExampleWord(example_word);
         upsell_popup.SetWordSubText("ID_ZENMEZA_UPSELL_POPUP_SUBTEXT", (current_zenmeza_words.Count - 1).ToString());
@@ -307,6 +307,7 @@ public class ZenmezaManager : MonoBehaviour
         feedback_popup.SetActive(true);
         UILocalise loc = feedback_popup_text.GetComponent<UILocalise>();
         loc.SetKey(error_message_key);
+        loc.OnLocalize();
     }
 
     public void onZenmezaInitSuccess()

@@ -227,6 +227,7 @@ public class ZenmezaRewardsData : ZenmezaGui_BaseRewardsPage
 			points_text_localise.SetKeyWithArgs("ID_ZENMEZA_MARKETPLACE_POINTS", new object[] { 
 				userLPBalance.ToString("N0")
 			});
+			points_text_localise.OnLocalize();
 		}
 		
 		// now do the email

@@ -259,7 +259,8 @@ public class ZenmezaWebAsync {
 		IAsyncResult result = webRequest.BeginGetResponse(new AsyncCallback(RespCallback), requestState);
 		ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), requestState, (TIMEOUT*1000), true);
 
-		while (!result.IsCompleted) {
+		// The callback stores the response (or the error) just after the request completes.
+		while (!result.IsCompleted || requestState.webResponse == null && requestState.errorMessage == null) {
 			if (debugLevel > 0) Debug.Log("WebAsync: GetResponse: waiting...");
 			yield return new WaitForSeconds(1);
 		}

@@ -18,6 +18,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
 
     static ZenmezaDataManager dataMgr = null;
     public static string serverApiUrl = string.Empty;
+    public static string geoIpUrl = @"http://www.telize.com/geoip";
     public static string appKey = null;
     static GameObject callbackGameObj = null;
 
@@ -512,7 +513,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
     {
         if (debugLevel > 0) Debug.Log("Coroutine GetLatLongAndCountryCodeFropIPAddress: start");
 
-        string checkThisURL = @"http://www.telize.com/geoip";
+        string checkThisURL = geoIpUrl;
         ZenmezaWebAsync webAsync = new ZenmezaWebAsync();
 
         yield return Zenmeza.instance.StartCoroutine(webAsync.GetURL_UsingWWW(checkThisURL));

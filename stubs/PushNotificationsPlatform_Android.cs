@@ -1,5 +1,5 @@
-// Stands in for the Android push notification service behind MelriLor.Notifications.PushNotifications: registering and
-// unregistering the device print to standard output; no notification is delivered.
+// Stands in for the Android push notification service behind MelriLor.Notifications.PushNotifications: each registration
+// and the unregistering of the device print to standard output; no notification is delivered.
 using System;
 
 namespace MelriLor.Notifications.Platform
@@ -10,8 +10,7 @@ namespace MelriLor.Notifications.Platform
 
         public void RegisterDevice()
         {
-            if (!m_registered)
-                Console.WriteLine("Push notifications: device registered");
+            Console.WriteLine("Push notifications: device registered");
             m_registered = true;
         }
 

@@ -1,5 +1,5 @@
-// Stands in for the Facebook SDK (FB, FBResult): signs in as a local test player and answers the graph calls
-// for "me", its friends (FB.Friends, empty unless given) and permissions, photo posts and app requests.
+// Stands in for the Facebook SDK (FB, FBResult): signs in as a local test player (not without network) and answers the graph calls
+// for "me", its friends (FB.FriendsOf, none unless given) and permissions, each user with a picture, photo posts and app requests.
 using System.Collections.Generic;
 using MiniJSON;
 using UnityEngine;
@@ -33,8 +33,8 @@ namespace Facebook
 		const string c_testUserName = "Local Test Player";
 		const string c_testToken = "local-test-player-token";
 
-		// Friends of the test player: id to name.
-		public static Dictionary<string, string> Friends = new Dictionary<string, string>();
+		// The friends (id to name) of the player with this access token; the host links it to the backend stand-in's.
+		public static System.Func<string, Dictionary<string, string>> FriendsOf;
 
 		static List<string> m_permissions = new List<string>();
 		static int m_lastId;
@@ -54,6 +54,13 @@ namespace Facebook
 
 		public static void Login(string scope = "", FacebookDelegate callback = null)
 		{
+			if (Application.internetReachability == NetworkReachability.NotReachable)
+			{
+				IsLoggedIn = false;
+				AccessToken = null;
+				Answer(callback, null, "No network");
+				return;
+			}
 			IsLoggedIn = true;
 			AccessToken = c_testToken;
 			foreach (string permission in ("public_profile," + scope).Split(','))
@@ -80,7 +87,7 @@ namespace Facebook
 			else if (path == "me/friends" && method == HttpMethod.GET)
 			{
 				List<object> data = new List<object>();
-				foreach (KeyValuePair<string, string> friend in Friends)
+				foreach (KeyValuePair<string, string> friend in FriendsOf != null ? FriendsOf(AccessToken) : new Dictionary<string, string>())
 				{
 					data.Add(User(friend.Key, friend.Value));
 				}
@@ -119,7 +126,18 @@ namespace Facebook
 
 		static Dictionary<string, object> User(string id, string name)
 		{
-			return new Dictionary<string, object> { { "id", id }, { "name", name } };
+			return new Dictionary<string, object> { { "id", id }, { "name", name }, { "picture", new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", Picture(id) } } } } } };
+		}
+
+		// The user's picture: a blank 50x50 PNG written once to the cache folder, given as a file URL.
+		static string Picture(string id)
+		{
+			string path = System.IO.Path.Combine(Application.temporaryCachePath, "fb_" + id + ".png");
+			if (!System.IO.File.Exists(path))
+			{
+				System.IO.File.WriteAllBytes(path, new Texture2D(50, 50).EncodeToPNG());
+			}
+			return new System.Uri(path).AbsoluteUri;
 		}
 
 		static void Answer(FacebookDelegate callback, Dictionary<string, object> result, string error = null)

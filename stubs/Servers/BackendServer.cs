@@ -114,6 +114,25 @@ namespace Stubs.Servers
 			});
 		}
 
+		// Serves content at BaseUrl + "/" + path as the payload of a remote config resource (created if missing) and raises its version.
+		public void SetRemoteConfigPayload(string resource, string path, string content)
+		{
+			Change(() =>
+			{
+				ResourceRecord record;
+				if (!m_state.RemoteConfig.TryGetValue(resource, out record))
+				{
+					m_state.RemoteConfig[resource] = record = new ResourceRecord();
+				}
+				else
+				{
+					record.Version++;
+				}
+				record.Payload = path;
+				m_state.Files[path] = content;
+			});
+		}
+
 		// Requests from an app version below this one answer OldAppVersion; null lets every version in.
 		public void SetMinAppVersion(string version)
 		{
@@ -128,6 +147,23 @@ namespace Stubs.Servers
 				AddFriend(facebookId, friendFacebookId);
 				AddFriend(friendFacebookId, facebookId);
 			});
+		}
+
+		// The friends of a facebook id (friend's facebook id to alias), for the social network stand-in.
+		public Dictionary<string, string> FacebookFriends(string facebookId)
+		{
+			Dictionary<string, string> friends = new Dictionary<string, string>();
+			lock (m_lock)
+			{
+				ReadEditedState();
+				List<string> ids;
+				foreach (string id in facebookId != null && m_state.FacebookFriends.TryGetValue(facebookId, out ids) ? ids : new List<string>())
+				{
+					UserRecord user = m_state.Users.FirstOrDefault(u => u.Auth.Any(a => a.Type == "facebook" && a.Id == id));
+					friends[id] = user != null ? user.Alias : id;
+				}
+			}
+			return friends;
 		}
 
 		// Serves content at BaseUrl + "/" + path (the product catalogue, config payloads).
@@ -159,6 +195,7 @@ namespace Stubs.Servers
 		{
 			lock (m_lock)
 			{
+				ReadEditedState();
 				change();
 				Save();
 			}
@@ -171,6 +208,17 @@ namespace Stubs.Servers
 			{
 				File.WriteAllText(m_stateFile + ".tmp", text);
 				File.Move(m_stateFile + ".tmp", m_stateFile, true);
+				m_savedText = text;
+			}
+		}
+
+		// The state file edited by hand while the server runs is read again before the next request.
+		private void ReadEditedState()
+		{
+			string text = File.Exists(m_stateFile) ? File.ReadAllText(m_stateFile) : m_savedText;
+			if (text != m_savedText)
+			{
+				m_state = JsonSerializer.Deserialize<BackendState>(text, s_json);
 				m_savedText = text;
 			}
 		}
@@ -203,6 +251,7 @@ namespace Stubs.Servers
 				{
 					lock (m_lock)
 					{
+						ReadEditedState();
 						if (!m_state.Files.TryGetValue(path.TrimStart('/'), out text))
 						{
 							throw new Failure(404, Error.Unknown, "No file " + path);
@@ -217,6 +266,7 @@ namespace Stubs.Servers
 					{
 						try
 						{
+							ReadEditedState();
 							CheckAppVersion(context.Request.Headers["X-App-Version"]);
 							text = Dispatch(path, args).ToJsonString();
 						}

@@ -1,6 +1,7 @@
 // Stands in for the outside rewards service that the rewards module (Zenmeza*) calls: API and user sessions, settings,
 // the app and its achievements, points with daily caps, the account, rewards with their images, e-mail registration
-// and redemption, as JSON over HTTP on 127.0.0.1, state kept in a file. Errors answer 4xx with {"errors":[{field,message}]}.
+// and redemption (and the geo-IP lookup it makes at start), as JSON over HTTP on 127.0.0.1,
+// state kept in a file. Errors answer 4xx with {"errors":[{field,message}]}.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -195,6 +196,11 @@ namespace Stubs.Servers
 			if (path == "")
 			{
 				return Echo(request, body);
+			}
+			if (route == "GET geoip")
+			{
+				// The geo-IP lookup the module makes at start: the caller's address, with no location known for it here.
+				return new JsonObject { ["ip"] = request.RemoteEndPoint.Address.ToString() };
 			}
 			if (request.Headers[c_appSecretHeader] != AppSecret)
 			{

@@ -82,6 +82,7 @@ namespace Stubs.Servers
 				string points = lp == 1 ? "1 point" : lp + " points";
 				state.Achievements.Add(new Achievement { Id = string.Format("pts_{0:000}", lp), Name = "Round of " + points, Lp = lp, Description = "Earn " + points + " in a round" });
 			}
+			state.Rewards.Add(new Reward { Id = "wallpapers", Name = "Wallpaper Pack", BrandName = "PixelPaint", Description = "Ten phone wallpapers to download.", TosText = "For personal use only.", Lp = 10, RedemptionsRemaining = 500, Color = new[] { 230, 180, 40 } });
 			state.Rewards.Add(new Reward { Id = "coffee-5", Name = "$5 Coffee Card", BrandName = "Bean Street", Description = "A $5 gift card for any drink.", TosText = "Valid for 12 months from issue. Not exchangeable for cash.", Lp = 100, RedemptionsRemaining = 100, Color = new[] { 120, 72, 40 } });
 			state.Rewards.Add(new Reward { Id = "movie-ticket", Name = "Movie Ticket", BrandName = "Reel Cinemas", Description = "One standard 2D screening ticket.", TosText = "Subject to availability. Excludes premium screens.", Lp = 250, RedemptionsRemaining = 50, Color = new[] { 200, 30, 45 } });
 			state.Rewards.Add(new Reward { Id = "ebook-10", Name = "$10 E-Book Voucher", BrandName = "PageTurn", Description = "Spend on any e-book in the store.", TosText = "One voucher per account. Expires after 6 months.", Lp = 400, RedemptionsRemaining = 25, Color = new[] { 40, 140, 90 } });

@@ -49,7 +49,7 @@ namespace UnityEngine
 			if (m_wait is Coroutine)
 				return ((Coroutine)m_wait).m_done;
 			if (m_wait is WWW)
-				return ((WWW)m_wait).isDone;
+				return ((WWW)m_wait).WaitDone();
 			return true;
 		}
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -14,22 +15,27 @@ namespace UnityEngine
 		internal static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 
-		// Sets the public and [SerializeField] fields named in a JSON object; references to engine objects are left alone.
-		internal static ScriptableObject FromJson(Type type, JsonElement json, string name)
+		// Sets the public and [SerializeField] fields named in a JSON object; references to engine objects are left alone
+		// unless the options read them (an asset bundle's).
+		internal static ScriptableObject FromJson(Type type, JsonElement json, string name, JsonSerializerOptions options = null)
 		{
 			ScriptableObject asset = CreateInstance(type);
 			asset.name = name;
-			var options = new JsonSerializerOptions { IncludeFields = true };
-			for (Type t = type; t != typeof(ScriptableObject); t = t.BaseType)
+			SetFields(asset, typeof(ScriptableObject), json, options);
+			return asset;
+		}
+
+		internal static void SetFields(object target, Type baseType, JsonElement json, JsonSerializerOptions options)
+		{
+			for (Type t = target.GetType(); t != baseType; t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					JsonElement value;
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !typeof(Object).IsAssignableFrom(f.FieldType) && json.TryGetProperty(f.Name, out value))
-						f.SetValue(asset, value.Deserialize(f.FieldType, options));
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (options != null || !typeof(Object).IsAssignableFrom(f.FieldType)) && json.TryGetProperty(f.Name, out value))
+						f.SetValue(target, value.Deserialize(f.FieldType, options ?? new JsonSerializerOptions { IncludeFields = true }));
 				}
 			}
-			return asset;
 		}
 
 		// The ScriptableObject class that a data file names in its "m_Script" member.
@@ -38,8 +44,13 @@ namespace UnityEngine
 			JsonElement script;
 			if (json.ValueKind != JsonValueKind.Object || !json.TryGetProperty("m_Script", out script))
 				return null;
+			return FindType(script.GetString(), typeof(ScriptableObject));
+		}
+
+		internal static Type FindType(string name, Type baseType)
+		{
 			return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
-				.FirstOrDefault(x => (x.Name == script.GetString() || x.FullName == script.GetString()) && typeof(ScriptableObject).IsAssignableFrom(x));
+				.FirstOrDefault(x => (x.Name == name || x.FullName == name) && baseType.IsAssignableFrom(x));
 		}
 	}
 
@@ -52,6 +63,7 @@ namespace UnityEngine
 
 	public class AssetBundle : Object
 	{
+		static readonly JsonSerializerOptions s_options = new JsonSerializerOptions { IncludeFields = true, Converters = { new ObjectConverter() } };
 		readonly JsonElement m_assets;
 		internal AssetBundle(JsonElement assets) { m_assets = assets; }
 
@@ -63,7 +75,38 @@ namespace UnityEngine
 				return null;
 			if (type == typeof(TextAsset))
 				return new TextAsset(name, Encoding.UTF8.GetBytes(json.ValueKind == JsonValueKind.String ? json.GetString() : json.GetRawText()));
-			return typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.FromJson(type, json, name) : null;
+			return typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.FromJson(type, json, name, s_options) : null;
+		}
+
+		// An engine object in a bundle: a TextAsset from its text, a prefab from {component class: fields}, any other
+		// (clips, pictures) a blank one named by its string.
+		static Object ReadObject(Type type, JsonElement json)
+		{
+			string name = json.ValueKind == JsonValueKind.String ? json.GetString() : type.Name;
+			if (type == typeof(TextAsset))
+				return new TextAsset(type.Name, Encoding.UTF8.GetBytes(name));
+			if (type != typeof(GameObject))
+			{
+				Object blank = (Object)Activator.CreateInstance(type, true);
+				blank.name = name;
+				return blank;
+			}
+			var prefab = new GameObject(name, false) { m_asset = true };
+			foreach (JsonProperty component in json.EnumerateObject())
+				ScriptableObject.SetFields(prefab.AddComponent(ScriptableObject.FindType(component.Name, typeof(MonoBehaviour))), typeof(MonoBehaviour), component.Value, s_options);
+			return prefab;
+		}
+
+		class ObjectConverter : JsonConverterFactory
+		{
+			public override bool CanConvert(Type type) { return typeof(Object).IsAssignableFrom(type); }
+			public override JsonConverter CreateConverter(Type type, JsonSerializerOptions options) { return (JsonConverter)Activator.CreateInstance(typeof(Reader<>).MakeGenericType(type)); }
+		}
+
+		class Reader<T> : JsonConverter<T> where T : Object
+		{
+			public override T Read(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options) { return (T)ReadObject(type, JsonElement.ParseValue(ref reader)); }
+			public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options) { throw new NotSupportedException(); }
 		}
 	}
 

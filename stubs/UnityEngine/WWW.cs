@@ -1,4 +1,4 @@
-// Stands in for the engine's WWW: a GET over HttpClient started at construction.
+// Stands in for the engine's WWW: a GET over HttpClient (or a file:// read) started at construction.
 using System;
 using System.Net.Http;
 using System.Text;
@@ -22,6 +22,8 @@ namespace UnityEngine
 		{
 			try
 			{
+				if (url.StartsWith("file://"))
+					return await System.IO.File.ReadAllBytesAsync(new Uri(url).LocalPath).ConfigureAwait(false);
 				using (HttpResponseMessage response = await s_client.GetAsync(url).ConfigureAwait(false))
 				{
 					byte[] body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
@@ -38,6 +40,14 @@ namespace UnityEngine
 		}
 
 		public bool isDone { get { return m_task.IsCompleted; } }
+
+		// A coroutine waiting on this goes on in the frame after the fetch began, whatever the frame rate (within 10 s).
+		internal bool WaitDone()
+		{
+			m_task.Wait(TimeSpan.FromSeconds(10));
+			return isDone;
+		}
+
 		public float progress { get { return isDone ? 1f : 0f; } }
 		public string error { get { return isDone ? m_error : null; } }
 		public byte[] bytes { get { return isDone ? m_task.Result : new byte[0]; } }

@@ -109,6 +109,10 @@ namespace MelriLor.FenbeLio
                     if (ErrorHandler != null)
                         ErrorHandler.HandleErrors(request);
                 }
+                else
+                {
+                    Log.Debug("FenbeLio " + request.Path + " answered");
+                }
                 request.InvokeCompleteCallback();
             }
             catch (Exception e)

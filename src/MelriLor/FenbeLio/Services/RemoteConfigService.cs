@@ -98,12 +98,15 @@ namespace MelriLor.FenbeLio.Services
         public AsyncFenbeLioOperation<bool> DownloadConfigPayloads()
         {
             var op = new AsyncFenbeLioOperation<bool>(null);
-            UnityEngine.Object.FindObjectOfType<FenbeLioManager>().StartCoroutine(DownloadPayloads(op));
+            UnityEngine.Object.FindObjectOfType<FenbeLioManager>().StartCoroutine(DownloadPayloads(op.Complete));
             return op;
         }
 
-        private IEnumerator DownloadPayloads(AsyncFenbeLioOperation<bool> op)
+        // Waits for the first config from the server.
+        private IEnumerator DownloadPayloads(Action<bool> done)
         {
+            while (!ConfigLoadedFromServer)
+                yield return null;
             bool success = true;
             foreach (RemoteConfigResource resource in new List<RemoteConfigResource>(m_resources.Values))
             {
@@ -124,7 +127,7 @@ namespace MelriLor.FenbeLio.Services
                     success = false;
                 }
             }
-            op.Complete(success);
+            done(success);
         }
 
         private void OnConfigReceived(Request request, AsyncFenbeLioOperation<bool> op, Action<bool> callback)
@@ -145,13 +148,22 @@ namespace MelriLor.FenbeLio.Services
                 foreach (KeyValuePair<string, object> entry in resources)
                 {
                     var resourceData = entry.Value as IDictionary<string, object>;
-                    if (resourceData != null)
-                        loaded[entry.Key] = RemoteConfigResource.CreateFromDataTree(entry.Key, resourceData, GetResource(entry.Key));
+                    if (resourceData == null)
+                        continue;
+                    loaded[entry.Key] = RemoteConfigResource.CreateFromDataTree(entry.Key, resourceData, GetResource(entry.Key));
+                    Log.Debug("Remote config " + entry.Key + " version " + loaded[entry.Key].Version);
                 }
                 m_resources = loaded;
                 ConfigLoadedFromServer = true;
+                // A new or changed payload loads before the config is handed on.
+                UnityEngine.Object.FindObjectOfType<FenbeLioManager>().StartCoroutine(DownloadPayloads(payloadsLoaded => Complete(op, callback, true)));
+                return;
             }
+            Complete(op, callback, false);
+        }
 
+        private static void Complete(AsyncFenbeLioOperation<bool> op, Action<bool> callback, bool success)
+        {
             op.Complete(success);
 
             if (callback != null)
