@@ -97,8 +97,8 @@ public class Scene
 	// The rewards module and brand campaigns: their managers, linked to each other and to their popups under the UI.
 	private void BuildRewardsAndCampaigns(GameObject ui)
 	{
-		SetStatic(typeof(Zenmeza), "serverApiUrl", Rewards.BaseUrl + "/");
-		SetStatic(typeof(ZenmezaTestWebRequest), "serverApiUrl", Rewards.BaseUrl + "/");
+		Zenmeza.serverApiUrl = Rewards.BaseUrl + "/";
+		ZenmezaTestWebRequest.serverApiUrl = Rewards.BaseUrl + "/";
 		ZenmezaManager zenmeza = Root("ZenmezaManager", typeof(Zenmeza), typeof(ZenmezaManager)).GetComponent<ZenmezaManager>();
 		BrandCampaignManager campaign = Root("BrandCampaignManager", typeof(BrandCampaignManager)).GetComponent<BrandCampaignManager>();
 		ResultsBannerManager banner = Root("ResultsBannerManager", typeof(ResultsBannerManager)).GetComponent<ResultsBannerManager>();
@@ -109,7 +109,7 @@ public class Scene
 		zenmeza.feedback_popup = ui.transform.FindChild("Menu/ZenmezaFeedbackPopup").gameObject;
 		zenmeza.feedback_popup_text_object = ui.transform.FindChild("Menu/ZenmezaFeedbackPopup/Text").gameObject;
 		zenmeza.input_shield = ui.transform.FindChild("ZenmezaInputShield").gameObject;
-		BuildRewardsPages(zenmeza, campaign);
+		BuildRewardsPages(ui, zenmeza, campaign);
 		campaign.zenmeza_manager = zenmeza;
 		campaign.campaign_upsell = ui.transform.FindChild("Menu/CampaignPopup").gameObject.GetComponent<MelriLorPointsPopup>();
 		SetPopupParts(campaign.campaign_upsell);
@@ -122,31 +122,34 @@ public class Scene
 	// The rewards module's pages on the Zenmeza component: the marketplace with its reward card prefab, the account page and
 	// the achievements page; with RewardsSample, the module's own sample pages on their canvas prefab instead, with its test
 	// request. The module's popups and input shield start hidden.
-	private void BuildRewardsPages(ZenmezaManager manager, BrandCampaignManager campaign)
+	private void BuildRewardsPages(GameObject ui, ZenmezaManager manager, BrandCampaignManager campaign)
 	{
-		SetStatic(typeof(Zenmeza_Sequences_InitSequence), "geoIpUrl", Rewards.BaseUrl + "/geoip");
+		Transform screens = ui.transform.FindChild("Menu");
+		Zenmeza_Sequences_InitSequence.geoIpUrl = Rewards.BaseUrl + "/geoip";
 		SetPopupParts(manager.upsell_popup);
 		manager.feedback_popup.SetActive(false);
 		manager.input_shield.SetActive(false);
+		manager.zenmeza_settings_button = screens.FindChild("Settings/ZenmezaButton").gameObject;
+		manager.zenmeza_word_spelled_clip = new AudioClip();
 		Zenmeza zenmeza = manager.GetComponent<Zenmeza>();
 		zenmeza.zenmezaAchievementsPage = manager.gameObject.AddComponent<ZenmezaAchievementsData>();
 		if (RewardsSample)
 		{
 			GameObject sample = Root("ZenmezaSample", typeof(ZenmezaGui_UIMenuPanel), typeof(ZenmezaTestWebRequest));
-			ZenmezaGui_UIMenuPanel menu = sample.GetComponent<ZenmezaGui_UIMenuPanel>();
-			menu.uiRewardsPage = Child(sample, "Rewards", typeof(ZenmezaGui_UIRewardsPage)).GetComponent<ZenmezaGui_UIRewardsPage>();
-			menu.uiTermsPage = Child(sample, "Terms", typeof(ZenmezaGui_UITermsPage)).GetComponent<ZenmezaGui_UITermsPage>();
-			menu.uiAccountPage = Child(sample, "Account", typeof(ZenmezaGui_UIAccountPage)).GetComponent<ZenmezaGui_UIAccountPage>();
-			menu.uiRewardsPage.uiMenuPanel = menu.uiTermsPage.uiMenuPanel = menu.uiAccountPage.uiMenuPanel = menu;
-			menu.menuPanelCanvasPrefab = Resources.Load<GameObject>("Prefabs/ZenmezaMenuPanelCanvas");
-			Transform list = menu.menuPanelCanvasPrefab.transform.FindChild("ZenmezaMenuPanel/RewardsPanel/ScrollView/MultiRewardPanel");
+			ZenmezaGui_UIMenuPanel panel = sample.GetComponent<ZenmezaGui_UIMenuPanel>();
+			panel.uiRewardsPage = Child(sample, "Rewards", typeof(ZenmezaGui_UIRewardsPage)).GetComponent<ZenmezaGui_UIRewardsPage>();
+			panel.uiTermsPage = Child(sample, "Terms", typeof(ZenmezaGui_UITermsPage)).GetComponent<ZenmezaGui_UITermsPage>();
+			panel.uiAccountPage = Child(sample, "Account", typeof(ZenmezaGui_UIAccountPage)).GetComponent<ZenmezaGui_UIAccountPage>();
+			panel.uiRewardsPage.uiMenuPanel = panel.uiTermsPage.uiMenuPanel = panel.uiAccountPage.uiMenuPanel = panel;
+			panel.menuPanelCanvasPrefab = Resources.Load<GameObject>("Prefabs/ZenmezaMenuPanelCanvas");
+			Transform list = panel.menuPanelCanvasPrefab.transform.FindChild("ZenmezaMenuPanel/RewardsPanel/ScrollView/MultiRewardPanel");
 			ZenmezaGui_UILazyLoad lazyLoad = list.FindChild("RewardPanel/RawImage").gameObject.GetComponent<ZenmezaGui_UILazyLoad>();
 			lazyLoad.scrollView = list.parent.gameObject;
 			lazyLoad.contentObj = list.gameObject;
 			list.FindChild("RewardPanelRedeem/SendRewardButton").gameObject.GetComponent<ZenmezaGui_UIRewardsButton>().action = ZenmezaGui_UIRewardsButton.Action.SendReward;
-			zenmeza.zenmezaRewardsPage = menu.uiRewardsPage;
-			zenmeza.zenmezaTermsPage = menu.uiTermsPage;
-			zenmeza.zenmezaAccountPage = menu.uiAccountPage;
+			zenmeza.zenmezaRewardsPage = panel.uiRewardsPage;
+			zenmeza.zenmezaTermsPage = panel.uiTermsPage;
+			zenmeza.zenmezaAccountPage = panel.uiAccountPage;
 			return;
 		}
 
@@ -163,7 +166,7 @@ public class Scene
 		item.product_name = card.transform.FindChild("ProductImage/ProductText").gameObject.GetComponent<Text>();
 
 		ZenmezaRewardsData rewards = manager.gameObject.AddComponent<ZenmezaRewardsData>();
-		rewards.reward_screen = manager.feedback_popup.transform.parent.FindChild("ZenmezaMarketplace").gameObject;
+		rewards.reward_screen = screens.FindChild("ZenmezaMarketplace").gameObject;
 		rewards.reward_holder = rewards.reward_screen.transform.FindChild("ScrollRect/Content").gameObject;
 		rewards.prefab_reward = card;
 		rewards.points_text_obj = rewards.reward_screen.transform.FindChild("PointsText").gameObject;
@@ -174,7 +177,7 @@ public class Scene
 		zenmeza.zenmezaRewardsPage = rewards;
 
 		ZenmezaAccountData account = manager.gameObject.AddComponent<ZenmezaAccountData>();
-		account.account_screen = manager.feedback_popup.transform.parent.FindChild("ZenmezaAccount").gameObject;
+		account.account_screen = screens.FindChild("ZenmezaAccount").gameObject;
 		account.login_section = account.account_screen.transform.FindChild("LoginSection").gameObject;
 		account.login_email_input_field_obj = account.account_screen.transform.FindChild("LoginSection/EmailInputField").gameObject;
 		account.logged_in_section = account.account_screen.transform.FindChild("LoggedInSection").gameObject;
@@ -224,8 +227,8 @@ public class Scene
 	}
 
 	// The main menu with its leaderboard rows (hidden until its first entry shows it, as its Start needs that entry first), the
-	// advert and poptart windows found by name, the share screen's screenshot zone and the achievement items' completion
-	// lines, hidden until complete.
+	// advert and poptart windows found by name, the share screen's screenshot zone (its achievement cards hidden until shown)
+	// and the achievement items' completion lines, hidden until complete.
 	private static void BuildScreenContent(GameObject ui)
 	{
 		Child(ui.transform.FindChild("Menu").gameObject, "InterstitialAdvert");
@@ -243,6 +246,8 @@ public class Scene
 		menu.leaderboard_upsell_prefab.AddComponent<LeaderboardUpsell>();
 		GameObject share = ui.transform.FindChild("Menu/SocialShare").gameObject;
 		SetField(share.GetComponent<SocialShareScreen>(), "m_screenShotZone", share.transform.FindChild("ScreenshotZone"));
+		share.transform.FindChild("ScreenshotZone/Achievement").gameObject.SetActive(false);
+		share.transform.FindChild("ScreenshotZone/SecretAchievement").gameObject.SetActive(false);
 		foreach (string item in new[] { "prefab_wordCompletionAchievement", "prefab_initialLetterAchievement" })
 		{
 			Resources.Load<GameObject>("Prefabs/" + item).transform.FindChild("Lines/Complete").gameObject.SetActive(false);
@@ -316,11 +321,6 @@ public class Scene
 				field.SetValue(component, new[] { new AudioClip(), new AudioClip(), new AudioClip() });
 			}
 		}
-	}
-
-	private static void SetStatic(Type type, string name, object value)
-	{
-		type.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
 	}
 
 	public static void SetField(object target, string name, object value)

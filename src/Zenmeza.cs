@@ -55,7 +55,7 @@ public class Zenmeza : MonoBehaviour
     private static bool sdkEnabled = false;
     private static bool sdkInitialized = false;
     public static string appKey = null;
-    private static string serverApiUrl = "https://api-v2.rewards-service.example/v2/";
+    public static string serverApiUrl = "https://api-v2.rewards-service.example/v2/";
 
 	public static bool getSessionComplete = false;
 	public static bool getSettingsComplete = false;

@@ -9,7 +9,7 @@ public class ZenmezaTestWebRequest : MonoBehaviour {
 
     private static int debugLevel = 1;
 
-    private static string serverApiUrl = "https://192.168.11.105:8000/";
+    public static string serverApiUrl = "https://192.168.11.105:8000/";
     
 	// Use this for initialization
 	void Start () {

@@ -102,7 +102,7 @@ public class CampaignTests
 	}
 
 	// What a command printed to standard output (the engine's OpenURL prints there).
-	static string Console(TestGame game, string command)
+	static string Printed(TestGame game, string command)
 	{
 		TextWriter original = System.Console.Out;
 		StringWriter console = new StringWriter();
@@ -206,7 +206,7 @@ public class CampaignTests
 			Assert.Equal("You spelled 1 Moonbake words.", Text(game, banner + "/CongratulationsPlusLink/SubText"));
 			Assert.Equal("moonbake.example.com", Text(game, banner + "/CongratulationsPlusLink/ProductLink/LinkText"));
 			Assert.Equal("moonbake_logo", game.Find(banner + "/ProductLogo/Image").GetComponent<Image>().sprite.name);
-			Assert.Contains("OpenURL: https://moonbake.example.com/", Console(game, "send " + banner + " OnBrandCampaignURLPressed"));
+			Assert.Contains("OpenURL: https://moonbake.example.com/", Printed(game, "send " + banner + " OnBrandCampaignURLPressed"));
 			Assert.Equal("1", (string)Event(game, "Results Banner URL")["Converted"]);
 		}
 	}
@@ -232,7 +232,7 @@ public class CampaignTests
 			Assert.Equal("Look out for sponsored words.", Text(game, popup + "/SmallBubble/Text"));
 			Assert.Equal("and 10 more sponsored words", Text(game, popup + "/ClueHolder/SubText"));
 			Assert.Contains(string.Concat(Enumerable.Range(1, 4).Select(i => Text(game, popup + "/ClueHolder/LetterHolder/Letter0" + i + "/Text"))), Campaign.CampaignData.campaign_words);
-			Assert.Contains("OpenURL: https://moonbake.example.com/offer", Console(game, "send BrandCampaignManager OnUpsellImagePressed"));
+			Assert.Contains("OpenURL: https://moonbake.example.com/offer", Printed(game, "send BrandCampaignManager OnUpsellImagePressed"));
 			Assert.Equal("1", (string)Event(game, "Image URL")["Converted"]);
 		}
 	}

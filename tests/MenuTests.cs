@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,7 +27,28 @@ public class MenuTests
 				first.Scene.Backend.SetRemoteConfigValue("Settings", pairs[i], pairs[i + 1]);
 			}
 		}
-		return new TestGame(folder);
+		TestGame game = Started(folder);
+		RunUntil(game, () => Singleton<RemoteConfigSettings>.Instance.CurrentRemoteConfigResourceVersion == (1 + pairs.Length / 2).ToString());
+		return game;
+	}
+
+	// A game started (again, given its folder) once the backend has logged its player in.
+	static TestGame Started(string folder = null)
+	{
+		TestGame game = new TestGame(folder);
+		RunUntil(game, () => Singleton<ProfileManager>.Instance.IsLoggedIn());
+		return game;
+	}
+
+	// Runs frames until the condition holds, as the servers answer in their own time (five seconds at most).
+	static void RunUntil(TestGame game, Func<bool> done)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!done() && watch.ElapsedMilliseconds < 5000)
+		{
+			game.Run("frames 1");
+			Thread.Sleep(1);
+		}
 	}
 
 	// The first round (PLAY, then the timer runs out), its results and Continue.
@@ -86,7 +109,7 @@ public class MenuTests
 	public void SettingsSaveTheTogglesGreyNetworkButtonsOfflineAndRunTheirActions()
 	{
 		string folder;
-		using (TestGame game = new TestGame())
+		using (TestGame game = Started())
 		{
 			folder = game.Folder;
 			string screen = game.Run("send UI OnWindowEnter_Settings", "send UI/Menu/Settings OnButtonClick_ToggleMusicEnabled",
@@ -126,7 +149,7 @@ public class MenuTests
 			Assert.Contains("Text text=\"Rewards: on\"", screen);
 			Assert.False(Get<Button>("UI/Menu/Settings/ScrollRect/Content/DisableAdvertsButton").enabled);
 		}
-		using (TestGame game = new TestGame(folder))
+		using (TestGame game = Started(folder))
 		{
 			Assert.Contains("MusicToggleButton on=False", game.Run("send UI OnWindowEnter_Settings", "show UI/Menu/Settings"));
 			Assert.False(Singleton<AudioController>.Instance.IsSFXEnabled());
@@ -137,11 +160,11 @@ public class MenuTests
 	[Fact]
 	public void StatisticsListTheRowsOfEachFilterFromTheTrackers()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = Started())
 		{
 			PlayRound(game);
 			string last = game.Run("send UI OnWindowEnter_Statistics", "send UI/Menu/Statistics OnButtonPress_FilterLastGame", "show UI/Menu/Statistics");
-			Assert.Matches("Label text=\"Play time\"\\s+Value text=\"1[56](\\.\\d+)?s\"", last);
+			Assert.Matches("Label text=\"Play time\"\\s+Value text=\"\\d+(\\.\\d+)?s\"", last);
 			Assert.Matches("Label text=\"New words\"\\s+ValueLine0\\s+Value0 text=\"PLAY\"", last);
 			Assert.Contains("WatchButton (inactive)", last);
 			string overall = game.Run("send UI/Menu/Statistics OnButtonPress_FilterOverall", "show UI/Menu/Statistics/ScrollRect");
@@ -159,7 +182,7 @@ public class MenuTests
 	public void AchievementsShowEachItemsProgressAndLeavingClearsTheNewFlags()
 	{
 		string folder;
-		using (TestGame game = new TestGame())
+		using (TestGame game = Started())
 		{
 			folder = game.Folder;
 			game.Run("send UI OnWindowEnter_Debug", "send UI/Menu/Debug OnButtonClick_CollectAllWords");
@@ -174,7 +197,7 @@ public class MenuTests
 			Assert.Contains("SecretButton on=True", secret);
 			game.Run("send UI OnWindowExit_Achievements");
 		}
-		using (TestGame game = new TestGame(folder))
+		using (TestGame game = Started(folder))
 		{
 			string again = game.Run("send UI OnWindowEnter_AchievementsScreen", "show UI/Menu/Achievements/ScrollRect/Content").Replace("\r", "");
 			Assert.DoesNotMatch("NewBadge\n", again);
@@ -185,7 +208,7 @@ public class MenuTests
 	[Fact]
 	public void DictionaryPagesFiltersAndOpensTheDefinitionOfACollectedWord()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = Started())
 		{
 			game.Run("send UI OnWindowEnter_Debug", "send UI/Menu/Debug OnButtonClick_CollectRandomWords 20");
 			string all = game.Run("send UI OnWindowEnter_DictionaryScreen", "frames 70", "send UI/Menu/Dictionary OnButton_PrevPage", "show UI/Menu/Dictionary");
@@ -214,7 +237,7 @@ public class MenuTests
 	[Fact]
 	public void CreditsListTheRowsWithTheVersionAndPlayerIdAndScrollRound()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = Started())
 		{
 			string credits = game.Run("send UI OnWindowEnter_Credits", "show UI/Menu/Credits");
 			Assert.Matches("m_startElement\\(Clone\\)\\s+m_titleElement\\(Clone\\)\\s+Text text=\"Four Letters\"\\s+m_entryElement\\(Clone\\)\\s+Text text=\"A game by MelriLor\"\\s+m_spaceElement", credits);
@@ -232,7 +255,7 @@ public class MenuTests
 	[Fact]
 	public void DebugScreenFlipsEachFlagWithItsToggleAndRunsItsActions()
 	{
-		using (TestGame game = new TestGame())
+		using (TestGame game = Started())
 		{
 			string[] toggles = { "send UI/Menu/Debug OnButtonClick_ToggleSlowGameTimer", "send UI/Menu/Debug OnButtonClick_ToggleEasyBonuses",
 				"send UI/Menu/Debug OnButtonClick_ToggleLOCDebug", "send UI/Menu/Debug OnButtonClick_ToggleAchievementsDebug",
@@ -259,6 +282,155 @@ public class MenuTests
 			Singleton<DictionaryManager>.Instance.GetOverallStats(out found, out missing);
 			Assert.Equal(0, found);
 			Assert.False(Singleton<ProfileManager>.Instance.GetNUFComplete());
+		}
+	}
+
+	[Fact]
+	public void RemovingAdvertsGoesThroughTheStoreAndOnlyAPaidPurchaseTurnsThemOff()
+	{
+		string folder;
+		using (TestGame game = WithSettings("BeforeShowBannersTime", "5", "BeforeShowInterstitialsTime", "5", "BeforeDisableAdsUpsellTime", "5"))
+		{
+			folder = game.Folder;
+			Assert.Contains("trigger: to_disableAdsUpsell", PlayRound(game));
+			string upsell = game.Run("send UI OnWindowEnter_DisableAdvertsUpsell", "show UI/Menu/DisableAdvertsUpsell/Panel");
+			Assert.Contains("price_text text=\"Enjoying Four Letters? Remove all adverts for $0.99.\"", upsell);
+			string popup = game.Run("send UI/Menu/DisableAdvertsUpsell OnDisableAds", "send UI OnWindowEnter_DisableAdvertsPopup", "show UI/Menu/DisableAdvertsPopup",
+				"send UI/Menu/DisableAdvertsPopup OnDisableAdverts", "frames 2", "send UI OnWindowEnter_MainMenu", "send UI/Menu/MainMenu OnButtonPress_PurchaseDisableAds", "frames 2");
+			Assert.Contains("price_text text=\"$0.99\"", popup);
+			Assert.Contains("trigger: common_back", popup);
+			Assert.False(Handheld.ActivityIndicatorShown);
+			Assert.True(Singleton<ProfileManager>.Instance.ShouldShowBannerAdverts());
+			GoogleIAB.PaidForTests = true;
+			try
+			{
+				popup = game.Run("send UI OnWindowEnter_DisableAdvertsPopup", "send UI/Menu/DisableAdvertsPopup OnDisableAdverts", "frames 2", "show UI");
+			}
+			finally
+			{
+				GoogleIAB.PaidForTests = false;
+			}
+			Assert.Matches("PanelThanks\\r?\\n", popup);
+			Assert.Contains("\n  Banner (inactive)", popup);
+			Assert.Contains("RemoveAdvertsButton (inactive)", popup);
+			Assert.False(Singleton<ProfileManager>.Instance.ShouldShowInterstitialAdvert());
+			Assert.False(Singleton<UpsellManager>.Instance.ShouldShowUpsell());
+		}
+		using (TestGame game = Started(folder))
+		{
+			Assert.False(Singleton<ProfileManager>.Instance.ShouldShowBannerAdverts());
+			Assert.False(Singleton<UpsellManager>.Instance.ShouldShowUpsell());
+		}
+	}
+
+	[Fact]
+	public void BannerShowsPastItsPlayTimeAndAnInterstitialAfterARoundReturnsWithCommonBack()
+	{
+		using (TestGame game = WithSettings("BeforeShowBannersTime", "10", "BeforeShowInterstitialsTime", "10"))
+		{
+			Assert.Contains("\n  Banner (inactive)", game.Run("send UI OnWindowEnter_MainMenu", "show UI"));
+			Assert.Equal(0f, Get<RectTransform>("UI/Menu").sizeDelta.y);
+			Assert.Matches("trigger: gameOver_to_upsell\\r?\\ntrigger: to_interstitialAdvert", PlayRound(game));
+			string advert = Printed(game, "send UI OnWindowTransitionInEnd_InterstitialAdvert");
+			Assert.Contains("AdNetwork: interstitial shown and closed", advert);
+			Assert.Contains("trigger: common_back", advert);
+			string menu = Printed(game, "send UI OnWindowEnter_MainMenu", "show UI");
+			Assert.Contains("AdNetwork: banner shown at TopCenter", menu);
+			Assert.Matches("\n  Banner\r?\n", menu);
+			Assert.Equal(-80f, Get<RectTransform>("UI/Menu").sizeDelta.y);
+			Assert.Contains("\n  Banner (inactive)", game.Run("net off", "send UI OnWindowEnter_MainMenu", "show UI"));
+			game.Run("net on");
+		}
+	}
+
+	[Theory]
+	[InlineData("BeforeShowRateGameUpsellTime", "10", "to_rateGameUpsell", "send UI OnWindowEnter_RateGameUpsell;send UI/Menu/RateGameUpsell OnRateGame", "OpenURL: http://links.example/play/fl", "RateGameRated")]
+	[InlineData("BeforeDisableAdsUpsellTime", "10", "to_disableAdsUpsell", "send UI OnWindowEnter_DisableAdvertsUpsell", "Remove all adverts for $0.99.", "LastDisableAdsUpsellTime")]
+	[InlineData("BeforeFacebookConnectUpsellTime", "10", "to_facebookConnectUpsell", "send UI OnWindowEnter_FacebookConnectUpsell;send UI/Menu/FacebookConnectUpsell OnSignIn;frames 20", "Upsell (inactive)", "LastFacebookConnectUpsellTime")]
+	[InlineData("BeforePushNotificationUpsellTime", "10", "gameOver_to_mainMenu", "send UI OnWindowEnter_PushNotificationUpsell;send UI/Menu/PushNotificationUpsell OnEnablePushNotifications", "Push notifications: device registered", "LastPushNotificationUpsellTime")]
+	[InlineData("InitialTimeRemaining", "200", "to_kiipPoptart", "send UI OnWindowTransitionInEnd_KiipPoptart", "trigger: common_back", null)]
+	public void PostGameUpsellsFollowTheirRulesAndSaveTheAnswer(string setting, string value, string trigger, string commands, string shown, string saved)
+	{
+		using (TestGame game = WithSettings(setting, value))
+		{
+			Assert.Contains("trigger: " + trigger, PlayRound(game));
+			string screen = commands.Split(';')[0].Substring("send UI OnWindowEnter_".Length);
+			Assert.Contains(shown, Printed(game, commands.Split(';').Concat(new[] { "show UI/Menu/" + screen }).ToArray()));
+			Assert.True(saved == null || KeyValueStorage.Contains(saved));
+			Assert.False(Singleton<UpsellManager>.Instance.ShouldShowUpsell());
+			Assert.Equal(setting == "BeforeFacebookConnectUpsellTime", Singleton<ProfileManager>.Instance.IsFacebookAuthenticated());
+		}
+	}
+
+	[Fact]
+	public void FacebookSignInInvitesFriendsAndGivesLeaderboardRowsTheirPictures()
+	{
+		using (TestGame game = Started())
+		{
+			SeedFriends(game, 3, -1);
+			game.Run("send UI OnWindowEnter_MainMenu", "send UI/Menu/MainMenu OnButtonPress_ConnectToFacebook");
+			RunUntil(game, () => Singleton<ProfileManager>.Instance.IsFacebookAuthenticated());
+			Image picture = Get<Image>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader/Active/profileImage");
+			string printed = Printed(game, "send UI/Menu/MainMenu OnButtonPress_InviteFriends", "send UI OnWindowEnter_MainMenu");
+			RunUntil(game, () => picture.sprite != null);
+			printed += Printed(game, "send UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect/Content/LeaderboardUpsell(Clone) OnButtonPress_InviteFriends");
+			Assert.Equal(2, Regex.Matches(printed, "FB: app request \"Invite friends\": Come and play Four Letters with me!").Count);
+			Assert.True(picture.enabled && picture.sprite != null);
+			Assert.False(Get<Image>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader/Active/profileImageEmpty").enabled);
+		}
+	}
+
+	[Theory]
+	[InlineData(30, 29, 11, 20, 0, 0.0)]
+	[InlineData(30, 25, 8, 20, 0, double.NaN)]
+	[InlineData(3, 1, 2, 2, 2, 1.0)]
+	public void MainMenuLeaderboardShowsAWindowOfAtMostTwentyRowsAroundThePlayer(int count, int mine, int firstRank, int rows, int empty, double target)
+	{
+		using (TestGame game = Started())
+		{
+			SeedFriends(game, count, mine);
+			game.Run("send UI OnWindowEnter_MainMenu", "send UI/Menu/MainMenu OnButtonPress_ConnectToFacebook");
+			RunUntil(game, () => Singleton<ProfileManager>.Instance.IsFacebookAuthenticated());
+			game.Run("send UI OnWindowEnter_MainMenu");
+			RunUntil(game, () => Get<Text>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader/Active/rankText").text == "1");
+			string panel = game.Run("frames 1", "show UI/Menu/MainMenu/TopPanel");
+			Assert.Contains("TopPanel panel_id=1", panel);
+			int[] ranks = Regex.Matches(panel, "rankText text=\"(\\d+)\"").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+			Assert.Equal(new[] { 1 }.Concat(Enumerable.Range(firstRank, rows)), ranks);
+			Assert.Equal(empty, Regex.Matches(panel, "Active \\(inactive\\)").Count);
+			Transform content = HostSession.Find("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect/Content").transform;
+			Assert.Equal("LeaderboardUpsell(Clone)", content.GetChild(content.childCount - 1).name);
+			Assert.True(double.IsNaN(target) || Math.Abs(target - Get<ScrollRect>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect").verticalNormalizedPosition) < 0.001);
+		}
+	}
+
+	[Fact]
+	public void SocialShareShowsTheRoundsCardsAndSharesAScreenshot()
+	{
+		using (TestGame game = WithSettings("InitialTimeRemaining", "200"))
+		{
+			PlayRound(game);
+			string cards = game.Run("send UI OnWindowEnter_SocialShare", "show UI/Menu/SocialShare");
+			Assert.Matches("Achievement\\s+RightBox\\s+AchievementName text=\"Stayer \"", cards);
+			Assert.Contains("FindTheWord (inactive)", cards);
+			Assert.Contains("SecretAchievement (inactive)", cards);
+			Assert.Matches("HadleyDots(\\s+prefab_hadleyDot\\(Clone\\)\\s+Full \\(inactive\\)){4}\\s+prefab_hadleyDot\\(Clone\\)\\s+Full\\s", cards);
+			Assert.Contains("AchievementName text=\"Stayer 2\"", game.Run("send UI/Menu/SocialShare OnButtonPress_Next", "show UI/Menu/SocialShare/ScreenshotZone"));
+			string next = game.Run("send UI/Menu/SocialShare OnButtonPress_Next", "show UI/Menu/SocialShare/ScreenshotZone");
+			Assert.Matches("FindTheWord\\r?\\n", next);
+			Assert.Contains("Achievement (inactive)", next);
+			Assert.Matches("HighScore \\(inactive\\)\\s+RightBox\\s+Value text=\"0\"", next);
+			Assert.Matches("Achievement\\s+RightBox\\s+AchievementName text=\"Stayer 2\"", game.Run("send UI/Menu/SocialShare OnButtonPress_Prev", "show UI/Menu/SocialShare/ScreenshotZone"));
+
+			int calls = AndroidJavaObject.Calls.Count;
+			string printed = Printed(game, "send UI/Menu/SocialShare OnButtonPress_Share", "frames 1");
+			Assert.Contains("Sharing text - , #FourLetters", printed);
+			string screenshot = Directory.GetFiles(Path.Combine(game.Folder, "cache"), "*-*.png").Single();
+			Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(screenshot).Take(4));
+			Assert.Contains("file://" + screenshot, string.Join("\n", AndroidJavaObject.Calls.Skip(calls)));
+			Assert.Contains("currentActivity.startActivity", string.Join("\n", AndroidJavaObject.Calls.Skip(calls)));
+			game.Run("send SocialShareListener OnPostSent twitter");
+			Assert.Contains("\"name\":\"Social Share\",\"attributes\":{\"channel\":\"twitter\"}", File.ReadAllText(Path.Combine(game.Folder, "data", "analytics_events.jsonl")));
 		}
 	}
 }

@@ -108,6 +108,10 @@ public class RewardsTests
 			userToken = PlayerPrefs.GetString("ZenmezaUserSessionToken");
 			Assert.Equal(data.userSessionToken, userToken);
 			Assert.True(Manager.IsZenmezaSDKEnabled());
+			Assert.True(HostSession.Find("UI/Menu/Settings/ZenmezaButton").activeSelf);
+			string[] lists = { "CLOTHES", "HORROR", "FAIRY TALE", "MUSIC", "FOOT", "GAME", "SLEEPING", "TIME", "SAILING", "FOOD", "CHURCH", "BODY", "TITLE",
+				"GADGET", "SUPERHERO", "FILM NOIR", "SPORT", "HORSE" };
+			Assert.Equal(lists[(DateTime.UtcNow - DateTime.MinValue).Days / 7 % lists.Length], Field<string>(Manager, "current_zenmeza_words_desc"));
 			Assert.Equal(12, Field<List<string>>(Manager, "current_zenmeza_words").Count);
 		}
 		using (TestGame game = Started(folder))
@@ -391,6 +395,11 @@ public class RewardsTests
 				Assert.Equal("Wallpaper Pack", TextAt(list + "rewardEntry4/RewardTitleText"));
 				Assert.Equal("10 LP", TextAt(list + "rewardEntry4/RewardPointsText"));
 				Assert.Equal("600 LP", TextAt(list + "rewardEntry0/RewardPointsText"));
+				// Pictures load as their entries scroll into view: the first two are in view, the last once scrolled to.
+				RunUntil(game, () => HostSession.Find(list + "rewardEntry1/RawImage").GetComponent<RawImage>().texture != null);
+				Assert.NotNull(HostSession.Find(list + "rewardEntry0/RawImage").GetComponent<RawImage>().texture);
+				Assert.Null(HostSession.Find(list + "rewardEntry4/RawImage").GetComponent<RawImage>().texture);
+				HostSession.Find(list).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 400);
 				RunUntil(game, () => HostSession.Find(list + "rewardEntry4/RawImage").GetComponent<RawImage>().texture != null);
 				game.Run("click " + list + "rewardEntry4/ButtonRedeem", "type " + list + "rewardEntryRedeemDuplicate4/EmailInputField player@mail.example",
 					"click " + list + "rewardEntryRedeemDuplicate4/SendRewardButton");

@@ -34,8 +34,10 @@ public sealed class TestGame : IDisposable
 		return HostSession.Find(path);
 	}
 
+	// The requests on their way reach the servers before these stop: the backend client, like the engine, is one per process.
 	public void Dispose()
 	{
+		Session.RunFrames(5, HostSession.FrameTime);
 		Session.Stop();
 	}
 }

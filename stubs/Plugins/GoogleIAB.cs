@@ -1,5 +1,6 @@
 // Stands in for the Google Play billing plug-in (GoogleIAB, GoogleIABManager, GooglePurchase, GoogleSkuInfo):
 // billing is supported, nothing is owned and every purchase fails as cancelled (unpaid). Only tests set PaidForTests.
+// A purchase is answered in the next frame, as the plug-in's messages from the store come back.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -89,7 +90,7 @@ public static class GoogleIAB
 		}
 		if (!PaidForTests)
 		{
-			GoogleIABManager.PurchaseFailed("Purchase cancelled");
+			Answers.Later(() => GoogleIABManager.PurchaseFailed("Purchase cancelled"));
 			return;
 		}
 		string token = Guid.NewGuid().ToString("N");
@@ -97,11 +98,38 @@ public static class GoogleIAB
 		string signature = Convert.ToBase64String(System.Security.Cryptography.HMACSHA256.HashData(System.Text.Encoding.UTF8.GetBytes(m_publicKey), System.Text.Encoding.UTF8.GetBytes(json)));
 		GooglePurchase purchase = new GooglePurchase { productId = sku, originalJson = json, signature = signature };
 		m_owned[sku] = purchase;
-		if (!m_autoVerify)
+		bool verify = !m_autoVerify;
+		Answers.Later(() =>
 		{
-			GoogleIABManager.AwaitingVerification(json, signature);
+			if (verify)
+			{
+				GoogleIABManager.AwaitingVerification(json, signature);
+			}
+			GoogleIABManager.PurchaseSucceeded(purchase);
+		});
+	}
+
+	// The plug-in's message receiver: it hands on the answers due, one frame after they were given.
+	class Answers : MonoBehaviour
+	{
+		static Answers s_receiver;
+		readonly List<Action> m_due = new List<Action>();
+
+		public static void Later(Action answer)
+		{
+			if (s_receiver == null)
+			{
+				s_receiver = new GameObject("GoogleIABManager").AddComponent<Answers>();
+			}
+			s_receiver.m_due.Add(answer);
 		}
-		GoogleIABManager.PurchaseSucceeded(purchase);
+
+		void Update()
+		{
+			List<Action> due = new List<Action>(m_due);
+			m_due.Clear();
+			due.ForEach(answer => answer());
+		}
 	}
 
 	public static void consumeProduct(string sku)

@@ -98,15 +98,20 @@ namespace MelriLor.FenbeLio.Services
         public AsyncFenbeLioOperation<bool> DownloadConfigPayloads()
         {
             var op = new AsyncFenbeLioOperation<bool>(null);
-            UnityEngine.Object.FindObjectOfType<FenbeLioManager>().StartCoroutine(DownloadPayloads(op.Complete));
+            UnityEngine.Object.FindObjectOfType<FenbeLioManager>().StartCoroutine(DownloadConfigPayloads(op));
             return op;
         }
 
-        // Waits for the first config from the server.
-        private IEnumerator DownloadPayloads(Action<bool> done)
+        // Waits for the first config from the server, whose payloads load with it.
+        private IEnumerator DownloadConfigPayloads(AsyncFenbeLioOperation<bool> op)
         {
             while (!ConfigLoadedFromServer)
                 yield return null;
+            yield return DownloadPayloads(op.Complete);
+        }
+
+        private IEnumerator DownloadPayloads(Action<bool> done)
+        {
             bool success = true;
             foreach (RemoteConfigResource resource in new List<RemoteConfigResource>(m_resources.Values))
             {
@@ -154,9 +159,12 @@ namespace MelriLor.FenbeLio.Services
                     Log.Debug("Remote config " + entry.Key + " version " + loaded[entry.Key].Version);
                 }
                 m_resources = loaded;
-                ConfigLoadedFromServer = true;
                 // A new or changed payload loads before the config is handed on.
-                UnityEngine.Object.FindObjectOfType<FenbeLioManager>().StartCoroutine(DownloadPayloads(payloadsLoaded => Complete(op, callback, true)));
+                UnityEngine.Object.FindObjectOfType<FenbeLioManager>().StartCoroutine(DownloadPayloads(payloadsLoaded =>
+                {
+                    ConfigLoadedFromServer = true;
+                    Complete(op, callback, true);
+                }));
                 return;
             }
             Complete(op, callback, false);
