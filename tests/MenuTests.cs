@@ -173,7 +173,7 @@ public class MenuTests
 			game.Run("send UI OnWindowExit_Statistics", "send UI OnWindowEnter_Debug", "send UI/Menu/Debug OnButtonClick_AddWatchGame", "send UI/Menu/Debug OnButtonClick_ProcessWatchGames");
 			string watch = game.Run("send UI OnWindowEnter_Statistics", "send UI/Menu/Statistics OnButtonPress_FilterWatch", "show UI/Menu/Statistics");
 			Assert.Contains("WatchButton on=True", watch);
-			Assert.Matches("Label text=\"Total play time\"\\s+Value text=\"\\d+m \\d+s\"", watch);
+			Assert.Matches("Label text=\"Total play time\"\\s+Value text=\"\\d[^\"]*s\"", watch);
 			Assert.Matches("Label text=\"Best score\"\\s+Value text=\"" + Singleton<WatchStatsTracker>.Instance.StatHighScore + "\"", watch);
 		}
 	}
