@@ -5,16 +5,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading;
 
 namespace Stubs.Servers
 {
-	public class BackendServer
+	public class BackendServer : JsonServer
 	{
 		public const string CatalogueFile = "staticProductList.json";
 		private const long c_sessionSeconds = 24 * 3600;
@@ -48,52 +46,15 @@ namespace Stubs.Servers
 			}
 		}
 
-		private static readonly JsonSerializerOptions s_json = new JsonSerializerOptions
-		{
-			IncludeFields = true,
-			WriteIndented = true,
-			PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
-		};
-
-		private readonly object m_lock = new object();
-		private HttpListener m_listener;
-		private Thread m_thread;
-		private string m_stateFile;
-		private string m_savedText;
 		private BackendState m_state;
 
-		public string BaseUrl { get; private set; }
 		public string CatalogueUrl { get { return BaseUrl + "/" + CatalogueFile; } }
 
-		public void Start(string stateFile, int port = 0)
-		{
-			m_stateFile = stateFile;
-			m_state = File.Exists(stateFile) ? JsonSerializer.Deserialize<BackendState>(File.ReadAllText(stateFile), s_json) : BackendState.CreateDefault();
-			Save();
-			if (port == 0)
-			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			BaseUrl = "http://127.0.0.1:" + port;
-			m_listener = new HttpListener();
-			m_listener.Prefixes.Add(BaseUrl + "/");
-			m_listener.Start();
-			m_thread = new Thread(Serve) { IsBackground = true, Name = "BackendServer" };
-			m_thread.Start();
-		}
+		protected override object State { get { return m_state; } }
 
-		public void Stop()
+		protected override void Load(string text)
 		{
-			if (m_listener == null)
-			{
-				return;
-			}
-			m_listener.Close();
-			m_thread.Join(2000);
-			m_listener = null;
+			m_state = text != null ? JsonSerializer.Deserialize<BackendState>(text, s_json) : BackendState.CreateDefault();
 		}
 
 		// Sets one value of a remote config resource (created if missing) and raises its version.
@@ -101,16 +62,7 @@ namespace Stubs.Servers
 		{
 			Change(() =>
 			{
-				ResourceRecord record;
-				if (!m_state.RemoteConfig.TryGetValue(resource, out record))
-				{
-					m_state.RemoteConfig[resource] = record = new ResourceRecord();
-				}
-				else
-				{
-					record.Version++;
-				}
-				record.Data[key] = value;
+				ChangedResource(resource).Data[key] = value;
 			});
 		}
 
@@ -119,16 +71,7 @@ namespace Stubs.Servers
 		{
 			Change(() =>
 			{
-				ResourceRecord record;
-				if (!m_state.RemoteConfig.TryGetValue(resource, out record))
-				{
-					m_state.RemoteConfig[resource] = record = new ResourceRecord();
-				}
-				else
-				{
-					record.Version++;
-				}
-				record.Payload = path;
+				ChangedResource(resource).Payload = path;
 				m_state.Files[path] = content;
 			});
 		}
@@ -191,6 +134,21 @@ namespace Stubs.Servers
 			}
 		}
 
+		// The remote config resource, created if missing, else with its version raised.
+		private ResourceRecord ChangedResource(string resource)
+		{
+			ResourceRecord record;
+			if (!m_state.RemoteConfig.TryGetValue(resource, out record))
+			{
+				m_state.RemoteConfig[resource] = record = new ResourceRecord();
+			}
+			else
+			{
+				record.Version++;
+			}
+			return record;
+		}
+
 		private void Change(Action change)
 		{
 			lock (m_lock)
@@ -201,46 +159,18 @@ namespace Stubs.Servers
 			}
 		}
 
-		private void Save()
-		{
-			string text = JsonSerializer.Serialize(m_state, s_json);
-			if (text != m_savedText)
-			{
-				File.WriteAllText(m_stateFile + ".tmp", text);
-				File.Move(m_stateFile + ".tmp", m_stateFile, true);
-				m_savedText = text;
-			}
-		}
-
 		// The state file edited by hand while the server runs is read again before the next request.
 		private void ReadEditedState()
 		{
 			string text = File.Exists(m_stateFile) ? File.ReadAllText(m_stateFile) : m_savedText;
 			if (text != m_savedText)
 			{
-				m_state = JsonSerializer.Deserialize<BackendState>(text, s_json);
+				Load(text);
 				m_savedText = text;
 			}
 		}
 
-		private void Serve()
-		{
-			while (true)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = m_listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				ThreadPool.QueueUserWorkItem(_ => Handle(context));
-			}
-		}
-
-		private void Handle(HttpListenerContext context)
+		protected override void Handle(HttpListenerContext context)
 		{
 			int status = 200;
 			string text;
@@ -287,18 +217,7 @@ namespace Stubs.Servers
 				status = exception is JsonException ? 400 : 500;
 				text = new JsonObject { ["error"] = (int)Error.Unknown, ["message"] = exception.Message }.ToJsonString();
 			}
-			try
-			{
-				byte[] bytes = Encoding.UTF8.GetBytes(text);
-				context.Response.StatusCode = status;
-				context.Response.ContentType = "application/json";
-				context.Response.ContentLength64 = bytes.Length;
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
-			}
-			catch (Exception)
-			{
-			}
+			Respond(context, status, "application/json", Encoding.UTF8.GetBytes(text));
 		}
 
 		private void CheckAppVersion(string appVersion)

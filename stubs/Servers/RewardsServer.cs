@@ -11,17 +11,15 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Stubs.Servers
 {
-	public class RewardsServer
+	public class RewardsServer : JsonServer
 	{
 		public const string DefaultAppSecret = "rewards-app-secret";
 		private const string c_appSecretHeader = "X-Zenmeza-App-Secret";
@@ -40,54 +38,16 @@ namespace Stubs.Servers
 			}
 		}
 
-		private static readonly JsonSerializerOptions s_json = new JsonSerializerOptions
-		{
-			IncludeFields = true,
-			WriteIndented = true,
-			PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,
-		};
-
-		private readonly object m_lock = new object();
-		private HttpListener m_listener;
-		private Thread m_thread;
-		private string m_stateFile;
-		private string m_savedText;
 		private RewardsState m_state;
 
 		// The secret the app sends in X-Zenmeza-App-Secret (the scene's ZenmezaManager.androidAppID); others are refused.
 		public string AppSecret { get; set; } = DefaultAppSecret;
-		// Zenmeza's API address is BaseUrl + "/".
-		public string BaseUrl { get; private set; }
 
-		public void Start(string stateFile, int port = 0)
-		{
-			m_stateFile = stateFile;
-			m_state = File.Exists(stateFile) ? JsonSerializer.Deserialize<RewardsState>(File.ReadAllText(stateFile), s_json) : RewardsState.CreateDefault();
-			Save();
-			if (port == 0)
-			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			BaseUrl = "http://127.0.0.1:" + port;
-			m_listener = new HttpListener();
-			m_listener.Prefixes.Add(BaseUrl + "/");
-			m_listener.Start();
-			m_thread = new Thread(Serve) { IsBackground = true, Name = "RewardsServer" };
-			m_thread.Start();
-		}
+		protected override object State { get { return m_state; } }
 
-		public void Stop()
+		protected override void Load(string text)
 		{
-			if (m_listener == null)
-			{
-				return;
-			}
-			m_listener.Close();
-			m_thread.Join(2000);
-			m_listener = null;
+			m_state = text != null ? JsonSerializer.Deserialize<RewardsState>(text, s_json) : RewardsState.CreateDefault();
 		}
 
 		// Daily caps: points per user ("LP maxed"), points for the whole app and redemptions for the whole app
@@ -103,35 +63,7 @@ namespace Stubs.Servers
 			}
 		}
 
-		private void Save()
-		{
-			string text = JsonSerializer.Serialize(m_state, s_json);
-			if (text != m_savedText)
-			{
-				File.WriteAllText(m_stateFile + ".tmp", text);
-				File.Move(m_stateFile + ".tmp", m_stateFile, true);
-				m_savedText = text;
-			}
-		}
-
-		private void Serve()
-		{
-			while (true)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = m_listener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				ThreadPool.QueueUserWorkItem(_ => Handle(context));
-			}
-		}
-
-		private void Handle(HttpListenerContext context)
+		protected override void Handle(HttpListenerContext context)
 		{
 			HttpListenerRequest request = context.Request;
 			string path = request.Url.AbsolutePath.Trim('/');
@@ -177,17 +109,7 @@ namespace Stubs.Servers
 				JsonObject error = new JsonObject { ["field"] = failure.Field, ["message"] = failure.Message };
 				bytes = Encoding.UTF8.GetBytes(new JsonObject { ["errors"] = new JsonArray(error) }.ToJsonString());
 			}
-			try
-			{
-				context.Response.StatusCode = status;
-				context.Response.ContentType = type;
-				context.Response.ContentLength64 = bytes.Length;
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
-			}
-			catch (Exception)
-			{
-			}
+			Respond(context, status, type, bytes);
 		}
 
 		private JsonNode Dispatch(HttpListenerRequest request, string path, JsonObject args, JsonNode body)
