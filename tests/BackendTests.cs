@@ -311,7 +311,7 @@ public class BackendTests
 			}
 			using (TestGame game = new TestGame(folder))
 			{
-				Match alert = Regex.Match(console.ToString(), @"Alert (\S+) \(always\): Update needed: A new version of Four Letters is available\. Please update to keep playing\. \[0\] Update");
+				Match alert = Regex.Match(console.ToString(), @"Alert (\S+) \(always\): Update needed: A new version of Word Game is available\. Please update to keep playing\. \[0\] Update");
 				Assert.True(alert.Success, console.ToString());
 				game.Run("send " + alert.Groups[1].Value + " OnAlertResponse 0");
 				Assert.Contains("OpenURL: http://link.example/play/FL", console.ToString());

@@ -240,7 +240,7 @@ public class MenuTests
 		using (TestGame game = Started())
 		{
 			string credits = game.Run("send UI OnWindowEnter_Credits", "show UI/Menu/Credits");
-			Assert.Matches("m_startElement\\(Clone\\)\\s+m_titleElement\\(Clone\\)\\s+Text text=\"Four Letters\"\\s+m_entryElement\\(Clone\\)\\s+Text text=\"A game by MelriLor\"\\s+m_spaceElement", credits);
+			Assert.Matches("m_startElement\\(Clone\\)\\s+m_titleElement\\(Clone\\)\\s+Text text=\"Word Game\"\\s+m_entryElement\\(Clone\\)\\s+Text text=\"A game by MelriLor\"\\s+m_spaceElement", credits);
 			Assert.Matches("m_copyrightElement\\(Clone\\)\\s+Text text=\"\\(c\\) MelriLor. All rights reserved.\"\\s+m_entryElement\\(Clone\\)\\s+Text text=\"v1.0.0\"\\s+m_endElement", credits);
 			Assert.Matches("Footer\\s+Text text=\"Player ID: " + Singleton<ProfileManager>.Instance.GetUserID() + "\"", credits);
 			ScrollRect scroll = Get<ScrollRect>("UI/Menu/Credits/ScrollRect");
@@ -294,7 +294,7 @@ public class MenuTests
 			folder = game.Folder;
 			Assert.Contains("trigger: to_disableAdsUpsell", PlayRound(game));
 			string upsell = game.Run("send UI OnWindowEnter_DisableAdvertsUpsell", "show UI/Menu/DisableAdvertsUpsell/Panel");
-			Assert.Contains("price_text text=\"Enjoying Four Letters? Remove all adverts for $0.99.\"", upsell);
+			Assert.Contains("price_text text=\"Enjoying Word Game? Remove all adverts for $0.99.\"", upsell);
 			string popup = game.Run("send UI/Menu/DisableAdvertsUpsell OnDisableAds", "send UI OnWindowEnter_DisableAdvertsPopup", "show UI/Menu/DisableAdvertsPopup",
 				"send UI/Menu/DisableAdvertsPopup OnDisableAdverts", "frames 2", "send UI OnWindowEnter_MainMenu", "send UI/Menu/MainMenu OnButtonPress_PurchaseDisableAds", "frames 2");
 			Assert.Contains("price_text text=\"$0.99\"", popup);
@@ -374,7 +374,7 @@ public class MenuTests
 			string printed = Printed(game, "send UI/Menu/MainMenu OnButtonPress_InviteFriends", "send UI OnWindowEnter_MainMenu");
 			RunUntil(game, () => picture.sprite != null);
 			printed += Printed(game, "send UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect/Content/LeaderboardUpsell(Clone) OnButtonPress_InviteFriends");
-			Assert.Equal(2, Regex.Matches(printed, "FB: app request \"Invite friends\": Come and play Four Letters with me!").Count);
+			Assert.Equal(2, Regex.Matches(printed, "FB: app request \"Invite friends\": Come and play Word Game with me!").Count);
 			Assert.True(picture.enabled && picture.sprite != null);
 			Assert.False(Get<Image>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader/Active/profileImageEmpty").enabled);
 		}
