@@ -119,6 +119,10 @@ public class BackendTests
 					connection.Connect(new ConnectionConfig { ServerURL = "http://" + silent.LocalEndpoint });
 				}
 				leaderboards.PostHighScoreToLeaderboard(GameDefines.ELeaderboard.Normal, 50);
+				for (int frame = 0; frame < 60 && callbacks == 0; frame++)
+				{
+					game.Run("frames 1");
+				}
 				game.Run("frames 5");
 			}
 			finally

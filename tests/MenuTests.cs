@@ -40,11 +40,11 @@ public class MenuTests
 		return game;
 	}
 
-	// Runs frames until the condition holds, as the servers answer in their own time (five seconds at most).
+	// Runs frames until the condition holds, as the servers answer in their own time (twenty seconds at most).
 	static void RunUntil(TestGame game, Func<bool> done)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.ElapsedMilliseconds < 5000)
+		while (!done() && watch.ElapsedMilliseconds < 20000)
 		{
 			game.Run("frames 1");
 			Thread.Sleep(1);
