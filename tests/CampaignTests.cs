@@ -78,18 +78,6 @@ public class CampaignTests
 		game.Run("key Return", "send UI/Menu/Game OnAnimEvent_FinaliseGame", "send UI OnAnimEvent_CreateGameOverScreen");
 	}
 
-	// Runs frames until the condition holds; the rewards module's service answers on other threads, so this waits on real
-	// time too.
-	static void RunUntil(TestGame game, Func<bool> done)
-	{
-		for (int i = 0; i < 500 && !done(); i++)
-		{
-			game.Run("frames 30");
-			System.Threading.Thread.Sleep(10);
-		}
-		Assert.True(done());
-	}
-
 	// A first round: the tutorial word, then one more word (sponsored when every word is), then the results with the banner.
 	static string PlayRound(TestGame game)
 	{
@@ -97,7 +85,7 @@ public class CampaignTests
 		Spell(game);
 		string word = Spell(game);
 		EndRound(game);
-		RunUntil(game, () => game.Find("UI/Menu/GameOver/MelriLorPointsBanner").activeSelf);
+		game.RunUntil(30, () => game.Find("UI/Menu/GameOver/MelriLorPointsBanner").activeSelf);
 		return word;
 	}
 
@@ -279,7 +267,7 @@ public class CampaignTests
 	{
 		using (TestGame game = StartWithCampaign(c => { AllWordsSponsored(c); c[field] = JsonValue.Create(value); }))
 		{
-			RunUntil(game, () => Singleton<ProfileManager>.Instance.GetZenmezaAvailable());
+			game.RunUntil(30, () => Singleton<ProfileManager>.Instance.GetZenmezaAvailable());
 			PlayRound(game);
 			const string banner = "UI/Menu/GameOver/MelriLorPointsBanner";
 			Assert.True(game.Find(banner + "/" + shown).activeSelf);

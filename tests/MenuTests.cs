@@ -1,10 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using UnityEngine.UI;
@@ -28,7 +26,7 @@ public class MenuTests
 			}
 		}
 		TestGame game = Started(folder);
-		RunUntil(game, () => Singleton<RemoteConfigSettings>.Instance.CurrentRemoteConfigResourceVersion == (1 + pairs.Length / 2).ToString());
+		game.RunUntil(() => Singleton<RemoteConfigSettings>.Instance.CurrentRemoteConfigResourceVersion == (1 + pairs.Length / 2).ToString());
 		return game;
 	}
 
@@ -36,19 +34,8 @@ public class MenuTests
 	static TestGame Started(string folder = null)
 	{
 		TestGame game = new TestGame(folder);
-		RunUntil(game, () => Singleton<ProfileManager>.Instance.IsLoggedIn());
+		game.RunUntil(() => Singleton<ProfileManager>.Instance.IsLoggedIn());
 		return game;
-	}
-
-	// Runs frames until the condition holds, as the servers answer in their own time (twenty seconds at most).
-	static void RunUntil(TestGame game, Func<bool> done)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.ElapsedMilliseconds < 20000)
-		{
-			game.Run("frames 1");
-			Thread.Sleep(1);
-		}
 	}
 
 	// The first round (PLAY, then the timer runs out), its results and Continue.
@@ -369,10 +356,10 @@ public class MenuTests
 		{
 			SeedFriends(game, 3, -1);
 			game.Run("send UI OnWindowEnter_MainMenu", "send UI/Menu/MainMenu OnButtonPress_ConnectToFacebook");
-			RunUntil(game, () => Singleton<ProfileManager>.Instance.IsFacebookAuthenticated());
+			game.RunUntil(() => Singleton<ProfileManager>.Instance.IsFacebookAuthenticated());
 			Image picture = Get<Image>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader/Active/profileImage");
 			string printed = Printed(game, "send UI/Menu/MainMenu OnButtonPress_InviteFriends", "send UI OnWindowEnter_MainMenu");
-			RunUntil(game, () => picture.sprite != null);
+			game.RunUntil(() => picture.sprite != null);
 			printed += Printed(game, "send UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect/Content/LeaderboardUpsell(Clone) OnButtonPress_InviteFriends");
 			Assert.Equal(2, Regex.Matches(printed, "FB: app request \"Invite friends\": Come and play Word Game with me!").Count);
 			Assert.True(picture.enabled && picture.sprite != null);
@@ -390,9 +377,9 @@ public class MenuTests
 		{
 			SeedFriends(game, count, mine);
 			game.Run("send UI OnWindowEnter_MainMenu", "send UI/Menu/MainMenu OnButtonPress_ConnectToFacebook");
-			RunUntil(game, () => Singleton<ProfileManager>.Instance.IsFacebookAuthenticated());
+			game.RunUntil(() => Singleton<ProfileManager>.Instance.IsFacebookAuthenticated());
 			game.Run("send UI OnWindowEnter_MainMenu");
-			RunUntil(game, () => Get<Text>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader/Active/rankText").text == "1");
+			game.RunUntil(() => Get<Text>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader/Active/rankText").text == "1");
 			string panel = game.Run("frames 1", "show UI/Menu/MainMenu/TopPanel");
 			Assert.Contains("TopPanel panel_id=1", panel);
 			int[] ranks = Regex.Matches(panel, "rankText text=\"(\\d+)\"").Select(m => int.Parse(m.Groups[1].Value)).ToArray();

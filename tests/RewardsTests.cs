@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -11,18 +9,6 @@ using Xunit;
 // The rewards module (Zenmeza*) against the rewards service stand-in, each job run from the start through the host.
 public class RewardsTests
 {
-	// Runs frames until the condition holds; the stand-in answers on other threads, so this waits on real time too.
-	private static void RunUntil(TestGame game, Func<bool> done)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done())
-		{
-			Assert.True(watch.Elapsed.TotalSeconds < 30, "timed out");
-			game.Run("frames 30");
-			Thread.Sleep(1);
-		}
-	}
-
 	// The game started (or restarted on a folder) with the module's start-up finished. The module keeps its progress in
 	// statics, which are fresh in each run of the app.
 	private static TestGame Started(string folder = null)
@@ -31,7 +17,7 @@ public class RewardsTests
 		Zenmeza.getUserAccountComplete = Zenmeza.getCountryCodeComplete = Zenmeza.getUserRewardComplete = Zenmeza.getAppComplete = false;
 		Zenmeza.getUserAchievementsComplete = Zenmeza.getLatLongAndCountryCodeFropIPAddress = false;
 		TestGame game = new TestGame(folder);
-		RunUntil(game, () => Zenmeza.getUserRewardComplete && Singleton<ProfileManager>.Instance.GetZenmezaAvailable());
+		game.RunUntil(30, () => Zenmeza.getUserRewardComplete && Singleton<ProfileManager>.Instance.GetZenmezaAvailable());
 		return game;
 	}
 
@@ -130,12 +116,12 @@ public class RewardsTests
 			int counted = answered.FindAll(Field<List<string>>(Manager, "current_zenmeza_words").Contains).Count;
 			int points = counted * Manager.ZenmezaPointsPerWord;
 			Assert.Equal(counted, Manager.NumZenmezaWordsSpelled);
-			RunUntil(game, () => HostSession.Find(c_banner).activeSelf);
+			game.RunUntil(30, () => HostSession.Find(c_banner).activeSelf);
 			Assert.Equal("You earned " + points + " points!", TextAt(c_banner + "LayoutBox/PPPText"));
 			Assert.False(HostSession.Find(c_banner + "ErrorText").activeSelf);
 			Assert.Equal(points, Zenmeza.instance.getDataManager().getUserLPBalance());
 			Zenmeza_Sequences_InitSequence.GetUserAchievements();
-			RunUntil(game, () => Zenmeza.instance.getDataManager().getUserAchievements().Count == 1);
+			game.RunUntil(30, () => Zenmeza.instance.getDataManager().getUserAchievements().Count == 1);
 			Assert.Equal(string.Format("pts_{0:000}", points), Zenmeza.instance.getDataManager().getUserAchievements()[0].id);
 		}
 	}
@@ -157,7 +143,7 @@ public class RewardsTests
 				case "refused": game.Scene.Rewards.AppSecret = "another app"; break;
 			}
 			PlayRound(game, 1, 1);
-			RunUntil(game, () => HostSession.Find(c_banner).activeSelf);
+			game.RunUntil(30, () => HostSession.Find(c_banner).activeSelf);
 			Assert.True(HostSession.Find(c_banner + shown).activeSelf);
 			Assert.False(HostSession.Find(c_banner + "LayoutBox/PPPText").activeSelf);
 			if (text != null)
@@ -196,7 +182,7 @@ public class RewardsTests
 			const string market = "UI/Menu/ZenmezaMarketplace/";
 			game.Run("send ZenmezaManager LaunchRewardsPage");
 			Transform cards = HostSession.Find(market + "ScrollRect/Content").transform;
-			RunUntil(game, () => Zenmeza.instance.getDataManager().getUserRewards().TrueForAll(r => r.tex != null));
+			game.RunUntil(30, () => Zenmeza.instance.getDataManager().getUserRewards().TrueForAll(r => r.tex != null));
 			List<string> costs = new List<string>();
 			for (int i = 0; i < cards.childCount; i++)
 			{
@@ -253,7 +239,7 @@ public class RewardsTests
 	private static void EarnAndOpenMarketplace(TestGame game, int points)
 	{
 		Zenmeza.AchievementReached(string.Format("pts_{0:000}", points));
-		RunUntil(game, () => Zenmeza.instance.getDataManager().getUserLPBalance() == points);
+		game.RunUntil(30, () => Zenmeza.instance.getDataManager().getUserLPBalance() == points);
 		game.Run("send ZenmezaManager LaunchRewardsPage");
 	}
 
@@ -268,7 +254,7 @@ public class RewardsTests
 			game.Run("send " + c_cards + "4 OnRedeemButtonClick", "type " + c_cards + "4/RedeemSection/Email/InputField player@mail.example",
 				"send " + c_cards + "4 OnRedeemRewardButtonClick");
 			Assert.True(HostSession.Find("UI/ZenmezaInputShield").activeSelf);
-			RunUntil(game, () => HostSession.Find("UI/Menu/ZenmezaFeedbackPopup").activeSelf);
+			game.RunUntil(30, () => HostSession.Find("UI/Menu/ZenmezaFeedbackPopup").activeSelf);
 			Assert.Equal("Reward redeemed! Check your e-mail.", TextAt("UI/Menu/ZenmezaFeedbackPopup/Text"));
 			Assert.False(HostSession.Find("UI/ZenmezaInputShield").activeSelf);
 			Assert.Equal("2 points", TextAt("UI/Menu/ZenmezaMarketplace/PointsText"));
@@ -289,7 +275,7 @@ public class RewardsTests
 			string card = c_cards + (cause == "too dear" ? "0" : "4");
 			game.Scene.Rewards.SetLimits(300, 1000000, cause == "limit" ? 0 : 1000);
 			game.Run("type " + card + "/RedeemSection/Email/InputField " + email, cause == "offline" ? "net off" : "frames 1", "send " + card + " OnRedeemRewardButtonClick");
-			RunUntil(game, () => HostSession.Find("UI/Menu/ZenmezaFeedbackPopup").activeSelf);
+			game.RunUntil(30, () => HostSession.Find("UI/Menu/ZenmezaFeedbackPopup").activeSelf);
 			game.Run("frames 30");
 			Assert.Equal(text, TextAt("UI/Menu/ZenmezaFeedbackPopup/Text"));
 			Assert.False(HostSession.Find("UI/ZenmezaInputShield").activeSelf);
@@ -309,7 +295,7 @@ public class RewardsTests
 			Assert.False(HostSession.Find(page + "LoggedInSection").activeSelf);
 			game.Run("type " + page + "LoginSection/EmailInputField player@mail.example", "send ZenmezaManager OnUpdateAccountClicked");
 			Assert.True(HostSession.Find("UI/ZenmezaInputShield").activeSelf);
-			RunUntil(game, () => HostSession.Find(page + "LoggedInSection").activeSelf);
+			game.RunUntil(30, () => HostSession.Find(page + "LoggedInSection").activeSelf);
 			Assert.False(HostSession.Find(page + "LoginSection").activeSelf);
 			Assert.Equal("player@mail.example", TextAt(page + "LoggedInSection/EmailText"));
 			Assert.False(HostSession.Find("UI/ZenmezaInputShield").activeSelf);
@@ -327,7 +313,7 @@ public class RewardsTests
 			const string page = "UI/Menu/ZenmezaAccount/";
 			game.Run("send ZenmezaManager LaunchUserAccountScreen", "type " + page + "LoginSection/EmailInputField " + email, email == "offline" ? "net off" : "frames 1",
 				"send ZenmezaManager OnUpdateAccountClicked");
-			RunUntil(game, () => HostSession.Find("UI/Menu/ZenmezaFeedbackPopup").activeSelf);
+			game.RunUntil(30, () => HostSession.Find("UI/Menu/ZenmezaFeedbackPopup").activeSelf);
 			Assert.Equal(text, TextAt("UI/Menu/ZenmezaFeedbackPopup/Text"));
 			Assert.False(HostSession.Find("UI/ZenmezaInputShield").activeSelf);
 			Assert.True(HostSession.Find(page + "LoginSection").activeSelf);
@@ -353,7 +339,7 @@ public class RewardsTests
 				Assert.True(Manager.debug_all_words_earn_points);
 				PlayRound(game, 2, 0);
 				Assert.Equal(2, Manager.NumZenmezaWordsSpelled);
-				RunUntil(game, () => HostSession.Find(c_banner).activeSelf);
+				game.RunUntil(30, () => HostSession.Find(c_banner).activeSelf);
 				Assert.Equal("You earned " + 2 * Manager.ZenmezaPointsPerWord + " points!", TextAt(c_banner + "LayoutBox/PPPText"));
 			}
 			finally
@@ -376,17 +362,17 @@ public class RewardsTests
 				const string account = c_sample + "AccountPanel/ScrollView/MultiAccountPanel/";
 				const string list = c_sample + "RewardsPanel/ScrollView/MultiRewardPanel/";
 				Zenmeza.AchievementReached("pts_012");
-				RunUntil(game, () => Zenmeza.instance.getDataManager().getUserLPBalance() == 12);
+				game.RunUntil(30, () => Zenmeza.instance.getDataManager().getUserLPBalance() == 12);
 
 				game.Run("send ZenmezaSample ShowAccountPage", "type " + account + "AccountPanel/MergePointsEmailInputField player@mail.example",
 					"click " + account + "AccountPanel/MergePointsButton");
-				RunUntil(game, () => HostSession.Find(c_sample + "AccountPanel/MessagePanel").activeSelf);
+				game.RunUntil(30, () => HostSession.Find(c_sample + "AccountPanel/MessagePanel").activeSelf);
 				Assert.Equal("Account merge success!", TextAt(c_sample + "AccountPanel/MessagePanel/MessageText"));
 				Assert.Equal("player@mail.example", Zenmeza.instance.getDataManager().getUserAccount().email);
 				Assert.Equal("12 LP", TextAt(c_sample + "AccountPanel/PointsText"));
 				game.Run("type " + account + "AccountInfoPanel/InputFieldCity Leeds", "type " + account + "AccountInfoPanel/InputFieldZipcode 12345",
 					"click " + account + "AccountInfoPanel/UpdateInfoButton");
-				RunUntil(game, () => TextAt(c_sample + "AccountPanel/MessagePanel/MessageText") == "Account update success!");
+				game.RunUntil(30, () => TextAt(c_sample + "AccountPanel/MessagePanel/MessageText") == "Account update success!");
 				Assert.Equal("Leeds", Zenmeza.instance.getDataManager().getUserAccount().city);
 				Assert.Equal("12345", Zenmeza.instance.getDataManager().getUserAccount().zipcode);
 
@@ -396,14 +382,14 @@ public class RewardsTests
 				Assert.Equal("10 LP", TextAt(list + "rewardEntry4/RewardPointsText"));
 				Assert.Equal("600 LP", TextAt(list + "rewardEntry0/RewardPointsText"));
 				// Pictures load as their entries scroll into view: the first two are in view, the last once scrolled to.
-				RunUntil(game, () => HostSession.Find(list + "rewardEntry1/RawImage").GetComponent<RawImage>().texture != null);
+				game.RunUntil(30, () => HostSession.Find(list + "rewardEntry1/RawImage").GetComponent<RawImage>().texture != null);
 				Assert.NotNull(HostSession.Find(list + "rewardEntry0/RawImage").GetComponent<RawImage>().texture);
 				Assert.Null(HostSession.Find(list + "rewardEntry4/RawImage").GetComponent<RawImage>().texture);
 				HostSession.Find(list).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 400);
-				RunUntil(game, () => HostSession.Find(list + "rewardEntry4/RawImage").GetComponent<RawImage>().texture != null);
+				game.RunUntil(30, () => HostSession.Find(list + "rewardEntry4/RawImage").GetComponent<RawImage>().texture != null);
 				game.Run("click " + list + "rewardEntry4/ButtonRedeem", "type " + list + "rewardEntryRedeemDuplicate4/EmailInputField player@mail.example",
 					"click " + list + "rewardEntryRedeemDuplicate4/SendRewardButton");
-				RunUntil(game, () => HostSession.Find(c_sample + "RewardsPanel/MessagePanel").activeSelf);
+				game.RunUntil(30, () => HostSession.Find(c_sample + "RewardsPanel/MessagePanel").activeSelf);
 				Assert.Equal("redemption response: successful redemption! lp:10total_lp:2\n", TextAt(c_sample + "RewardsPanel/MessagePanel/MessageText"));
 				Assert.Equal(2, Zenmeza.instance.getDataManager().getUserLPBalance());
 			}
@@ -425,7 +411,7 @@ public class RewardsTests
 		{
 			using (TestGame game = new TestGame())
 			{
-				RunUntil(game, () => log.ToString().Contains("Coroutine PostTest: finish") && log.ToString().Contains("Coroutine GetTest: finish"));
+				game.RunUntil(30, () => log.ToString().Contains("Coroutine PostTest: finish") && log.ToString().Contains("Coroutine GetTest: finish"));
 				Assert.Contains("Coroutine PostTest: response: {\"method\":\"POST\",\"headers\":{\"X-Zenmeza-App-Secret\":\"\",\"X-Zenmeza-User-Session-Token\":\"XXXX\"},"
 					+ "\"body\":{\"latlng\":\"-1.0,-1.0\"},\"user_session_valid\":false}", log.ToString());
 				Assert.Contains("Coroutine GetTest: response: {\"method\":\"GET\",", log.ToString());

@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
+using Xunit;
 
 // The game started through the host's own code in a fresh data folder; a second TestGame on the same folder is a restart.
 public sealed class TestGame : IDisposable
@@ -27,6 +30,24 @@ public sealed class TestGame : IDisposable
 			Session.Execute(command);
 		}
 		return Output.ToString().Substring(start);
+	}
+
+	// Runs frames, a few at a time, until the condition holds: the stand-in servers answer on their own threads, so this
+	// waits on real time too (30 seconds at most).
+	public void RunUntil(Func<bool> done)
+	{
+		RunUntil(1, done);
+	}
+
+	public void RunUntil(int frames, Func<bool> done)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!done())
+		{
+			Assert.True(watch.Elapsed.TotalSeconds < 30, "timed out");
+			Run("frames " + frames);
+			Thread.Sleep(1);
+		}
 	}
 
 	public GameObject Find(string path)
