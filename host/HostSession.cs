@@ -260,6 +260,10 @@ public class HostSession
 			{
 				text.Append(" fill=").Append(image.fillAmount.ToString("0.###", CultureInfo.InvariantCulture));
 			}
+			else if (component is ScrollRect scroll)
+			{
+				text.Append(" scroll=").Append(scroll.verticalNormalizedPosition.ToString("0.###", CultureInfo.InvariantCulture));
+			}
 			else if (component is Animator animator)
 			{
 				foreach (var parameter in animator.Parameters)

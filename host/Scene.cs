@@ -30,6 +30,7 @@ public class Scene
 		Backend = new BackendServer();
 		Backend.Start(Path.Combine(m_dataFolder, "backend.json"));
 		Facebook.FB.FriendsOf = Backend.FacebookFriends;
+		Backend.FacebookNameOf = Facebook.FB.NameOf;
 		Rewards = new RewardsServer();
 		Rewards.Start(Path.Combine(m_dataFolder, "rewards.json"));
 

@@ -474,8 +474,8 @@ public class MainMenuScreen : UISceneBase
         upsell.transform.localScale = new Vector3(1f, 1f, 1f);
 
         // Players in the top three or in last place snap to the top or bottom; otherwise the
-        // position is spread by rank across the window. Example: window 1 to 9 (size 9) with the
-        // player at 5 gives 1 - 3/6 = 0.5, the middle of the list.
+        // position is spread by the player's row from the window's start. Example: window 1 to 9
+        // (size 9) with the player at 5 gives 1 - 3/6 = 0.5, the middle of the list.
         if(my_index <= 2)
         {
             leaderboard_panel_target_pos = 1f;
@@ -493,7 +493,7 @@ public class MainMenuScreen : UISceneBase
             }
             else
             {
-                leaderboard_panel_target_pos = 1.0f - ((float)(my_index - 2) / ((float)(range_size) - 3.0f));
+                leaderboard_panel_target_pos = 1.0f - ((float)(my_index - range_start - 1) / ((float)(range_size) - 3.0f));
             }
         }
         

@@ -1,10 +1,13 @@
 /*
  * The bridge to the watch: each watch game waits as a WatchGameRecord XML file in the WatchGames
  * folder (where the debug screen's add-watch-game action writes too) and is handed on as the
- * comma-separated record string that WatchStatsTracker parses; clearing deletes the files.
+ * comma-separated record string that WatchStatsTracker parses, in the order of the number in
+ * watch_game_N.xml; clearing deletes the files.
  */
 using UnityEngine;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 
 public class WatchInterop : Singleton<WatchInterop>
@@ -24,7 +27,7 @@ public class WatchInterop : Singleton<WatchInterop>
 	public string GetWatchGameString(int index)
 	{
 		WatchGameRecord record;
-		using (Stream stream = File.OpenRead(Directory.GetFiles(RecordFolder, "*.xml")[index]))
+		using (Stream stream = File.OpenRead(Directory.GetFiles(RecordFolder, "*.xml").OrderBy(file => int.Parse(Regex.Match(Path.GetFileName(file), "\\d+").Value)).ElementAt(index)))
 		{
 			record = (WatchGameRecord)new XmlSerializer(typeof(WatchGameRecord)).Deserialize(stream);
 		}

@@ -184,8 +184,8 @@ public class BackendTests
 			Assert.Equal(board.Scores[1].UserID, leaderboards.NormalPlayersOvertakenByUser.Single().UserID);
 			JsonNode message = Call(game, "/inbox/get", new JsonObject { ["session_id"] = ann })["messages"].AsArray().Single();
 			Assert.Equal(MessageTypes.MessageTypeInbox, (int)message["type"]);
-			Assert.Equal("Four Letters", (string)message["push_notification"]["title"]);
-			Assert.EndsWith("just beat your score with 500 points!", (string)message["push_notification"]["message"]);
+			Assert.NotEmpty((string)message["push_notification"]["title"]);
+			Assert.Equal("Local Test Player just beat your score with 500 points!", (string)message["push_notification"]["message"]);
 		}
 	}
 

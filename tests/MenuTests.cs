@@ -369,7 +369,7 @@ public class MenuTests
 
 	[Theory]
 	[InlineData(30, 29, 11, 20, 0, 0.0)]
-	[InlineData(30, 25, 8, 20, 0, double.NaN)]
+	[InlineData(30, 25, 8, 20, 0, 0.0)]
 	[InlineData(3, 1, 2, 2, 2, 1.0)]
 	public void MainMenuLeaderboardShowsAWindowOfAtMostTwentyRowsAroundThePlayer(int count, int mine, int firstRank, int rows, int empty, double target)
 	{
@@ -387,7 +387,7 @@ public class MenuTests
 			Assert.Equal(empty, Regex.Matches(panel, "Active \\(inactive\\)").Count);
 			Transform content = HostSession.Find("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect/Content").transform;
 			Assert.Equal("LeaderboardUpsell(Clone)", content.GetChild(content.childCount - 1).name);
-			Assert.True(double.IsNaN(target) || Math.Abs(target - Get<ScrollRect>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect").verticalNormalizedPosition) < 0.001);
+			Assert.Equal(target, Get<ScrollRect>("UI/Menu/MainMenu/TopPanel/Online/Leaderboard/ScrollRect").verticalNormalizedPosition, 0.001);
 		}
 	}
 

@@ -382,16 +382,31 @@ public class RoundTests
 			LeaderboardManager.LeaderboardScorePostedEvent onPosted = posted.Add;
 			LeaderboardManager.Instance.EventLeaderboardScorePosted += onPosted;
 			int spells = DictionaryManager.Instance.Dictionary.Sum(entry => entry.words.Sum(word => word.spell_count));
-			game.Run("send UI OnWindowEnter_Debug", "send UI/Menu/Debug OnButtonClick_AddWatchGame", "send UI/Menu/Debug OnButtonClick_AddWatchGame");
+			game.Run("send UI OnWindowEnter_Debug", "send UI/Menu/Debug OnButtonClick_AddWatchGame", "send UI/Menu/Debug OnButtonClick_AddWatchGame", "send UI/Menu/Debug OnButtonClick_AddWatchGame");
 			string folder = Path.Combine(game.Folder, "data", "WatchGames");
 			XmlSerializer serializer = new XmlSerializer(typeof(WatchGameRecord));
-			List<WatchGameRecord> records = Directory.GetFiles(folder).Select(file => { using (Stream stream = File.OpenRead(file)) { return (WatchGameRecord)serializer.Deserialize(stream); } }).ToList();
-			Assert.Equal(2, records.Count);
+			List<WatchGameRecord> records = new List<WatchGameRecord>();
+			int[] scores = { 12, 1, 25 };
+			for (int i = 0; i < scores.Length; i++)
+			{
+				string file = Path.Combine(folder, "watch_game_" + i + ".xml");
+				using (Stream stream = File.OpenRead(file))
+				{
+					records.Add((WatchGameRecord)serializer.Deserialize(stream));
+				}
+				records[i].score = scores[i];
+				using (Stream stream = File.Create(file))
+				{
+					serializer.Serialize(stream, records[i]);
+				}
+			}
+			Assert.Equal(3, Directory.GetFiles(folder).Length);
 
 			game.Run("send UI/Menu/Debug OnButtonClick_ProcessWatchGames", "frames 10");
 			LeaderboardManager.Instance.EventLeaderboardScorePosted -= onPosted;
 			WatchStatsTracker watch = WatchStatsTracker.Instance;
-			Assert.Equal(2, watch.StatGameCount);
+			Assert.Equal(3, watch.StatGameCount);
+			Assert.Equal(new[] { 12, 1, 25, -1, -1 }, Enumerable.Range(0, 5).Select(i => (int)KeyValueStorage.GetValue("w:rolling_average_score_" + i, -1)));
 			Assert.Equal(records.Max(r => r.score), watch.StatHighScore);
 			Assert.Equal(records.Sum(r => r.entries.Count), watch.StatTotalWordsMadeCount);
 			Assert.Equal(records.Average(r => r.score), watch.GetRollingAverageScore(), 0.001);

@@ -36,6 +36,12 @@ namespace Facebook
 		// The friends (id to name) of the player with this access token; the host links it to the backend stand-in's.
 		public static System.Func<string, Dictionary<string, string>> FriendsOf;
 
+		// The name of the player with this access token, as the backend learns it; null for a token of no player.
+		public static string NameOf(string accessToken)
+		{
+			return accessToken == c_testToken ? c_testUserName : null;
+		}
+
 		static List<string> m_permissions = new List<string>();
 		static int m_lastId;
 

@@ -48,6 +48,9 @@ namespace Stubs.Servers
 
 		private BackendState m_state;
 
+		// A real backend learns a facebook player's name from the social network: the host links this to its stand-in (token to name).
+		public Func<string, string> FacebookNameOf;
+
 		public string CatalogueUrl { get { return BaseUrl + "/" + CatalogueFile; } }
 
 		protected override object State { get { return m_state; } }
@@ -406,6 +409,7 @@ namespace Stubs.Servers
 			}
 			UserRecord user = new UserRecord { Id = m_state.NextUserId++ };
 			user.Auth.Add(auth);
+			NameFromFacebook(user, auth);
 			m_state.Users.Add(user);
 			return new JsonObject { ["user"] = UserJson(user, true) };
 		}
@@ -418,6 +422,7 @@ namespace Stubs.Servers
 			{
 				throw new Failure(400, Error.LoginFailed, "No user with this " + auth.Type + " login");
 			}
+			NameFromFacebook(user, auth);
 			string sessionId = NewGuid();
 			m_state.Sessions[sessionId] = new SessionRecord { UserId = user.Id, Expires = Now() + c_sessionSeconds };
 			return new JsonObject { ["login"] = LoginJson(user, sessionId) };
@@ -434,7 +439,16 @@ namespace Stubs.Servers
 				throw new Failure(400, failure, "Cannot add this " + auth.Type + " login to user " + user.Id);
 			}
 			user.Auth.Insert(upgrade ? 0 : user.Auth.Count, auth);
+			NameFromFacebook(user, auth);
 			return new JsonObject { [upgrade ? "login" : "bind"] = LoginJson(user, Str(args, "session_id")) };
+		}
+
+		private void NameFromFacebook(UserRecord user, AuthRecord auth)
+		{
+			if (auth.Type == "facebook" && FacebookNameOf != null)
+			{
+				user.Name = FacebookNameOf(auth.Token) ?? user.Name;
+			}
 		}
 
 		private List<UserRecord> Friends(UserRecord user)
