@@ -39,7 +39,10 @@ public class HostSession
 		Animator.TriggerSet += OnTriggerSet;
 		Scene = new Scene(m_dataFolder);
 		Scene.Build();
-		RunFrames(30, FrameTime);
+		// The screens start in the scene's first frame (the main menu at its first entry); the main flow then shows one at a time.
+		RunFrames(1, FrameTime);
+		Scene.ShowScreen(null);
+		RunFrames(29, FrameTime);
 	}
 
 	// A start is a new process to the game: the static events of the game, framework and plug-ins lose the subscribers of an
@@ -74,6 +77,10 @@ public class HostSession
 		if (Scene != null && animator == Scene.MainFlow)
 		{
 			m_out.WriteLine("trigger: " + trigger);
+			if (trigger == "mainMenu_to_quitPopup")
+			{
+				Scene.ShowScreen("QuitPopup");
+			}
 		}
 	}
 
@@ -106,6 +113,7 @@ public class HostSession
 				{
 					throw new ArgumentException("usage: send <path> <method> [arg]");
 				}
+				Scene.ShowWindow(words[1], words[2]);
 				Send(words[1], words[2], words.Length > 3 ? words[3] : null);
 				RunFrames(1, FrameTime);
 				break;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using MelriLor.Advertising;
 using MelriLor.FenbeLio;
 using Stubs.Servers;
@@ -13,6 +14,9 @@ public class Scene
 {
 	private readonly string m_dataFolder;
 	private readonly List<GameObject> m_roots = new List<GameObject>();
+	// The screens under UI/Menu that the main flow's window states show one at a time.
+	private static readonly string[] s_screenNames = { "Settings", "DisableAdvertsUpsell", "DisableAdvertsPopup", "RateGameUpsell", "FacebookConnectUpsell",
+		"PushNotificationUpsell", "Achievements", "Dictionary", "DefinitionPopup", "Statistics", "SocialShare", "Credits", "Debug", "QuitPopup", "MainMenu" };
 
 	public Animator MainFlow { get; private set; }
 	public BackendServer Backend { get; private set; }
@@ -201,7 +205,7 @@ public class Scene
 		popup.gameObject.SetActive(false);
 	}
 
-	// The screens under Menu with their components, started with the scene (the main menu: see BuildScreenContent), each
+	// The screens under Menu with their components, started with the scene, then shown one at a time (see ShowWindow), each
 	// with a "Common Back" button, the quit popup also a quit button; GameObject fields
 	// of a screen that name a prefab get blank placeholder prefabs.
 	private static void BuildScreens(GameObject ui)
@@ -209,11 +213,9 @@ public class Scene
 		Type[] screens = { typeof(SettingsScreen), typeof(DisableAdvertsUpsell), typeof(DisableAdvertsPopup), typeof(RateGameUpsellScreen),
 			typeof(FacebookConnectUpsellScreen), typeof(PushNotificationUpsellScreen), typeof(AchievementsScreen), typeof(DictionaryScreen), typeof(DefinitionPopup),
 			typeof(StatisticsScreen), typeof(SocialShareScreen), typeof(CreditsScreen), typeof(DebugScreen), typeof(QuitGamePopup) };
-		string[] names = { "Settings", "DisableAdvertsUpsell", "DisableAdvertsPopup", "RateGameUpsell", "FacebookConnectUpsell", "PushNotificationUpsell",
-			"Achievements", "Dictionary", "DefinitionPopup", "Statistics", "SocialShare", "Credits", "Debug", "QuitPopup" };
 		for (int i = 0; i < screens.Length; i++)
 		{
-			UISceneBase screen = (UISceneBase)ui.transform.FindChild("Menu/" + names[i]).gameObject.AddComponent(screens[i]);
+			UISceneBase screen = (UISceneBase)ui.transform.FindChild("Menu/" + s_screenNames[i]).gameObject.AddComponent(screens[i]);
 			foreach (FieldInfo field in screens[i].GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
 				if (field.FieldType == typeof(GameObject) && field.Name.ToLowerInvariant().Contains("prefab") && field.GetValue(screen) == null)
@@ -227,7 +229,7 @@ public class Scene
 		AddButton(quit.gameObject, "QuitButton", "Untagged").onClick.AddListener(quit.OnQuit);
 	}
 
-	// The main menu with its leaderboard rows (hidden until its first entry shows it, as its Start needs that entry first), the
+	// The main menu with its leaderboard rows (hidden until the main flow shows it), the
 	// advert and poptart windows found by name, the share screen's screenshot zone (its achievement cards hidden until shown)
 	// and the achievement items' completion lines, hidden until complete.
 	private static void BuildScreenContent(GameObject ui)
@@ -237,9 +239,6 @@ public class Scene
 		GameObject mainMenu = ui.transform.FindChild("Menu/MainMenu").gameObject;
 		MainMenuScreen menu = mainMenu.AddComponent<MainMenuScreen>();
 		mainMenu.SetActive(false);
-		Action show = null;
-		show = () => { MainMenuScreen.OnMainMenuEnter -= show; mainMenu.SetActive(true); };
-		MainMenuScreen.OnMainMenuEnter += show;
 		menu.leaderboard_entry_prefab = Resources.Load<GameObject>("Prefabs/LeaderboardEntry");
 		LinkLeaderboardRow(menu.leaderboard_entry_prefab.AddComponent<LeaderboardUIEntry>(), false);
 		LinkLeaderboardRow(mainMenu.transform.FindChild("TopPanel/Online/Leaderboard/Header/LeaderboardEntry_Leader").gameObject.AddComponent<LeaderboardUIEntry>(), true);
@@ -252,6 +251,28 @@ public class Scene
 		foreach (string item in new[] { "prefab_wordCompletionAchievement", "prefab_initialLetterAchievement" })
 		{
 			Resources.Load<GameObject>("Prefabs/" + item).transform.FindChild("Lines/Complete").gameObject.SetActive(false);
+		}
+	}
+
+	// The main flow's window states show one screen under Menu at a time: an enter event sent to UI shows its window's screen
+	// (OnWindowEnter_<Window>, a trailing "Screen" dropped), the game and results screens' creation events hide them all. A
+	// hidden screen keeps its state.
+	public void ShowWindow(string path, string method)
+	{
+		string window = method.StartsWith("OnWindowEnter_") ? Regex.Replace(method.Substring("OnWindowEnter_".Length), "Screen$", "")
+			: method == "OnAnimEvent_CreateGameScreen" || method == "OnAnimEvent_CreateGameOverScreen" ? "" : null;
+		if (path.Trim('/') == "UI" && window != null)
+		{
+			ShowScreen(window);
+		}
+	}
+
+	// Shows the screen of that name under Menu and hides the others (all of them for null).
+	public void ShowScreen(string window)
+	{
+		foreach (string name in s_screenNames)
+		{
+			MainFlow.transform.FindChild("Menu/" + name).gameObject.SetActive(name == window);
 		}
 	}
 

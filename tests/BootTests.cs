@@ -47,16 +47,6 @@ public class BootTests
 		}
 	}
 
-	// Shows one screen under Menu as the main-flow animator would, hiding the others.
-	static void ShowOnly(TestGame game, string screen)
-	{
-		Transform menu = game.Find("UI/Menu").transform;
-		for (int i = 0; i < menu.childCount; i++)
-		{
-			menu.GetChild(i).gameObject.SetActive(menu.GetChild(i).name == screen);
-		}
-	}
-
 	[Fact]
 	public void FirstStartBootsIntoTheTutorialAndTheNextStartIntoTheMainMenu()
 	{
@@ -136,16 +126,13 @@ public class BootTests
 				}
 				Assert.Equal("trigger: mainMenu_to_settings", game.Run("send UI SetMainFlowTrigger mainMenu_to_settings").Trim());
 
-				ShowOnly(game, "Dictionary");
-				Assert.Equal("trigger: common_back", game.Run("key Escape").Trim());
+				Assert.Equal("trigger: common_back", game.Run("send UI OnWindowEnter_DictionaryScreen", "key Escape").Trim());
 				game.Find("UI/InputShield").SetActive(true);
 				Assert.Equal("", game.Run("key Escape"));
-				ShowOnly(game, "MainMenu");
-				Assert.Equal("", game.Run("key Escape"));
+				Assert.Equal("", game.Run("send UI OnWindowEnter_MainMenu", "key Escape"));
 				game.Find("UI/InputShield").SetActive(false);
 				Assert.Equal("trigger: mainMenu_to_quitPopup", game.Run("key Escape").Trim());
 
-				ShowOnly(game, "QuitPopup");
 				Assert.Equal("quit", game.Run("send UI/Menu/QuitPopup OnQuit").Trim());
 				Assert.True(game.Session.Ended);
 			}
@@ -157,6 +144,31 @@ public class BootTests
 		Assert.Contains("UIController.OnWindowExit_Achievements", log.ToString());
 		Assert.DoesNotContain("Exception:", log.ToString());
 		Assert.DoesNotContain("Error:", log.ToString());
+	}
+
+	// The main flow shows one screen at a time, so Escape presses only the shown screen's back button.
+	[Fact]
+	public void EachScreenIsShownAloneSoEscapeGivesOneTrigger()
+	{
+		using (TestGame game = new TestGame())
+		{
+			Assert.Equal("trigger: mainMenu_to_quitPopup", game.Run("send UI OnWindowEnter_MainMenu", "key Escape").Trim());
+			Assert.Equal("trigger: common_back", game.Run("key Escape").Trim());
+			string shown = game.Run("send UI OnWindowEnter_MainMenu", "show UI/Menu");
+			Assert.Contains("\n  MainMenu\n", shown);
+			Assert.Contains("\n  QuitPopup (inactive)\n", shown);
+			foreach (string screen in new[] { "Settings", "Statistics", "DictionaryScreen", "Credits" })
+			{
+				Assert.Equal("trigger: common_back", game.Run("send UI OnWindowEnter_" + screen, "key Escape").Trim());
+				Assert.Contains("\n  " + screen.Replace("Screen", "") + "\n", game.Run("show UI/Menu"));
+			}
+			Assert.Contains("\n  MainMenu (inactive)\n", game.Run("show UI/Menu"));
+
+			game.Run("send UI OnWindowEnter_MainMenu", "send UI/Menu/MainMenu OnButtonPress_GameStart", "send UI OnAnimEvent_CreateGameScreen");
+			Assert.Equal("", game.Run("key Escape"));
+			game.Run("send UI OnAnimEvent_CreateGameOverScreen", "send UI/Menu/GameOver OnButtonPress_Definition");
+			Assert.Equal("trigger: common_back", game.Run("send UI OnWindowEnter_DefinitionPopup", "key Escape").Trim());
+		}
 	}
 
 	[Fact]
@@ -172,13 +184,13 @@ public class BootTests
 				Assert.Equal("Remove adverts", removeAds.text);
 				Assert.Equal("Player ID: " + Singleton<ProfileManager>.Instance.GetUserID(), playerId.text);
 
-				// The next language's table has no rows: every label shows its key.
-				game.Run("send UI ToggleLOCDebugMode", "send UI OnButtonPress_NextLanguage");
+				// The next language's table has no rows: every label shows its key (a hidden screen's when it is shown).
+				game.Run("send UI ToggleLOCDebugMode", "send UI OnButtonPress_NextLanguage", "send UI OnWindowEnter_Settings");
 				Assert.Equal("chinese_simplified", game.Find("UI/Menu/LOCDebug/CurrentLanguage").GetComponent<Text>().text);
 				Assert.Equal("ID_COMMON_REMOVE_ADS", removeAds.text);
 				Assert.Equal("ID_CREDITS_PLAYER_ID", playerId.text);
 
-				game.Run("send UI OnButtonPress_PreviousLanguage");
+				game.Run("send UI OnButtonPress_PreviousLanguage", "send UI OnWindowEnter_Credits");
 				Assert.Equal("english", game.Find("UI/Menu/LOCDebug/CurrentLanguage").GetComponent<Text>().text);
 				Assert.Equal("Remove adverts", removeAds.text);
 				Assert.StartsWith("Player ID: ", playerId.text);
