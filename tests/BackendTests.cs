@@ -12,6 +12,7 @@ using Facebook;
 using MelriLor.Core.Storage;
 using MelriLor.FenbeLio;
 using MelriLor.FenbeLio.Services;
+using MelriLor.FenbeLio.Tasks;
 using Xunit;
 
 // The backend jobs: guest login, remote config, leaderboards, Facebook sign-in, the calls no screen makes yet, forced upgrade.
@@ -260,6 +261,21 @@ public class BackendTests
 			Service<UserService>().AttachService((success, user, status) => attached = success, "google", "zed-google");
 			game.Run("frames 2");
 			Assert.True(attached);
+
+			// An alias change answered after a logout renames the user it was sent for.
+			User signedIn = Service<UserService>().CurrentUser;
+			bool? renamed = null;
+			Service<UserService>().ChangeCurrentUserAlias("Zoe", (success, user, status) => renamed = success && user == signedIn);
+			Service<UserService>().Logout();
+			game.RunUntil(() => renamed != null);
+			Assert.True(renamed);
+			Assert.Equal("Zoe", signedIn.Alias);
+			// A stored Facebook user without its token signs in to Facebook again, then logs in.
+			ServerTaskMachine autoLogin = UserLoginTaskMachineFactory.CreateAutoLogin();
+			autoLogin.Begin(null, new Dictionary<string, object> { { "user", new User("facebook", FB.AccessToken, string.Empty) } });
+			game.RunUntil(() => autoLogin.TaskResult != ServerTaskMachine.Result.Undetermined);
+			Assert.Equal(ServerTaskMachine.Result.Success, autoLogin.TaskResult);
+			Assert.Equal(signedIn.FenbeLioID, Service<UserService>().CurrentUser.FenbeLioID);
 
 			long me = Profile.GetUserID();
 			MessagingService messaging = Service<MessagingService>();

@@ -68,6 +68,11 @@ namespace MelriLor.Social
 						break;
 					}
 				}
+				else
+				{
+					currentDict = null;
+					break;
+				}
 			}
 			
 			object targetObj;

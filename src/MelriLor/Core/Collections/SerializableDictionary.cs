@@ -204,10 +204,9 @@ namespace MelriLor.Core.Collections
         {
             int index = m_keys.IndexOf(item.Key);
 
-            // Compares with item.Value.Equals, so when V is a reference type, a null item.Value
-            // for an existing key throws.
+            // Compares the values with V's default equality, which also takes null values.
             if (index != -1)
-                return item.Value.Equals(m_values[index]);
+                return EqualityComparer<V>.Default.Equals(item.Value, m_values[index]);
 
             return false;
         }

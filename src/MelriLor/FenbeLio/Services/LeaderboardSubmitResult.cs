@@ -29,7 +29,7 @@ namespace MelriLor.FenbeLio.Services
         public bool AddSubmission(object submissionSource)
         {
             var source = submissionSource as IDictionary<string, object>;
-            if (submissionSource != null)
+            if (source != null)
             {
                 Submission submission = new Submission();
 

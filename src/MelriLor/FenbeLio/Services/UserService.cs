@@ -357,21 +357,21 @@ namespace MelriLor.FenbeLio.Services
             if (request.IsSuccessful && Helpers.TryGetTypedValue(request.ResponseData, "alias", out alias))
             {
                 success = true;
-                CurrentUser.Alias = alias;
+                request.User.Alias = alias;
             }
 
             op.Complete(new UserOpCompleted
             {
                 Success = success,
-                User = CurrentUser,
+                User = request.User,
                 RequestStatus = request.Status
             });
 
             if (callback != null)
-                callback(success, CurrentUser, request.Status);
+                callback(success, request.User, request.Status);
 
             if (success && UserModified != null)
-                UserModified(CurrentUser);
+                UserModified(request.User);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace MelriLor.FenbeLio.Tasks
         {
             base.Start(runner);
 
-            if (runner.RelevantRequestStatus.FenbeLioError == Error.InvalidFacebookToken || runner.RelevantRequestStatus.FenbeLioError == Error.InvalidGoogleToken)
+            if (runner.RelevantRequestStatus == null || runner.RelevantRequestStatus.FenbeLioError == Error.InvalidFacebookToken || runner.RelevantRequestStatus.FenbeLioError == Error.InvalidGoogleToken)
                 CurrentState = State.Success;
             else
                 CurrentState = State.Failure;
