@@ -525,6 +525,9 @@ public class DictionaryManager : Singleton<DictionaryManager>
 			max_difficulty_index = System.Math.Min( max_difficulty_index + MinComplexityVariation, active_dictionary.Count );
 		}
 
+		// If every remaining entry is easier than the pool, take the hardest of them.
+		min_difficulty_index = System.Math.Min( min_difficulty_index, active_dictionary.Count - 1 );
+
 		pool_size = max_difficulty_index - min_difficulty_index;
 
 		Log.Debug( "Selecting from " + pool_size + " of  " + active_dictionary.Count );

@@ -144,13 +144,11 @@ public class GameStatsRecorder : Singleton<GameStatsRecorder>
 		string fastest_solve_time_word_out; float fastest_solve_time_time_out;
 		game_stats_tracker.GetFastestSolveTime(out fastest_solve_time_word_out, out fastest_solve_time_time_out);
 		record_last_game.stat_fastest_solve_time = fastest_solve_time_time_out;
-		if(fastest_solve_time_word_out != null)
-			record_last_game.stat_fastest_solve_word = fastest_solve_time_word_out;
+		record_last_game.stat_fastest_solve_word = fastest_solve_time_word_out ?? string.Empty;
 		string slowest_solve_time_word_out; float slowest_solve_time_time_out;
 		game_stats_tracker.GetSlowestSolveTime(out slowest_solve_time_word_out, out slowest_solve_time_time_out);
 		record_last_game.stat_slowest_solve_time = slowest_solve_time_time_out;
-		if(slowest_solve_time_word_out != null)
-			record_last_game.stat_slowest_solve_word = slowest_solve_time_word_out;
+		record_last_game.stat_slowest_solve_word = slowest_solve_time_word_out ?? string.Empty;
 
 		List<string> words_solved_list = game_stats_tracker.GetWordsSolved();
 		record_last_game.stat_words_made_list = new List<string>();

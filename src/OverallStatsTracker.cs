@@ -246,9 +246,9 @@ public class OverallStatsTracker : Singleton<OverallStatsTracker>
 		{
 			stat_days_in_a_row_current = 1;
 		}
-		else if (stat_last_measured_year != year_now)	//increase if year has changed to a new year
+		else if (stat_last_measured_year != year_now)	//increase if the last day was Dec 31 of the year before, else restart
 		{
-			stat_days_in_a_row_current = stat_days_in_a_row_current + 1;
+			stat_days_in_a_row_current = (time_now.AddDays(-1).Year == stat_last_measured_year && time_now.AddDays(-1).DayOfYear == stat_last_measured_day) ? stat_days_in_a_row_current + 1 : 1;
 		}
 		else if (day_now > stat_last_measured_day)	//different day
 		{

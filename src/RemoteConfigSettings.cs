@@ -455,7 +455,7 @@ public class RemoteConfigSettings : Singleton<RemoteConfigSettings>
         float floatValue;
 
         //	try to get the string from the dictionary, and if it succeeds, try to parse it as a float
-        if( m_currentSettings.ResourceData.TryGetValue(key, out stringValue) && float.TryParse(stringValue, out floatValue) )
+        if( m_currentSettings.ResourceData.TryGetValue(key, out stringValue) && float.TryParse(stringValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out floatValue) )
         {
             return floatValue;
         }

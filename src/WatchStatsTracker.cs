@@ -304,21 +304,21 @@ public class WatchStatsTracker : Singleton<WatchStatsTracker>
 			// Field 0 is not read. Fields 1 to 4 are score, bonus points, best speed combo and
 			// play time, followed by word and spell-time pairs. For example,
 			// "x,12,3,2,45.5,cat,1.2,dog,2.0" has 9 fields, so (9 - 5) / 2 = 2 words; an odd
-			// trailing field is ignored. Convert parses numbers with the current culture.
+			// trailing field is ignored. Times are read with a period as the decimal point.
 			string[] split_record_string = record_string.Split(',');
 			
 			WatchGameRecord watch_game_record = new WatchGameRecord();
 			watch_game_record.score = System.Convert.ToInt32(split_record_string[1]);
 			watch_game_record.bonus_points = System.Convert.ToInt32(split_record_string[2]);	
 			watch_game_record.best_speed_combo = System.Convert.ToInt32(split_record_string[3]);
-			watch_game_record.play_time = (float)System.Convert.ToDouble(split_record_string[4]);
+			watch_game_record.play_time = (float)System.Convert.ToDouble(split_record_string[4], System.Globalization.CultureInfo.InvariantCulture);
 			
 			int num_words = (split_record_string.Length - 5) / 2;
 			
 			for(int record_parse_index=0; record_parse_index<num_words; ++record_parse_index)
 			{
 				string word = split_record_string[5 + (record_parse_index*2)];
-				float spell_time = (float)System.Convert.ToDouble(split_record_string[5 + (record_parse_index*2) + 1]);
+				float spell_time = (float)System.Convert.ToDouble(split_record_string[5 + (record_parse_index*2) + 1], System.Globalization.CultureInfo.InvariantCulture);
 									
 				watch_game_record.entries.Add(new WatchGameRecordEntry(word, spell_time));
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -148,15 +149,19 @@ public class BackendTests
 		using (TestGame game = new TestGame())
 		{
 			folder = game.Folder;
-			game.Scene.Backend.SetRemoteConfigValue("Settings", "InitialTimeRemaining", "20");
+			game.Scene.Backend.SetRemoteConfigValue("Settings", "InitialTimeRemaining", "20.5");
 		}
+		// Booting on a device whose decimal separator is a comma.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		using (TestGame game = new TestGame(folder))
 		{
+			CultureInfo.CurrentCulture = culture;
 			RemoteConfigSettings settings = Singleton<RemoteConfigSettings>.Instance;
-			Assert.Equal(20.0f, settings.InitialTimeRemaining);
+			Assert.Equal(20.5f, settings.InitialTimeRemaining);
 			game.Scene.Backend.SetRemoteConfigValue("Settings", "InitialTimeRemaining", "25");
 			game.Run("frames 500 1", "send UI OnWindowEnter_MainMenu", "frames 5");
-			Assert.Equal(20.0f, settings.InitialTimeRemaining);
+			Assert.Equal(20.5f, settings.InitialTimeRemaining);
 			game.Run("frames 110 1", "send UI OnWindowEnter_MainMenu", "frames 5");
 			Assert.Equal(25.0f, settings.InitialTimeRemaining);
 		}

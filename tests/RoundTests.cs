@@ -276,6 +276,23 @@ public class RoundTests
 		}
 	}
 
+	// A hard slot past the last word bound asks for pools 2 to 4; once those entries are used up, the hardest ones left come.
+	[Fact]
+	public void HardSlotsGoOnOnceTheHardPoolsAreUsedUp()
+	{
+		using (TestGame game = new TestGame())
+		{
+			DictionaryManager dictionary = DictionaryManager.Instance;
+			dictionary.StartGameMode(GameDefines.EGameMode.Normal);
+			int pool;
+			List<DictionaryManager.DictionaryEntry> entries = Enumerable.Range(1, dictionary.Dictionary.Count(entry => !entry.OnlyContainsEdgy()) - 1)
+				.Select(i => dictionary.GetDictionaryEntry(2, 4, out pool)).ToList();
+			Assert.Equal(entries.Count, entries.Distinct().Count());
+			List<int> last = entries.Skip(entries.Count - 5).Select(entry => entry.difficulty).ToList();
+			Assert.Equal(last.OrderByDescending(difficulty => difficulty), last);
+		}
+	}
+
 	[Fact]
 	public void FinalisingARoundCountsItsWordsAndSavesTheStatsAndTheGameEndEvent()
 	{
@@ -402,13 +419,18 @@ public class RoundTests
 			}
 			Assert.Equal(3, Directory.GetFiles(folder).Length);
 
+			// On a device whose decimal separator is a comma; the watch writes its times with a period.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			game.Run("send UI/Menu/Debug OnButtonClick_ProcessWatchGames", "frames 10");
+			CultureInfo.CurrentCulture = culture;
 			LeaderboardManager.Instance.EventLeaderboardScorePosted -= onPosted;
 			WatchStatsTracker watch = WatchStatsTracker.Instance;
 			Assert.Equal(3, watch.StatGameCount);
 			Assert.Equal(new[] { 12, 1, 25, -1, -1 }, Enumerable.Range(0, 5).Select(i => (int)KeyValueStorage.GetValue("w:rolling_average_score_" + i, -1)));
 			Assert.Equal(records.Max(r => r.score), watch.StatHighScore);
 			Assert.Equal(records.Sum(r => r.entries.Count), watch.StatTotalWordsMadeCount);
+			Assert.Equal(records.Sum(r => r.play_time), watch.StatPlayTime, 0.01);
 			Assert.Equal(records.Average(r => r.score), watch.GetRollingAverageScore(), 0.001);
 			Assert.Equal(spells + records.Sum(r => r.entries.Count), DictionaryManager.Instance.Dictionary.Sum(entry => entry.words.Sum(word => word.spell_count)));
 			Assert.Equal(records.Any(r => r.score > 0), posted.Contains(GameDefines.ELeaderboard.Watch));

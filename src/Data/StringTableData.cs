@@ -36,7 +36,7 @@ namespace Data
 			string fenbeLioLanguageHeader = null;
             if ( m_debugUseOverrideLanguage )
             {
-                TextResource = m_debugOverrideLanguage;
+                TextResource = string.Format( "Data/strings_{0}", m_debugOverrideLanguage );
             }
             else
             {

@@ -24,7 +24,7 @@ namespace Data
 			{
 				if (HasTitleRow)
 				{					
-					string header = lines[0].Replace('\r', ' ');
+					string header = lines[0].TrimEnd('\r');
 					
 					if (header.Trim().Length != 0)
 					{
