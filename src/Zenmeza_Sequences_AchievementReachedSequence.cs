@@ -158,6 +158,7 @@ public class Zenmeza_Sequences_AchievementReachedSequence : MonoBehaviour
 		} else {
 			if (debugLevel > 0) Debug.Log("Coroutine AchievementReached: response not completed: ");
 			
+			if (callbackGameObj != null) callbackGameObj.SendMessage("onZenmezaFailed", SendMessageOptions.DontRequireReceiver );
 			if (callbackGameObj != null) callbackGameObj.SendMessage("onAchievementReachedFailed", "Coroutine AchievementReached: Error response: " + webAsync.resultStr, SendMessageOptions.DontRequireReceiver );
 		}
 		

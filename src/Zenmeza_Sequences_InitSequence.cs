@@ -371,6 +371,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
     static IEnumerator Coroutine_GetLocation()
     {
         if (debugLevel > 0) Debug.Log("Coroutine GetLocation: start");
+        Zenmeza.getLocationComplete = false;
 
         // First, check if user has location service enabled
         if (!Input.location.isEnabledByUser)
@@ -618,7 +619,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetApp: sdk is disabled!");
             messageLog += "GetApp: sdk is disabled! \n";
-            yield return false;
+            yield break;
         }
 
         while (dataMgr == null) { yield return null;  }
@@ -631,7 +632,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
 
         yield return Zenmeza.instance.StartCoroutine(webAsync.GetURL(checkThisURL));
 
-        if (webAsync.isResponseCompleted == true)
+        if (webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == false)
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetApp: response: " + webAsync.resultStr);
             while (dataMgr == null) yield return null;
@@ -639,9 +640,12 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
                 messageLog += dataMgr.parseGetAppResponse(webAsync.resultStr);
             else
                 dataMgr.parseGetAppResponse(webAsync.resultStr);
-            Zenmeza.instance.zenmezaAchievementsPage.setAppAchievements(dataMgr.getAppAchievements());
-            Zenmeza.instance.zenmezaAchievementsPage.setAppAchievableLP(dataMgr.getAppAchievableLP());
-            Zenmeza.instance.zenmezaAchievementsPage.setAppLPEarned(dataMgr.getAppLPEarned());
+            if (Zenmeza.instance.zenmezaAchievementsPage != null)
+            {
+                Zenmeza.instance.zenmezaAchievementsPage.setAppAchievements(dataMgr.getAppAchievements());
+                Zenmeza.instance.zenmezaAchievementsPage.setAppAchievableLP(dataMgr.getAppAchievableLP());
+                Zenmeza.instance.zenmezaAchievementsPage.setAppLPEarned(dataMgr.getAppLPEarned());
+            }
 
             if (callbackGameObj != null)
             {
@@ -771,7 +775,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         {
             if (debugLevel > 0) Debug.Log("Coroutine PostUserSessionGuest: sdk is disabled!");
             messageLog += "PostUserSessionGuest: sdk is disabled! \n";
-            yield return false;
+            yield break;
         }
 
         Zenmeza.postUserSessionGuestComplete = false;
@@ -834,7 +838,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetUserAchievements: sdk is disabled!");
             messageLog += "GetUserAchievements: sdk is disabled! \n";
-            yield return false;
+            yield break;
         }
 
         Zenmeza.getUserAchievementsComplete = false;
@@ -849,14 +853,20 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         webAsync.appKey = appKey;
         yield return Zenmeza.instance.StartCoroutine(webAsync.GetURL(checkThisURL));
 
-        if (webAsync.isResponseCompleted == true)
+        if (webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == false)
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetUserAchievements: response: " + webAsync.resultStr);
             messageLog += dataMgr.parseGetUserAchievements(webAsync.resultStr);
-            Zenmeza.instance.zenmezaAchievementsPage.setUserAchievements(dataMgr.getUserAchievements());
+            if (Zenmeza.instance.zenmezaAchievementsPage != null)
+            {
+                Zenmeza.instance.zenmezaAchievementsPage.setUserAchievements(dataMgr.getUserAchievements());
+            }
 
             long userLPBalance = dataMgr.getUserLPBalance();
-            Zenmeza.instance.zenmezaRewardsPage.userLPBalance = userLPBalance;
+            if (Zenmeza.instance.zenmezaRewardsPage != null)
+            {
+                Zenmeza.instance.zenmezaRewardsPage.userLPBalance = userLPBalance;
+            }
 
             Zenmeza.getUserAchievementsComplete = true;
 
@@ -868,6 +878,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         else
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetUserAchievements: response not completed: ");
+            Zenmeza.getUserAchievementsComplete = true;
             if (callbackGameObj != null)
             {
                 callbackGameObj.SendMessage("onGetUserAchievementsFailed", "Coroutine GetUserAchievements: response not completed:", SendMessageOptions.DontRequireReceiver);
@@ -893,7 +904,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetUserAccount: sdk is disabled!");
             messageLog += "GetUserAccount: sdk is disabled! \n";
-            yield return false;
+            yield break;
         }
 
         String checkThisURL = serverApiUrl + "user/account";
@@ -907,7 +918,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
 
         yield return instance.StartCoroutine(webAsync.GetURL(checkThisURL));
 
-        if (webAsync.isResponseCompleted == true)
+        if (webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == false)
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetUserAccount: response: " + webAsync.resultStr);
             messageLog += dataMgr.parseGetUserAccountResponse(webAsync.resultStr);
@@ -951,7 +962,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetUserReward: sdk is disabled!");
             messageLog += "GetUserReward: sdk is disabled! \n";
-            yield return false;
+            yield break;
         }
 
         String checkThisURL = serverApiUrl + "user/reward?lp=50";
@@ -965,7 +976,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
 
         yield return Zenmeza.instance.StartCoroutine(webAsync.GetURL(checkThisURL));
 
-        if (webAsync.isResponseCompleted == true)
+        if (webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == false)
         {
             if (debugLevel > 0) Debug.Log("Coroutine GetUserReward: response: " + webAsync.resultStr);
             if (debugLevel > 1)
@@ -979,7 +990,10 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
             if ( userRewards.Count > 0)
             {
                if (debugLevel > 0) Debug.Log("Coroutine GetUserReward: userRewards: " + userRewards.Count);
-               Zenmeza.instance.zenmezaRewardsPage.updateUserRewards(userRewards);
+               if (Zenmeza.instance.zenmezaRewardsPage != null)
+               {
+                   Zenmeza.instance.zenmezaRewardsPage.updateUserRewards(userRewards);
+               }
                Zenmeza.LoadRewardImages();
             }
 

@@ -115,7 +115,7 @@ public class Zenmeza_Sequences_MergePointsSequence : MonoBehaviour
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserSessionEmailOnly: sdk is disabled!" );
 			messageLog += "PostUserSessionEmailOnly: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 
 		// Set the URL of the server request
@@ -174,7 +174,7 @@ public class Zenmeza_Sequences_MergePointsSequence : MonoBehaviour
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine GetUserAccount: sdk is disabled!" );
 			messageLog += "GetUserAccount: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		// Set the URL of the server request
@@ -194,7 +194,7 @@ public class Zenmeza_Sequences_MergePointsSequence : MonoBehaviour
 		// Perform GetURL request and look for response:
 		yield return instance.StartCoroutine( webAsync.GetURL( checkThisURL ));
 		
-		if( webAsync.isResponseCompleted == true )
+		if( webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == false )
 		{
 			if( debugLevel > 0 ) Debug.Log ( "Coroutine GetUserAccount: response: " + webAsync.resultStr );
 			messageLog += dataMgr.parseGetUserAccountResponse( webAsync.resultStr );

@@ -122,7 +122,7 @@ public class Zenmeza_Sequences_RedemptionSequence : MonoBehaviour
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserSessionEmailOnly: sdk is disabled!" );
 			messageLog += "PostUserSessionEmailOnly: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		// Set the URL of the server request
@@ -137,7 +137,16 @@ public class Zenmeza_Sequences_RedemptionSequence : MonoBehaviour
 		
 		// Perform PostURL request and look for response:
 		yield return instance.StartCoroutine( webAsync.PostURL( checkThisURL, "{\"email\": " + JsonString( userAccount.email ) + "}" ));
-		if( webAsync.isResponseCompleted == true )
+		if( webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == true )
+		{
+			// Refused (e.g. an invalid email): the user stays a guest, and the reason is shown as the redemption's
+			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserSessionEmailOnly: error response: " + webAsync.resultStr );
+			userAccount.email = null;
+			if( webAsync.resultStr.Length > 0 ) messageLog += dataMgr.parsePostUserRewardEmailRedemptionResponse( webAsync.resultStr );
+			if( callbackGameObj != null ){
+				callbackGameObj.SendMessage( "onPostUserRewardEmailRedemptionFailed", "Coroutine PostUserSessionEmailOnly: error response: " + webAsync.resultStr, SendMessageOptions.DontRequireReceiver );
+			}
+		} else if( webAsync.isResponseCompleted == true )
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserSessionEmailOnly: response: " + webAsync.resultStr );
 			userAccount.is_guest = false;
@@ -172,7 +181,7 @@ public class Zenmeza_Sequences_RedemptionSequence : MonoBehaviour
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserRewardEmailRedemption: sdk is disabled!" );
 			messageLog += "PostUserRewardEmailRedemption: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		// Set the URL of the server request

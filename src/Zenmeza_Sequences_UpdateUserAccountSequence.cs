@@ -113,7 +113,7 @@ public class Zenmeza_Sequences_UpdateUserAccountSequence : MonoBehaviour
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserSessionEmailOnly: sdk is disabled!" );
 			messageLog += "PostUserSessionEmailOnly: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		// Set the URL of the server request
@@ -212,7 +212,7 @@ public class Zenmeza_Sequences_UpdateUserAccountSequence : MonoBehaviour
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine Coroutine_PutUserAccount: sdk is disabled!" );
 			messageLog += "Coroutine_PutUserAccount: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		// Set the URL of the server request
@@ -249,7 +249,7 @@ public class Zenmeza_Sequences_UpdateUserAccountSequence : MonoBehaviour
 		// Perform PutURL request and look for response:
 		yield return instance.StartCoroutine( webAsync.PutURL( checkThisURL, parameters ));
 		
-		if( webAsync.isResponseCompleted == true )
+		if( webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == false )
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PutUserAccount: response: " + webAsync.resultStr );
 			userAccount.is_guest = false;
@@ -287,7 +287,7 @@ public class Zenmeza_Sequences_UpdateUserAccountSequence : MonoBehaviour
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine GetUserAccount: sdk is disabled!" );
 			messageLog += "GetUserAccount: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		// Set the URL of the server request
@@ -307,7 +307,7 @@ public class Zenmeza_Sequences_UpdateUserAccountSequence : MonoBehaviour
 		// Perform GetURL request and look for response:
 		yield return instance.StartCoroutine( webAsync.GetURL( checkThisURL ));
 		
-		if( webAsync.isResponseCompleted == true )
+		if( webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == false )
 		{
 			if( debugLevel > 0 ) Debug.Log ( "Coroutine GetUserAccount: response: " + webAsync.resultStr );
 			messageLog += dataMgr.parseGetUserAccountResponse( webAsync.resultStr );

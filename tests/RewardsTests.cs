@@ -108,6 +108,61 @@ public class RewardsTests
 	}
 
 	[Fact]
+	public void StartUpEndsWhenTheRewardsServiceStopsAnsweringAfterTheGuestSession()
+	{
+		foreach (FieldInfo flag in typeof(Zenmeza).GetFields(BindingFlags.Static | BindingFlags.Public))
+		{
+			if (flag.FieldType == typeof(bool))
+			{
+				flag.SetValue(null, false);
+			}
+		}
+		using (TestGame game = new TestGame())
+		{
+			game.RunUntil(() => Zenmeza.postUserSessionGuestComplete);
+			game.Scene.Rewards.Stop();
+			game.RunUntil(30, () => Singleton<ProfileManager>.Instance.GetZenmezaAvailable());
+			Assert.True(HostSession.Find("UI/Menu/Settings/ZenmezaButton").activeSelf);
+			Assert.Empty(Zenmeza.instance.getDataManager().getUserRewards());
+		}
+	}
+
+	[Fact]
+	public void ARedemptionWhoseEmailIsRefusedKeepsTheGuestLoggedOut()
+	{
+		using (TestGame game = Started())
+		{
+			game.Run("send ZenmezaManager LaunchRewardsPage", "type " + c_cards + "4/RedeemSection/Email/InputField player@mail", "send " + c_cards + "4 OnRedeemRewardButtonClick");
+			game.RunUntil(30, () => HostSession.Find("UI/Menu/ZenmezaFeedbackPopup").activeSelf);
+			Assert.Equal("Please enter a valid e-mail address.", TextAt("UI/Menu/ZenmezaFeedbackPopup/Text"));
+			Assert.True(Zenmeza.instance.getDataManager().getUserAccount().is_guest);
+			game.Run("send ZenmezaManager LaunchUserAccountScreen", "frames 30");
+			Assert.True(HostSession.Find("UI/Menu/ZenmezaAccount/LoginSection").activeSelf);
+		}
+	}
+
+	[Fact]
+	public void AnAccountUpdateThatTheServiceRefusesIsShownAsAFailure()
+	{
+		Scene.RewardsSample = true;
+		try
+		{
+			using (TestGame game = Started())
+			{
+				const string info = c_sample + "AccountPanel/ScrollView/MultiAccountPanel/AccountInfoPanel/";
+				game.Run("send ZenmezaSample ShowAccountPage", "type " + info + "InputFieldEmail player@mail.example", "type " + info + "InputFieldZipcode 12ab",
+					"click " + info + "UpdateInfoButton");
+				game.RunUntil(30, () => HostSession.Find(c_sample + "AccountPanel/MessagePanel").activeSelf);
+				Assert.Equal("Account update failure: PutUserAccount !", TextAt(c_sample + "AccountPanel/MessagePanel/MessageText"));
+			}
+		}
+		finally
+		{
+			Scene.RewardsSample = false;
+		}
+	}
+
+	[Fact]
 	public void TheWeeksWordsOfARoundAreSentAsPointsAndTheResultsBannerShowsThem()
 	{
 		using (TestGame game = Started())
