@@ -139,7 +139,7 @@ public class Zenmeza_Sequences_RedemptionSequence : MonoBehaviour
 		yield return instance.StartCoroutine( webAsync.PostURL( checkThisURL, "{\"email\": " + JsonString( userAccount.email ) + "}" ));
 		if( webAsync.isResponseCompleted == true && webAsync.isURLcompletedWithError == true )
 		{
-			// Refused (e.g. an invalid email): the user stays a guest, and the reason is shown as the redemption's
+			// Refused (e.g. an invalid email): the user stays a guest, and the reason is shown as the redemption's failure
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserSessionEmailOnly: error response: " + webAsync.resultStr );
 			userAccount.email = null;
 			if( webAsync.resultStr.Length > 0 ) messageLog += dataMgr.parsePostUserRewardEmailRedemptionResponse( webAsync.resultStr );
