@@ -123,10 +123,10 @@ public class DefinitionPopup : UISceneBase
 			int startIndex = regexMatch.Index;
 			example_string = example_string.Insert( startIndex, "<color=black>" );
 
-			example_string = example_string.Insert( startIndex + "<color=black>".Length + 4, "</color>" );
+			example_string = example_string.Insert( startIndex + "<color=black>".Length + regexMatch.Length, "</color>" );
 
 			// Find the next match
-			int nextMatchIndex = startIndex + "<color=black>".Length + 4 + "</color>".Length;
+			int nextMatchIndex = startIndex + "<color=black>".Length + regexMatch.Length + "</color>".Length;
 			regexMatch = reg.Match( example_string, nextMatchIndex );
 		}
 		

@@ -195,9 +195,10 @@ public class GameOverScreen : UISceneBase
 	//--------------------------------------------------------------------------
 	public void OnAnimEvent_EndScoreCountUp()
 	{
-		// Writes the final score whether or not the timer has run out, so an early end still shows
-		// the full value.
+		// Writes the final score whether or not the timer has run out, and stops the ramp, so an
+		// early end still shows the full value.
 		score_value_text.text = target_score.ToString();
+		score_countdown_timer = 0.0f;
 
 		audio_controller.EndCountdownLoop();
 		// Asks the controller again rather than keeping the flag read on entry.

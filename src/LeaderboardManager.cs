@@ -67,9 +67,9 @@ public class LeaderboardManager : Singleton< LeaderboardManager >
 
 	private List< FenbeLioCall > m_Commands = null;
 	/// <summary>
-	/// Update starts a command only while this is true and sets it false once the command runs.
-	/// Only the two service callbacks set it true again, so the queue waits until a callback
-	/// arrives.
+	/// Update starts a command only while this is true and sets it false as the command runs.
+	/// The two service callbacks set it true again, so the queue waits until a callback arrives;
+	/// a download that makes no call, the social sign-in having lapsed, sets it true at once.
 	/// </summary>
 	private bool m_CommandComplete = true;
 	/// <summary>
@@ -100,9 +100,9 @@ public class LeaderboardManager : Singleton< LeaderboardManager >
 		if ( Singleton< ProfileManager >.Instance.IsLoggedIn() == true && m_CommandComplete == true && m_Commands.Count > 0 )
 		{
 			Core.Log.Debug( "Running FenbeLio call " + m_Commands[ 0 ].function );
+			m_CommandComplete = false;
 			m_Commands[ 0 ].function( m_Commands[ 0 ].leaderboard, m_Commands[ 0 ].score );
 			m_Commands.RemoveAt( 0 );
-			m_CommandComplete = false;
 		}
 	}
 
@@ -237,6 +237,10 @@ public class LeaderboardManager : Singleton< LeaderboardManager >
 			{
 				CoreObjectManager.ServiceManager.GetService< LeaderboardService >().RequestLeaderboard( LeaderboardService.ScoreRequestType.UserAndFriends, m_LeaderboardNameWatch, m_LeaderboardEntryRequestCount, OnLeaderboardResultsReturned );
 			}
+		}
+		else
+		{
+			m_CommandComplete = true;
 		}
 	}
 

@@ -189,7 +189,15 @@ public class ProfileImageManager : Singleton<ProfileImageManager>
 
         Log.Debug("Downloaded image - " + profile_image.image_url);
 
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            www.Dispose();
+            profile_image.downloading = false;
+            yield break;
+        }
+
         www.LoadImageIntoTexture(profile_image.texture_image);
+        www.Dispose();
 
         Log.Debug(String.Format("Downloaded image2 - w {0} h {1}", profile_image.texture_image.width, profile_image.texture_image.height));
 

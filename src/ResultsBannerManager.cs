@@ -34,6 +34,11 @@ public class ResultsBannerManager : MonoBehaviour
 		GameOverScreen.OnGameOverScreenEntryEvent += OnGameOverScreenEntry;
 	}
 
+	void OnDestroy()
+	{
+		GameOverScreen.OnGameOverScreenEntryEvent -= OnGameOverScreenEntry;
+	}
+
 	void OnGameOverScreenEntry( GameObject game_over_screen_ )
 	{
 		game_over_screen = game_over_screen_;

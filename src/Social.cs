@@ -19,15 +19,23 @@ public class SocialShare
 		AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>( "currentActivity" );
 		
 		AndroidJavaObject intentObject = new AndroidJavaObject( "android.content.Intent", "android.intent.action.SEND" );
-		intentObject.Call<AndroidJavaObject>( "putExtra", new object[] { "android.intent.extra.TEXT", twitter_message + " " + app_url } );
+		intentObject.Call<AndroidJavaObject>( "putExtra", new object[] { "android.intent.extra.TEXT", twitter_message + " " + app_url } ).Dispose();
 		
 		AndroidJavaClass uriClass = new AndroidJavaClass( "android.net.Uri" );
 		AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject>( "parse", "file://" + image_path );
 		
-		intentObject.Call<AndroidJavaObject>( "putExtra", new object[] { "android.intent.extra.STREAM", uriObject } );
-		intentObject.Call<AndroidJavaObject>( "setType", "image/png" );
+		intentObject.Call<AndroidJavaObject>( "putExtra", new object[] { "android.intent.extra.STREAM", uriObject } ).Dispose();
+		intentObject.Call<AndroidJavaObject>( "setType", "image/png" ).Dispose();
 		
-		currentActivity.Call( "startActivity", intentObject.CallStatic<AndroidJavaObject>( "createChooser", intentObject, "Share" ) );
+		AndroidJavaObject chooserObject = intentObject.CallStatic<AndroidJavaObject>( "createChooser", intentObject, "Share" );
+		currentActivity.Call( "startActivity", chooserObject );
+
+		chooserObject.Dispose();
+		uriObject.Dispose();
+		uriClass.Dispose();
+		intentObject.Dispose();
+		currentActivity.Dispose();
+		unityPlayer.Dispose();
 	}
 }
 

@@ -70,7 +70,7 @@ public class TimerController : MonoBehaviour
 		if (transition)
 		{
 			// Transition back to
-			transition_initial_value = timer_change_image.fillAmount;
+			transition_initial_value = timer_image.fillAmount;
 			if (transition_initial_value > fraction)
 			{
 				// Not a valid transition because we are transitioning the wrong way

@@ -276,4 +276,19 @@ public class CampaignTests
 			Assert.Equal(logo, CampaignEvents(game).Any(e => (string)e["Impression Type"] == "Results Banner Logo"));
 		}
 	}
+
+	// A results banner manager destroyed (as on a scene reload) no longer fills the banner of a later results screen.
+	[Fact]
+	public void ADestroyedResultsBannerManagerLeavesTheBannerAlone()
+	{
+		using (TestGame game = StartWithCampaign(c => { AllWordsSponsored(c); c["results_banner_url"] = ""; }))
+		{
+			UnityEngine.Object.Destroy(game.Find("ResultsBannerManager"));
+			StartRound(game);
+			Spell(game);
+			Spell(game);
+			EndRound(game);
+			Assert.DoesNotContain(CampaignEvents(game), e => (string)e["Impression Type"] == "Results Banner Logo");
+		}
+	}
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class AndroidJavaObject
+	public class AndroidJavaObject : IDisposable
 	{
 		public static readonly List<string> Calls = new List<string>();
 
@@ -25,6 +25,8 @@ namespace UnityEngine
 		public T GetStatic<T>(string fieldName) { return Result<T>(Record(m_className + "." + fieldName, null)); }
 
 		public override string ToString() { return "<" + m_className + ">"; }
+
+		public void Dispose() { }
 
 		static string Record(string name, object[] args)
 		{
