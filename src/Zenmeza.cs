@@ -175,13 +175,13 @@ public class Zenmeza : MonoBehaviour
 		
 	}
 	
-	public static void PostUserSessionEmail()
+	public static void PostUserSessionEmail( string inputEmailStr, string inputPasswordStr )
 	{
-		instance.StartCoroutine( Coroutine_PostUserSessionEmail() );
+		instance.StartCoroutine( Coroutine_PostUserSessionEmail( inputEmailStr, inputPasswordStr ) );
 
 	}
 	
-	private static IEnumerator Coroutine_PostUserSessionEmail()
+	private static IEnumerator Coroutine_PostUserSessionEmail( string inputEmailStr, string inputPasswordStr )
 	{
         if( debugLevel > 0 )
         {
@@ -195,7 +195,7 @@ public class Zenmeza : MonoBehaviour
                Debug.Log( "Coroutine PostUserSessionEmail: sdk is disabled!" );
             }
 			messageLog += "PostUserSessionEmail: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		string checkThisURL;
@@ -206,10 +206,10 @@ public class Zenmeza : MonoBehaviour
 		webAsync.appKey = appKey;		
 		
 		yield return instance.StartCoroutine( 
-			webAsync.PostURL( checkThisURL, "{\"email\": \"testuser@rewards-service.example\", \"password\": \"PASSWORD_PLACEHOLDER\"}" ) );
+			webAsync.PostURL( checkThisURL, "{\"email\": " + MiniJSON.Json.Serialize( inputEmailStr ) + ", \"password\": " + MiniJSON.Json.Serialize( inputPasswordStr ) + "}" ) );
 		
         
-		if( webAsync.isResponseCompleted )
+		if( webAsync.isResponseCompleted && !webAsync.isURLcompletedWithError )
 		{
             if( debugLevel > 0 )
             {
@@ -312,7 +312,7 @@ public class Zenmeza : MonoBehaviour
                Debug.Log( "Coroutine PostRegisterEmailOnly: sdk is disabled!" );
             }
 			messageLog += "PostRegisterEmailOnly: sdk is disabled! \n";
-			yield return false;
+			yield break;
 		}
 		
 		string checkThisURL;
@@ -331,10 +331,10 @@ public class Zenmeza : MonoBehaviour
         
 		yield return instance.StartCoroutine( 
 			webAsync.PostURL( checkThisURL, 
-							"{\"email\": \""+userAccount.email+"\"}" ) );
+							"{\"email\": "+MiniJSON.Json.Serialize( userAccount.email )+"}" ) );
 		
         
-		if( webAsync.isResponseCompleted )
+		if( webAsync.isResponseCompleted && !webAsync.isURLcompletedWithError )
 		{
             if( debugLevel > 0 )
             {
@@ -509,7 +509,7 @@ public class Zenmeza : MonoBehaviour
 				callbackGameObj.SendMessage( "onZenmezaFailed", SendMessageOptions.DontRequireReceiver );	
 			}
 				
-			yield return false;
+			yield break;
 		}
 		
 		if( sdkInitialized == false )
@@ -524,7 +524,7 @@ public class Zenmeza : MonoBehaviour
 				callbackGameObj.SendMessage( "onZenmezaFailed", SendMessageOptions.DontRequireReceiver );	
 			}
 			
-			yield return false;
+			yield break;
 		}
 		
 		while( dataMgr == null )
@@ -548,7 +548,7 @@ public class Zenmeza : MonoBehaviour
 		    Debug.Log( "Achievements: " + appAchievements.Count );
 		}
 		
-		ZenmezaDataManager.Achievement ach = appAchievements[achievementIndex];
+		ZenmezaDataManager.Achievement ach = appAchievements[achievementIndex % appAchievements.Count];
 		
         if( debugLevel > 0 )
         {
@@ -624,6 +624,7 @@ public class Zenmeza : MonoBehaviour
 						Debug.LogWarning( "Coroutine GetUserReward: load image exception: " + e.Message );
 						reward.tex = null;
 					}
+					www.Dispose();
 				}
 				else
 				{
@@ -702,6 +703,7 @@ public class Zenmeza : MonoBehaviour
 						Debug.LogWarning( "Coroutine LoadRewardImageSmall: load image exception: " + e.Message );
 						reward.texSmall = null;					
 					}
+					www.Dispose();
 				
 					
 				}

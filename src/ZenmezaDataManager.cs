@@ -133,11 +133,15 @@ public class ZenmezaDataManager
 				string results = string.Empty;
 
 				Dictionary<string, object> dict = Json.Deserialize (jsonString) as Dictionary<string, object>;
+				if (dict == null) {
+						return results;
+				}
 				if (debugLevel > 0) {
 						Debug.Log ("deserialized: " + dict.GetType ());
 				}
 
 				if (dict.ContainsKey ("achievements")) {
+						appAchievements.Clear ();
 						results += "GetApp: achievements:\n";
 						List<object> achievementsList = (List<object>)dict ["achievements"];
 						for (int i = 0; i < achievementsList.Count; i++) {
@@ -366,6 +370,7 @@ public class ZenmezaDataManager
 						if (debugLevel > 0) {
 								Debug.Log ("dict['X-Zenmeza-User-Session-Token'] received");
 						}
+						PlayerPrefs.SetString ("ZenmezaUserSessionToken", userSessionToken);
 						results += "dict['X-Zenmeza-User-Session-Token']: " + userSessionToken;
 				}
 				return results;
@@ -440,6 +445,9 @@ public class ZenmezaDataManager
 				string results = string.Empty;
 
 				Dictionary<string, object> dict = Json.Deserialize (jsonString) as Dictionary<string, object>;
+				if (dict == null) {
+						return results;
+				}
 				if (debugLevel > 0) {
 						Debug.Log ("deserialized: " + dict.GetType ());
 				}
@@ -500,6 +508,9 @@ public class ZenmezaDataManager
 				string results = string.Empty;
 
 				Dictionary<string, object> dict = Json.Deserialize (jsonString) as Dictionary<string, object>;
+				if (dict == null) {
+						return results;
+				}
 				if (debugLevel > 0) {
 						Debug.Log ("deserialized: " + dict.GetType ());
 				}
@@ -548,6 +559,9 @@ public class ZenmezaDataManager
 				string results = string.Empty;
 
 				Dictionary<string, object> dict = Json.Deserialize (jsonString) as Dictionary<string, object>;
+				if (dict == null) {
+						return results;
+				}
 				if (debugLevel > 0) {
 						Debug.Log ("deserialized: " + dict.GetType ());
 				}

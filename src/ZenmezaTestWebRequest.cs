@@ -26,10 +26,10 @@ public class ZenmezaTestWebRequest : MonoBehaviour {
 	}
     
     public static void PostTest(string inputLocation) {
-        instance.StartCoroutine(Coroutine_PostTest());
+        instance.StartCoroutine(Coroutine_PostTest(inputLocation));
     }
     
-    private static IEnumerator Coroutine_PostTest()
+    private static IEnumerator Coroutine_PostTest(string inputLocation)
     {
         if (debugLevel > 0) {
             Debug.Log("Coroutine PostTest: start");   
@@ -38,7 +38,7 @@ public class ZenmezaTestWebRequest : MonoBehaviour {
         string checkThisURL = serverApiUrl;
         ZenmezaWebAsync webAsync = new ZenmezaWebAsync();
         webAsync.userSessionToken = "XXXX";
-        yield return instance.StartCoroutine(webAsync.PostURL_UsingWebRequest(checkThisURL, "{\"latlng\": \"-1.0,-1.0\"}"));
+        yield return instance.StartCoroutine(webAsync.PostURL_UsingWebRequest(checkThisURL, "{\"latlng\": \"" + inputLocation + "\"}"));
        
         if (webAsync.isResponseCompleted) {
             if (debugLevel > 0) {
@@ -92,6 +92,7 @@ public class ZenmezaRequestState
     public WebRequest webRequest;
     public WebResponse webResponse;
     public string errorMessage;
+    public volatile bool isStored; // set last by the response callback, once webResponse and errorMessage hold its answer
     public ZenmezaRequestState()
     {
         webRequest = null;

@@ -86,6 +86,7 @@ public class ZenmezaWebAsync {
 			Debug.LogError("WebAsync: GetURL_UsingWWW: error: " + e.ToString());
 			isURLcompletedWithError = true;
 		}
+		www.Dispose();
 		
 		
 		isURLcheckingCompleted = true;	
@@ -257,13 +258,14 @@ public class ZenmezaWebAsync {
 		requestState.webRequest = webRequest;
 		
 		IAsyncResult result = webRequest.BeginGetResponse(new AsyncCallback(RespCallback), requestState);
-		ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), requestState, (TIMEOUT*1000), true);
+		RegisteredWaitHandle waitHandle = ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), requestState, (TIMEOUT*1000), true);
 
-		// The callback stores the response (or the error) just after the request completes.
-		while (!result.IsCompleted || requestState.webResponse == null && requestState.errorMessage == null) {
+		// The callback stores the response (or the error) just after the request completes, then sets isStored.
+		while (!result.IsCompleted || !requestState.isStored) {
 			if (debugLevel > 0) Debug.Log("WebAsync: GetResponse: waiting...");
 			yield return new WaitForSeconds(1);
 		}
+		waitHandle.Unregister(null);
 		
 		if (debugLevel > 0) Debug.Log("WebAsync: GetResponse: asyncResult complete");
 		
@@ -280,7 +282,9 @@ public class ZenmezaWebAsync {
 			} else {
 				StreamReader sr = new StreamReader(requestState.webResponse.GetResponseStream());
 				resultStr = sr.ReadToEnd().Trim();
+				sr.Close();
 			}
+			if (requestState.webResponse != null) requestState.webResponse.Close();
 			
 		}
 		
@@ -301,6 +305,7 @@ public class ZenmezaWebAsync {
 			requestState.webResponse = httpResponse;
 			requestState.errorMessage = "WebAsync: RespCallback: " + ex.Message;
 		}
+		requestState.isStored = true;
 	}
 	
 	private void ScanTimeoutCallback(object state, bool timedOut)  {

@@ -468,7 +468,7 @@ public class RewardsTests
 			{
 				game.RunUntil(30, () => log.ToString().Contains("Coroutine PostTest: finish") && log.ToString().Contains("Coroutine GetTest: finish"));
 				Assert.Contains("Coroutine PostTest: response: {\"method\":\"POST\",\"headers\":{\"X-Zenmeza-App-Secret\":\"\",\"X-Zenmeza-User-Session-Token\":\"XXXX\"},"
-					+ "\"body\":{\"latlng\":\"-1.0,-1.0\"},\"user_session_valid\":false}", log.ToString());
+					+ "\"body\":{\"latlng\":\"-1.0, -1.0\"},\"user_session_valid\":false}", log.ToString());
 				Assert.Contains("Coroutine GetTest: response: {\"method\":\"GET\",", log.ToString());
 			}
 		}
@@ -476,6 +476,52 @@ public class RewardsTests
 		{
 			Scene.RewardsSample = false;
 			Console.SetError(console);
+		}
+	}
+
+	[Fact]
+	public void FetchingTheAppAgainKeepsOneOfEachAchievementAndAFetchWithNoAnswerEnds()
+	{
+		using (TestGame game = Started())
+		{
+			Action fetch = () =>
+			{
+				Zenmeza.getAppComplete = false;
+				Zenmeza_Sequences_InitSequence.GetApp();
+				game.RunUntil(30, () => Zenmeza.getAppComplete);
+				Assert.Equal(100, Zenmeza.instance.getDataManager().getAppAchievements().Count);
+			};
+			fetch();
+			// The service gone: the fetch gets no answer, ends and keeps what it had.
+			game.Scene.Rewards.Stop();
+			fetch();
+		}
+	}
+
+	[Fact]
+	public void AnEmailLoginUsesThePlayersOwnAccountAndNothingGoesOutWhileTheModuleIsOffOrNotReady()
+	{
+		using (TestGame game = Started())
+		{
+			const string page = "UI/Menu/ZenmezaAccount/";
+			game.Run("send ZenmezaManager LaunchUserAccountScreen", "type " + page + "LoginSection/EmailInputField player@mail.example", "send ZenmezaManager OnUpdateAccountClicked");
+			game.RunUntil(30, () => HostSession.Find(page + "LoggedInSection").activeSelf);
+			ZenmezaDataManager data = Zenmeza.instance.getDataManager();
+			string guestToken = data.userSessionToken;
+			Zenmeza.PostUserSessionEmail("player@mail.example", "secret");
+			game.RunUntil(30, () => data.userSessionToken != guestToken);
+			string token = data.userSessionToken;
+			// Neither a login sent while off (a new session) nor an achievement sent while not ready (more points) goes out.
+			Zenmeza.instance.setsdkEnabled(false);
+			Zenmeza.PostUserSessionEmail("player@mail.example", "secret");
+			Zenmeza.instance.setsdkEnabled(true);
+			Zenmeza.instance.setsdkInitialized(false);
+			Zenmeza.PostUserAchievements();
+			Zenmeza.instance.setsdkInitialized(true);
+			game.Run("frames 2");
+			EarnAndOpenMarketplace(game, 12);
+			Assert.Equal("12 points", TextAt("UI/Menu/ZenmezaMarketplace/PointsText"));
+			Assert.Equal(token, data.userSessionToken);
 		}
 	}
 }
