@@ -595,6 +595,9 @@ public class ZenmezaDataManager
 				string results = string.Empty;
 
 				Dictionary<string, object> dict = Json.Deserialize (jsonString) as Dictionary<string, object>;
+				if (dict == null) {
+						return results;
+				}
 				if (debugLevel > 0) {
 						Debug.Log ("deserialized: " + dict.GetType ());
 				}

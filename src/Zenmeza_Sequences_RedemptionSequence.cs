@@ -201,7 +201,8 @@ public class Zenmeza_Sequences_RedemptionSequence : MonoBehaviour
 		// Perform PostURL request and look for response:
 		yield return instance.StartCoroutine( webAsync.PostURL( checkThisURL, "{\"reward_ids\": [" + JsonString( redeemReward.id ) + "], \"email\": " + JsonString( emailStr ) + "}" ));
 
-		if( webAsync.isResponseCompleted == true )
+		// An answer, even a refusal, tells the outcome; a request that got none (the service unreachable) has failed
+		if( webAsync.isResponseCompleted == true && webAsync.resultStr.Length > 0 )
 		{
 			if( debugLevel > 0 ) Debug.Log( "Coroutine PostUserRewardEmailRedemption: response: " + webAsync.resultStr );
 			while( dataMgr == null ){

@@ -186,6 +186,7 @@ public class RewardsTests
 	[InlineData("app cap", "LayoutBox/GLobalLimitText", null)]
 	[InlineData("offline", "ErrorText", "You are offline, so no points were sent.")]
 	[InlineData("refused", "ErrorText", "Your points could not be sent.")]
+	[InlineData("service down", "ErrorText", "Your points could not be sent.")]
 	public void TheResultsBannerTellsWhyNoPointsCame(string cause, string shown, string text)
 	{
 		using (TestGame game = Started())
@@ -196,6 +197,7 @@ public class RewardsTests
 				case "app cap": game.Scene.Rewards.SetLimits(300, 0, 1000); break;
 				case "offline": game.Run("net off"); break;
 				case "refused": game.Scene.Rewards.AppSecret = "another app"; break;
+				case "service down": game.Scene.Rewards.Stop(); break;
 			}
 			PlayRound(game, 1, 1);
 			game.RunUntil(30, () => HostSession.Find(c_banner).activeSelf);
@@ -322,11 +324,22 @@ public class RewardsTests
 	[InlineData("cheap", "player@mail", "Please enter a valid e-mail address.")]
 	[InlineData("limit", "player@mail.example", "This reward has reached its redemption limit.")]
 	[InlineData("offline", "player@mail.example", "Connect to the internet to redeem rewards.")]
+	[InlineData("service down", "player@mail.example", "The reward could not be redeemed.")]
 	public void ARedemptionThatFailsShowsWhyAndKeepsThePoints(string cause, string email, string text)
 	{
 		using (TestGame game = Started())
 		{
+			if (cause == "service down")
+			{
+				// A logged-in player's redemption goes straight to the service.
+				game.Run("send ZenmezaManager LaunchUserAccountScreen", "type UI/Menu/ZenmezaAccount/LoginSection/EmailInputField " + email, "send ZenmezaManager OnUpdateAccountClicked");
+				game.RunUntil(30, () => !Zenmeza.instance.getDataManager().getUserAccount().is_guest);
+			}
 			EarnAndOpenMarketplace(game, 12);
+			if (cause == "service down")
+			{
+				game.Scene.Rewards.Stop();
+			}
 			string card = c_cards + (cause == "too dear" ? "0" : "4");
 			game.Scene.Rewards.SetLimits(300, 1000000, cause == "limit" ? 0 : 1000);
 			game.Run("type " + card + "/RedeemSection/Email/InputField " + email, cause == "offline" ? "net off" : "frames 1", "send " + card + " OnRedeemRewardButtonClick");
