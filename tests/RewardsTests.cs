@@ -13,12 +13,17 @@ public class RewardsTests
 	// statics, which are fresh in each run of the app.
 	private static TestGame Started(string folder = null)
 	{
-		Zenmeza.getSessionComplete = Zenmeza.getSettingsComplete = Zenmeza.postUserSessionGuestComplete = Zenmeza.getLocationComplete = false;
-		Zenmeza.getUserAccountComplete = Zenmeza.getCountryCodeComplete = Zenmeza.getUserRewardComplete = Zenmeza.getAppComplete = false;
-		Zenmeza.getUserAchievementsComplete = Zenmeza.getLatLongAndCountryCodeFropIPAddress = false;
+		ResetProgress();
 		TestGame game = new TestGame(folder);
 		game.RunUntil(30, () => Zenmeza.getUserRewardComplete && Singleton<ProfileManager>.Instance.GetZenmezaAvailable());
 		return game;
+	}
+
+	private static void ResetProgress()
+	{
+		Zenmeza.getSessionComplete = Zenmeza.getSettingsComplete = Zenmeza.postUserSessionGuestComplete = Zenmeza.getLocationComplete = false;
+		Zenmeza.getUserAccountComplete = Zenmeza.getCountryCodeComplete = Zenmeza.getUserRewardComplete = Zenmeza.getAppComplete = false;
+		Zenmeza.getUserAchievementsComplete = Zenmeza.getLatLongAndCountryCodeFropIPAddress = false;
 	}
 
 	private static T Field<T>(object target, string name)
@@ -110,13 +115,7 @@ public class RewardsTests
 	[Fact]
 	public void StartUpEndsWhenTheRewardsServiceStopsAnsweringAfterTheGuestSession()
 	{
-		foreach (FieldInfo flag in typeof(Zenmeza).GetFields(BindingFlags.Static | BindingFlags.Public))
-		{
-			if (flag.FieldType == typeof(bool))
-			{
-				flag.SetValue(null, false);
-			}
-		}
+		ResetProgress();
 		using (TestGame game = new TestGame())
 		{
 			game.RunUntil(() => Zenmeza.postUserSessionGuestComplete);
