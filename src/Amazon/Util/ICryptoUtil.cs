@@ -15,11 +15,11 @@ namespace Amazon.Util
 
         byte[] ComputeSHA256Hash(byte[] data);
 
-        byte[] ComputeSHA256Hash(Stream steam);
+        byte[] ComputeSHA256Hash(Stream stream);
 
         byte[] ComputeMD5Hash(byte[] data);
 
-        byte[] ComputeMD5Hash(Stream steam);
+        byte[] ComputeMD5Hash(Stream stream);
 
         byte[] HMACSignBinary(byte[] data, byte[] key, SigningAlgorithm algorithmName);
     }
