@@ -277,7 +277,7 @@ public class AchievementState {
 		completion_int = num_spelled;
 		completion_string = string.Join(",", words_spelled.ToArray());
 
-        completion_fraction = (float)num_spelled / ((float)num_spelled + (float)num_missing);
+        completion_fraction = (float)num_spelled / (num_spelled + num_missing);
 
         if(num_missing == 0)
         {
@@ -295,7 +295,7 @@ public class AchievementState {
 
 		List<string> words_spelled = new List<string>();
         
-		bool is_secret_edgy = achievement_data.id == "secret_edgy";
+		bool is_secret_edgy = achievement_data.id == AchievementsManager.EdgyAchievementID;
 
         foreach(DictionaryManager.SingleWord single_word in dictionary_words)
         {
@@ -317,7 +317,7 @@ public class AchievementState {
 		completion_int = num_spelled;
 		completion_string = string.Join(",", words_spelled.ToArray());
 
-        completion_fraction = (float)num_spelled / ((float)num_spelled + (float)num_missing);
+        completion_fraction = (float)num_spelled / (num_spelled + num_missing);
 
         if (num_missing == 0)
         {
