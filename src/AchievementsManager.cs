@@ -51,7 +51,7 @@ public class AchievementsManager : Singleton<AchievementsManager>
 
 	void Start()
 	{
-		Singleton<DictionaryManager>.Instance.EventDictionaryReloadedEvent += this.OnDictionaryReloaded;
+		Singleton<DictionaryManager>.Instance.EventDictionaryReloaded += this.OnDictionaryReloaded;
 	}
 	
 	public void Initialise()

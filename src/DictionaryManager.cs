@@ -16,7 +16,7 @@ using System.Linq;
 public class DictionaryManager : Singleton<DictionaryManager>
 {
 	public delegate void DictionaryReloadedEvent();				// Declare the event prototype for the dictionary reloading
-	public event DictionaryReloadedEvent EventDictionaryReloadedEvent;		// Declare that we have an event of this type!
+	public event DictionaryReloadedEvent EventDictionaryReloaded;		// Declare that we have an event of this type!
 
 	//Note: First character of these enums must match the first character of the string state indicated in the differentiation module
 	public enum WordClassification
@@ -707,8 +707,8 @@ public class DictionaryManager : Singleton<DictionaryManager>
 		}
 		Load();
 
-		if ( EventDictionaryReloadedEvent != null )
-		    EventDictionaryReloadedEvent();
+		if ( EventDictionaryReloaded != null )
+		    EventDictionaryReloaded();
 	}
 	#endregion
 
