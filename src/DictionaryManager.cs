@@ -192,13 +192,13 @@ public class DictionaryManager : Singleton<DictionaryManager>
 
 		public int GetWordCountNormal()
 		{
-			int WordsNormal = 0;
+			int words_normal = 0;
 			foreach ( SingleWord w in words )
 			{
 				if ( w.classification == WordClassification.Normal )
-					++WordsNormal;
+					++words_normal;
 			}
-			return WordsNormal;
+			return words_normal;
 		}
 	}
 
@@ -532,14 +532,14 @@ public class DictionaryManager : Singleton<DictionaryManager>
 
 		Log.Debug( "Selecting from " + pool_size + " of  " + active_dictionary.Count );
 
-		DictionaryEntry de2 = active_dictionary[ UnityEngine.Random.Range( min_difficulty_index, max_difficulty_index ) ];
-		active_dictionary.Remove( de2 );
+		DictionaryEntry chosen_entry = active_dictionary[ UnityEngine.Random.Range( min_difficulty_index, max_difficulty_index ) ];
+		active_dictionary.Remove( chosen_entry );
 		if ( active_dictionary.Count < 1 )
 			RestockDictionary( false );
 
-		used_words.Add( de2 );
+		used_words.Add( chosen_entry );
 
-		return de2;
+		return chosen_entry;
 	}
 
 	#endregion
@@ -584,7 +584,7 @@ public class DictionaryManager : Singleton<DictionaryManager>
 
 		GetOverallStats( out collected, out uncollected );
 
-		return (float)collected / (float)( collected + uncollected );
+		return (float)collected / ( collected + uncollected );
 	}
 
 	public bool GetAnyNewWords()
@@ -621,20 +621,20 @@ public class DictionaryManager : Singleton<DictionaryManager>
 
 			string word = new string( chars );
 
-			DictionaryEntry w = dictionary.Find( x => x.letters == word );
+			DictionaryEntry prohibited_entry = dictionary.Find( x => x.letters == word );
 
-			if ( w != null )
+			if ( prohibited_entry != null )
 			{
 				Log.Debug( string.Format( "Removing string {0} from list" , proh_word ) );
 
-				dictionary.Remove( w );
+				dictionary.Remove( prohibited_entry );
 			}
 		}
-		DictionaryEntry word_2 = dictionary.Find( x => x.letters == "AEPR" );
+		DictionaryEntry aepr_entry = dictionary.Find( x => x.letters == "AEPR" );
 
-		if ( word_2 != null )
+		if ( aepr_entry != null )
 		{
-			dictionary.Remove( word_2 );
+			dictionary.Remove( aepr_entry );
 		}
 
 		List< string > diff_keys = Singleton< RemoteConfigSettings >.Instance.WordDifficultyOverrideList;
@@ -694,10 +694,10 @@ public class DictionaryManager : Singleton<DictionaryManager>
 					{
 						if ( rarity_vals.Count >= i + 1 )
 						{
-							int diff = Convert.ToInt32( rarity_vals[i] );
+							int rarity = Convert.ToInt32( rarity_vals[i] );
 							
-							Log.Debug( string.Format( "Overriding word {0} rarity {1} to {2}" , sw.letters, sw.rarity, diff ) );
-							sw.rarity = diff;
+							Log.Debug( string.Format( "Overriding word {0} rarity {1} to {2}" , sw.letters, sw.rarity, rarity ) );
+							sw.rarity = rarity;
 							de.CalculateDifficulty();
 						}
 						break;
