@@ -550,7 +550,7 @@ public class GameController : Singleton<GameController>
                     word_time += Time.deltaTime;
 
                     // Decrease timer
-                    time_remaining -= Time.deltaTime * (float)time_decay_scale;
+                    time_remaining -= Time.deltaTime * time_decay_scale;
                     // Clamping at zero is what makes the exact equality test below reliable;
                     // without it the value could step past zero and the game would never end.
                     time_remaining = Mathf.Max(0.0f, time_remaining);
@@ -657,8 +657,8 @@ public class GameController : Singleton<GameController>
 
                                 // The hit test uses the separate DragZone child rather than the
                                 // letter node itself, tested against Camera.main.
-                                RectTransform transform = letter.drag_zone_object.GetComponent<RectTransform>();
-                                if (RectTransformUtility.RectangleContainsScreenPoint(transform, press_position, Camera.main))
+                                RectTransform drag_zone_transform = letter.drag_zone_object.GetComponent<RectTransform>();
+                                if (RectTransformUtility.RectangleContainsScreenPoint(drag_zone_transform, press_position, Camera.main))
                                 {
                                     // Once the fourth letter goes in, CheckWord runs inside this
                                     // call and ResetEntry sets drag_invalidated, so from the next
@@ -901,7 +901,7 @@ public class GameController : Singleton<GameController>
     {
         Log.Debug("GameController.StartGame");
 
-        // A mode of None means SetupGame never ran, so it is called here with Normal to cache the
+        // A mode of NotSet means SetupGame never ran, so it is called here with Normal to cache the
         // managers.
         if (game_mode == GameDefines.EGameMode.NotSet)
         {
@@ -1089,7 +1089,7 @@ public class GameController : Singleton<GameController>
             Text difficulty_text = debug_node.transform.FindChild("Difficulty/Value").gameObject.GetComponent<Text>();
             difficulty_text.text = current_entry.difficulty.ToString();
             Text max_time_text = debug_node.transform.FindChild("MaxTime/Value").gameObject.GetComponent<Text>();
-            max_time_text.text = (max_time_remaining / (float)time_decay_scale).ToString();
+            max_time_text.text = (max_time_remaining / time_decay_scale).ToString();
         }
 
         // The thresholds are strictly greater-than, so exactly 20 words stays at intensity 1, 21
@@ -1932,7 +1932,7 @@ public class GameController : Singleton<GameController>
             // flagged (for example, more than 110 for 10 words), as is an average solve time under
             // 0.3 seconds and a best combo longer than the number of words solved.
             int words_solved = game_stats.GetWordsSolvedCount();
-            if ((float)score > (float)(words_solved * 11))
+            if (score > words_solved * 11)
             {
                 Log.Debug("Foul play suspected - more than 11 points per word");
                 foul_play_suspected = true;
