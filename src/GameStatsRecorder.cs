@@ -69,30 +69,30 @@ public class GameStatsRecorder : Singleton<GameStatsRecorder>
 			string profile_prefix = (i == 0 ? ProfilePrefix_LastGame : ProfilePrefix_BestGame);
 
 			string key_total_score = string.Format(ProfileKey_TotalScore, profile_prefix);
-			cur_record.stat_total_score = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_total_score, (MelriLor.Core.Storage.Value)(0) );
+			cur_record.stat_total_score = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_total_score, 0);
 			string key_words_made_count = string.Format(ProfileKey_WordsMadeCount, profile_prefix);
-			cur_record.stat_words_made_count = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_words_made_count, (MelriLor.Core.Storage.Value)(0) );
+			cur_record.stat_words_made_count = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_words_made_count, 0);
 			string key_bonus_points = string.Format(ProfileKey_BonusPoints, profile_prefix);
-			cur_record.stat_bonus_points = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_bonus_points, (MelriLor.Core.Storage.Value)(0));
+			cur_record.stat_bonus_points = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_bonus_points, 0);
 			string key_highest_bonus = string.Format(ProfileKey_HighestBonus, profile_prefix);
-			cur_record.stat_highest_bonus = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_highest_bonus, (MelriLor.Core.Storage.Value)(0));
+			cur_record.stat_highest_bonus = (int)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_highest_bonus, 0);
 			string key_play_time = string.Format(ProfileKey_PlayTime, profile_prefix);
-			cur_record.stat_play_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_play_time, (MelriLor.Core.Storage.Value)(0f));
+			cur_record.stat_play_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_play_time, 0f);
 			string key_average_solve_time = string.Format(ProfileKey_AverageSolveTime, profile_prefix);
-			cur_record.stat_average_solve_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_average_solve_time, (MelriLor.Core.Storage.Value)(-1f));
+			cur_record.stat_average_solve_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_average_solve_time, -1f);
 			string key_fastest_solve_time = string.Format(ProfileKey_FastestSolveTime, profile_prefix);
-			cur_record.stat_fastest_solve_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_fastest_solve_time, (MelriLor.Core.Storage.Value)(-1f));
+			cur_record.stat_fastest_solve_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_fastest_solve_time, -1f);
 			string key_fastest_solve_word = string.Format(ProfileKey_FastestSolveWord, profile_prefix);
-			cur_record.stat_fastest_solve_word = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_fastest_solve_word, (MelriLor.Core.Storage.Value)(string.Empty));
+			cur_record.stat_fastest_solve_word = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_fastest_solve_word, string.Empty);
 			string key_slowest_solve_time = string.Format(ProfileKey_SlowestSolveTime, profile_prefix);
-			cur_record.stat_slowest_solve_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_slowest_solve_time, (MelriLor.Core.Storage.Value)(-1f));
+			cur_record.stat_slowest_solve_time = (float)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_slowest_solve_time, -1f);
 			string key_slowest_solve_word = string.Format(ProfileKey_SlowestSolveWord, profile_prefix);
-			cur_record.stat_slowest_solve_word = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_slowest_solve_word, (MelriLor.Core.Storage.Value)(string.Empty));
+			cur_record.stat_slowest_solve_word = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_slowest_solve_word, string.Empty);
 			string key_words_made_list = string.Format(ProfileKey_WordsMadeList, profile_prefix);
-			string read_data_words_made_list = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_words_made_list, (MelriLor.Core.Storage.Value)(string.Empty));
+			string read_data_words_made_list = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_words_made_list, string.Empty);
 			cur_record.stat_words_made_list = new List<string>(read_data_words_made_list.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 			string key_new_words_made_list = string.Format(ProfileKey_NewWordsMadeList, profile_prefix);
-			string read_data_new_words_made_list = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_new_words_made_list, (MelriLor.Core.Storage.Value)(string.Empty));
+			string read_data_new_words_made_list = (string)MelriLor.Core.Storage.KeyValueStorage.GetValue(key_new_words_made_list, string.Empty);
 			cur_record.stat_new_words_made_list = new List<string>(read_data_new_words_made_list.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 		}
 	}
