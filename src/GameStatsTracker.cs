@@ -127,13 +127,13 @@ public class GameStatsTracker : Singleton<GameStatsTracker>
 
 	public int GetWordsSpelledQuicklyCount()
 	{
-		int score = 0;
+		int count = 0;
 		foreach(GameStatsTracker.GameStatEntry stat_entry in game_stat_entries)
 		{
 			if(stat_entry.success && stat_entry.time_elapsed != -1f && stat_entry.time_elapsed < 1f)
-				++score;
+				++count;
 		}
-		return score;
+		return count;
 	}
 
 	public float GetAverageSolveTime()
@@ -149,7 +149,7 @@ public class GameStatsTracker : Singleton<GameStatsTracker>
 			}
 		}
 		if(count != 0)
-			return total_time / (float)count;
+			return total_time / count;
 		return 0f;
 	}
 
@@ -217,18 +217,18 @@ public class GameStatsTracker : Singleton<GameStatsTracker>
 
 	public int GetMisspells()
 	{
-		int score = 0;
+		int misspells = 0;
 		foreach(GameStatsTracker.GameStatEntry stat_entry in game_stat_entries)
 		{
 			if(stat_entry.success)
 			{
 				if(stat_entry.attempts.Count != 1)
-					score += stat_entry.attempts.Count - 1;
+					misspells += stat_entry.attempts.Count - 1;
 			}
 			else
-				score += stat_entry.attempts.Count;
+				misspells += stat_entry.attempts.Count;
 		}
-		return score;
+		return misspells;
 	}
 
 	public List<string> GetMisspellsList(int return_number)
