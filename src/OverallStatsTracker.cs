@@ -213,7 +213,7 @@ public class OverallStatsTracker : Singleton<OverallStatsTracker>
 		
 		//average score
 		if (stat_game_count > 0)
-			stat_average_score = (float)stat_total_points / (float)stat_game_count;
+			stat_average_score = (float)stat_total_points / stat_game_count;
 		
 		//rolling average score
 		for (int index = 0; index < OverallStatsTracker.NumRollingAverageGames; index++)
@@ -287,7 +287,7 @@ public class OverallStatsTracker : Singleton<OverallStatsTracker>
 		}
 		
 		if (num_games > 0)
-			return ((float)total_added / (float)num_games);
+			return ((float)total_added / num_games);
 		
 		return 0;
 	}

@@ -150,7 +150,7 @@ public class WatchStatsTracker : Singleton<WatchStatsTracker>
 		
 		if(count > 0)
 		{
-			return (float)sum/(float)count;
+			return (float)sum/count;
 		}
 		
 		return 0.0f;
@@ -366,7 +366,7 @@ public class WatchStatsTracker : Singleton<WatchStatsTracker>
 		// total points over 3 games gives 30.
 		if(StatGameCount > 0)
 		{
-			StatAverageScore = (float)stat_total_points/(float)StatGameCount;
+			StatAverageScore = (float)stat_total_points/StatGameCount;
 		}
 		
 		//
