@@ -196,9 +196,9 @@ public class WatchStatsTracker : Singleton<WatchStatsTracker>
 
 		for(int i=0; i<NumRollingAverageGames; ++i)
 		{
-			string key_value = ProfileKey_WatchRollingAverageScore + i.ToString();
+			string key = ProfileKey_WatchRollingAverageScore + i.ToString();
 			// The -1 default keeps slots that were never saved marked as empty.
-			stat_rolling_average_scores[i] = (int)KeyValueStorage.GetValue(key_value, -1);
+			stat_rolling_average_scores[i] = (int)KeyValueStorage.GetValue(key, -1);
 		}
 	}
 
@@ -220,8 +220,8 @@ public class WatchStatsTracker : Singleton<WatchStatsTracker>
 
 		for(int i=0; i<NumRollingAverageGames; ++i)
 		{
-			string key_value = ProfileKey_WatchRollingAverageScore + i.ToString();
-			KeyValueStorage.SetValue(key_value, stat_rolling_average_scores[i]);
+			string key = ProfileKey_WatchRollingAverageScore + i.ToString();
+			KeyValueStorage.SetValue(key, stat_rolling_average_scores[i]);
 		}
 	}
 	
