@@ -38,7 +38,7 @@ public class ProfileManager : Singleton<ProfileManager>
 	public const string ProfileKeyID_LastFacebookConnectUpsellTime = "LastFacebookConnectUpsellTime";
 
 	// Version number - increment to trash old profiles
-	private const int m_CurrentVersion = 2;
+	private const int CurrentProfileVersion = 2;
 
 	private string[] ProfileKeys = {
 		ProfileKeyID_Version,
@@ -106,7 +106,7 @@ public class ProfileManager : Singleton<ProfileManager>
 		// Check that stored profile version is valid - if not, reset profile
 		int stored_version = (int)KeyValueStorage.GetValue(ProfileKeyID_Version, 0);
 
-		if (stored_version != m_CurrentVersion)
+		if (stored_version != CurrentProfileVersion)
 		{
 			Log.Debug("Version number mismatch, resetting profile");
 
@@ -216,7 +216,7 @@ public class ProfileManager : Singleton<ProfileManager>
 		Singleton<AchievementsManager>.Instance.Reset();
 		Singleton<AchievementsManager>.Instance.Save();
 
-		KeyValueStorage.SetValue(ProfileKeyID_Version, m_CurrentVersion);
+		KeyValueStorage.SetValue(ProfileKeyID_Version, CurrentProfileVersion);
 		KeyValueStorage.Flush();
 
 		Singleton<LeaderboardManager>.Instance.InvalidateLeaderboard(GameDefines.ELeaderboard.Normal);
