@@ -399,47 +399,47 @@ public class RemoteConfigSettings : Singleton<RemoteConfigSettings>
         m_NumGamesTillFirstMelriLorPointsUpsell = TryGetIntFromResource(c_NumGamesTillFirstMelriLorPointsUpsellKey, c_NumGamesTillFirstMelriLorPointsUpsell);
         m_MelriLorPointsPerWord = TryGetIntFromResource(c_MelriLorPointsPerWordKey, c_MelriLorPointsPerWord);
         
-        string prohibitedWords;
+        string listValue;
 
-        if (m_currentSettings.ResourceData.TryGetValue(c_prohibitedWordsKey, out prohibitedWords))
+        if (m_currentSettings.ResourceData.TryGetValue(c_prohibitedWordsKey, out listValue))
         {
-            m_ProhibitedWordList = new List<string>(prohibitedWords.Split(','));
+            m_ProhibitedWordList = new List<string>(listValue.Split(','));
         }
         else
         {
             m_ProhibitedWordList = new List<string>();
         }
 
-        if (m_currentSettings.ResourceData.TryGetValue(c_wordDifficultyOverrideListKey, out prohibitedWords))
+        if (m_currentSettings.ResourceData.TryGetValue(c_wordDifficultyOverrideListKey, out listValue))
         {
-            m_WordDifficultyOverrideList = new List<string>(prohibitedWords.Split(','));
+            m_WordDifficultyOverrideList = new List<string>(listValue.Split(','));
         }
         else
         {
             m_WordDifficultyOverrideList = new List<string>();
         }
 
-        if (m_currentSettings.ResourceData.TryGetValue(c_wordDifficultyOverrideValueListKey, out prohibitedWords))
+        if (m_currentSettings.ResourceData.TryGetValue(c_wordDifficultyOverrideValueListKey, out listValue))
         {
-            m_WordDifficultyOverrideValueList = new List<string>(prohibitedWords.Split(','));
+            m_WordDifficultyOverrideValueList = new List<string>(listValue.Split(','));
         }
         else
         {
             m_WordDifficultyOverrideValueList = new List<string>();
         }
 
-        if (m_currentSettings.ResourceData.TryGetValue(c_wordRarityOverrideListKey, out prohibitedWords))
+        if (m_currentSettings.ResourceData.TryGetValue(c_wordRarityOverrideListKey, out listValue))
         {
-            m_WordRarityOverrideList = new List<string>(prohibitedWords.Split(','));
+            m_WordRarityOverrideList = new List<string>(listValue.Split(','));
         }
         else
         {
             m_WordRarityOverrideList = new List<string>();
         }
 
-        if (m_currentSettings.ResourceData.TryGetValue(c_wordRarityOverrideValueListKey, out prohibitedWords))
+        if (m_currentSettings.ResourceData.TryGetValue(c_wordRarityOverrideValueListKey, out listValue))
         {
-            m_WordRarityOverrideValueList = new List<string>(prohibitedWords.Split(','));
+            m_WordRarityOverrideValueList = new List<string>(listValue.Split(','));
         }
         else
         {
