@@ -322,23 +322,23 @@ namespace Data
         public string Translate( string id )
         {
             // Make string uppercase and remove any whitespace
-            string dek = id.ToUpper().Trim();
+            string key = id.ToUpper().Trim();
 
             // An id that is empty or only whitespace is returned untouched; for example, "  "
             // comes back as "  ", not as "".
-            if( dek.Length == 0 )
+            if( key.Length == 0 )
             {
                 return id;
             }
 
             // A missing id is returned unchanged in its original casing, so untranslated text
             // shows its raw id on screen.
-            if( !m_localiseDict.ContainsKey( dek ) )
+            if( !m_localiseDict.ContainsKey( key ) )
             {
                 return id;
             }
             
-            return m_localiseDict[ dek ].Value;
+            return m_localiseDict[ key ].Value;
         }
 
         public string TranslateWithParameter( string id, params object[] parameters )
@@ -347,10 +347,9 @@ namespace Data
 
             try
             {
-                // Formatting is done on a temporary, so if the format string and parameters do not
-                // match, e.g. "{1}" with one parameter, result keeps the unformatted translation.
-                string temp = string.Format( result, parameters );
-                result = temp;
+                // If the format string and parameters do not match, e.g. "{1}" with one parameter,
+                // result keeps the unformatted translation.
+                result = string.Format( result, parameters );
             }
             catch
             {
@@ -363,9 +362,9 @@ namespace Data
         public static string TranslateInLanguage( string language, string id )
         {
             // Make string uppercase and remove any whitespace
-            string dek = id.ToUpper().Trim();
+            string key = id.ToUpper().Trim();
 
-            if( dek.Length == 0 )
+            if( key.Length == 0 )
             {
                 return id;
             }
@@ -379,12 +378,12 @@ namespace Data
 
             LoadDictionary( filename, localiseDict );
 
-            if( !localiseDict.ContainsKey( dek ) )
+            if( !localiseDict.ContainsKey( key ) )
             {
                 return id;
             }
             
-            return localiseDict[ dek ].Value;
+            return localiseDict[ key ].Value;
         }
         public static string TranslateInLanguageWithParameter( string language, string id, params object[] parameters )
         {
@@ -392,8 +391,7 @@ namespace Data
 
             try
             {
-                string temp = string.Format( result, parameters );
-                result = temp;
+                result = string.Format( result, parameters );
             }
             catch
             {
