@@ -11,14 +11,13 @@ public static class Utility
     {
         for (int i = 0; i < list.Count; i++) 
         {
-            int valA = i;
-            // With int arguments, Range excludes the upper bound, so valB stays between i and
-            // Count-1. An empty list skips the loop.
-            int valB = UnityEngine.Random.Range(i, list.Count);
+            // With int arguments, Range excludes the upper bound, so swap_index stays between i
+            // and Count-1. An empty list skips the loop.
+            int swap_index = UnityEngine.Random.Range(i, list.Count);
  
-            T temp = list[valA];
-            list[valA] = list[valB];
-            list[valB] = temp;
+            T temp = list[i];
+            list[i] = list[swap_index];
+            list[swap_index] = temp;
         }
     }
         
@@ -26,12 +25,11 @@ public static class Utility
     {
         for (int i = 0; i < char_array.Length; i++) 
         {
-            int valA = i;
-            int valB = UnityEngine.Random.Range(i, char_array.Length);
+            int swap_index = UnityEngine.Random.Range(i, char_array.Length);
  
-            char temp = char_array[valA];
-            char_array[valA] = char_array[valB];
-            char_array[valB] = temp;
+            char temp = char_array[i];
+            char_array[i] = char_array[swap_index];
+            char_array[swap_index] = temp;
         }
     }
 }
