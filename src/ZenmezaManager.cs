@@ -188,8 +188,8 @@ public class ZenmezaManager : MonoBehaviour
             total_pts_to_send += (brand_campaign_manager.NumCampaignWordsSpelled * brand_campaign_manager.NumZenmezaPointsPerWord);
         }
         
-        String result = String.Format("pts_{0:000}", Mathf.Min(total_pts_to_send, 100));
-        Zenmeza.AchievementReached(result);
+        String achievement_id = String.Format("pts_{0:000}", Mathf.Min(total_pts_to_send, 100));
+        Zenmeza.AchievementReached(achievement_id);
     }
 
     void OnUpsellAvailable()
@@ -347,7 +347,7 @@ public class ZenmezaManager : MonoBehaviour
     
     private void AchievementReachedResultReceived(bool succeeded)
     {         
-        ZENMEZA_ACHIEVEMENT_SEND_STATE next_achievement_state = achievement_send_state;
+        ZENMEZA_ACHIEVEMENT_SEND_STATE prev_achievement_state = achievement_send_state;
         achievement_send_state = succeeded ? ZENMEZA_ACHIEVEMENT_SEND_STATE.SEND_SUCCESS : ZENMEZA_ACHIEVEMENT_SEND_STATE.SEND_FAILED;
                 
         // These variables are set in the base achievement class
@@ -368,7 +368,7 @@ public class ZenmezaManager : MonoBehaviour
 
         if(results_banner_manager)
         {
-            results_banner_manager.OnZenmezaAchievementSendComplete(next_achievement_state);
+            results_banner_manager.OnZenmezaAchievementSendComplete(prev_achievement_state);
         }
     }
 
@@ -692,22 +692,22 @@ public class ZenmezaManager : MonoBehaviour
         category_list.Add("BODY");
 
         // ADD THE LIST
-        List<string> head = new List<string>();
+        List<string> body = new List<string>();
 
-        head.Add("ARMS");
-        head.Add("BACK");
-        head.Add("BROW");
-        head.Add("BUTT");
-        head.Add("EARS");
-        head.Add("FACE");
-        head.Add("HAIR");
-        head.Add("HEAD");
-        head.Add("LEGS");
-        head.Add("LIPS");
-        head.Add("NECK");
-        head.Add("NOSE");
+        body.Add("ARMS");
+        body.Add("BACK");
+        body.Add("BROW");
+        body.Add("BUTT");
+        body.Add("EARS");
+        body.Add("FACE");
+        body.Add("HAIR");
+        body.Add("HEAD");
+        body.Add("LEGS");
+        body.Add("LIPS");
+        body.Add("NECK");
+        body.Add("NOSE");
 
-        melrilor_word_lists.Add(head);
+        melrilor_word_lists.Add(body);
 
         category_list.Add("TITLE");
 
