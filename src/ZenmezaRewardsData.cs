@@ -80,7 +80,7 @@ public class ZenmezaRewardsData : ZenmezaGui_BaseRewardsPage
 		if (rewardIndex < 0 || rewardIndex >= userRewards.Count || rewardIndex >= reward_textures.Count)
 			return;
 
-		ZenmezaDataManager.Reward reward = (ZenmezaDataManager.Reward) userRewards[rewardIndex];
+		ZenmezaDataManager.Reward reward = userRewards[rewardIndex];
 		RawImage reward_texture = reward_textures[rewardIndex];
 
 		if (reward_texture == null || reward.tex == null)
@@ -110,9 +110,9 @@ public class ZenmezaRewardsData : ZenmezaGui_BaseRewardsPage
 			childList.Add(reward_holder.transform.GetChild (i).gameObject);
 		}
 		
-		foreach (GameObject tul in childList)
+		foreach (GameObject child in childList)
 		{
-			Destroy (tul);
+			Destroy (child);
 		}
 		
 		// reset the scroller
@@ -142,7 +142,7 @@ public class ZenmezaRewardsData : ZenmezaGui_BaseRewardsPage
 			if (debugLevel > 0) Debug.Log ("Reward[" + i + "] name: " + reward.name);
 			
 			// clone the rewards object
-			GameObject clonedReward = (GameObject)Instantiate(prefab_reward);
+			GameObject clonedReward = Instantiate(prefab_reward);
 			
 			// FIND A PARENT
 			clonedReward.transform.SetParent(reward_holder.transform);
@@ -160,12 +160,12 @@ public class ZenmezaRewardsData : ZenmezaGui_BaseRewardsPage
 	public void UpdateRewardItem (ZenmezaDataManager.Reward reward, int reward_index, GameObject reward_item)
 	{
 		// fill in the fields
-		Text name_text = (Text)reward_item.transform.FindChild ("ProductImage/ProductText").GetComponent<Text>();
-		Text description_text = (Text)reward_item.transform.FindChild ("DescriptionSection/SendRewardText").GetComponent<Text>();
-		Text cost_text = (Text)reward_item.transform.FindChild ("ProductImage/CostText").GetComponent<Text>();
-		Text tos_text = (Text)reward_item.transform.FindChild("TermsOfService/TermsText").GetComponent<Text>();
-		InputField email_inputfield = (InputField)reward_item.transform.FindChild("RedeemSection/Email/InputField").GetComponent<InputField>();
-		GameObject prod_image = (GameObject)reward_item.transform.FindChild("ProductImage/ProductSpace").gameObject;
+		Text name_text = reward_item.transform.FindChild ("ProductImage/ProductText").GetComponent<Text>();
+		Text description_text = reward_item.transform.FindChild ("DescriptionSection/SendRewardText").GetComponent<Text>();
+		Text cost_text = reward_item.transform.FindChild ("ProductImage/CostText").GetComponent<Text>();
+		Text tos_text = reward_item.transform.FindChild("TermsOfService/TermsText").GetComponent<Text>();
+		InputField email_inputfield = reward_item.transform.FindChild("RedeemSection/Email/InputField").GetComponent<InputField>();
+		GameObject prod_image = reward_item.transform.FindChild("ProductImage/ProductSpace").gameObject;
 		
 		name_text.text = reward.name;
 		description_text.text = reward.description;
@@ -189,15 +189,15 @@ public class ZenmezaRewardsData : ZenmezaGui_BaseRewardsPage
 
 		Zenmeza.updateRewardData(reward_index);
 
-		RawImage proMat = (RawImage) prod_image.GetComponent<RawImage>();
-		reward_textures.Add (proMat);
+		RawImage reward_texture = prod_image.GetComponent<RawImage>();
+		reward_textures.Add (reward_texture);
 
 		if (reward.tex != null)
 		{
 			// set the texture
-			if (proMat != null && proMat.enabled)
+			if (reward_texture != null && reward_texture.enabled)
 			{
-				proMat.texture = reward.tex;
+				reward_texture.texture = reward.tex;
 			}
 			else
 			{
