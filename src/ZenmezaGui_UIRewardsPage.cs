@@ -221,10 +221,10 @@ public class ZenmezaGui_UIRewardsPage : ZenmezaGui_BaseRewardsPage {
         
         rewardTextureObj = GameObject.Find(rewardGameObjPath + "/RawImage");
         if (rewardTextureObj != null) {
-            RawImage tempRawImage1 = rewardTextureObj.GetComponent<RawImage>();
+            RawImage rewardRawImage = rewardTextureObj.GetComponent<RawImage>();
             if (reward.tex != null) {
-                if (tempRawImage1 != null && tempRawImage1.enabled) {
-                    tempRawImage1.texture = reward.tex;
+                if (rewardRawImage != null && rewardRawImage.enabled) {
+                    rewardRawImage.texture = reward.tex;
                 } else {
                     Debug.Log ("UITexture texture1 is invalid!");
                 }
@@ -268,18 +268,18 @@ public class ZenmezaGui_UIRewardsPage : ZenmezaGui_BaseRewardsPage {
                     Debug.Log("Reward[" + i + "] name: " + rewardObj.name);
                 }
                 
-                    GameObject rewardDuplicate = (GameObject)GameObject.Instantiate (rewardEntryObj);
+                    GameObject rewardDuplicate = GameObject.Instantiate (rewardEntryObj);
                     rewardDuplicate.name = "rewardEntry" + i;
-                    instatiateHelper(rewardDuplicate, i);
+                    placeRewardDuplicate(rewardDuplicate, i);
                 
                 
-                GameObject rewardEntryDetailsDuplicate = (GameObject)GameObject.Instantiate(rewardEntryDetailsObj);
+                GameObject rewardEntryDetailsDuplicate = GameObject.Instantiate(rewardEntryDetailsObj);
                 rewardEntryDetailsDuplicate.name = "rewardEntryDetailsDuplicate" + i;
-                instatiateHelper(rewardEntryDetailsDuplicate, i);
+                placeRewardDuplicate(rewardEntryDetailsDuplicate, i);
                 
-                GameObject rewardEntryRedeemDuplicate = (GameObject)GameObject.Instantiate(rewardEntryRedeemObj);
+                GameObject rewardEntryRedeemDuplicate = GameObject.Instantiate(rewardEntryRedeemObj);
                 rewardEntryRedeemDuplicate.name = "rewardEntryRedeemDuplicate" + i;
-                instatiateHelper(rewardEntryRedeemDuplicate, i);
+                placeRewardDuplicate(rewardEntryRedeemDuplicate, i);
                 
                 updateRewardPanelData(rewardObj, i, rewardDuplicate, rewardEntryDetailsDuplicate, rewardEntryRedeemDuplicate);
                 
@@ -317,7 +317,7 @@ public class ZenmezaGui_UIRewardsPage : ZenmezaGui_BaseRewardsPage {
         }
     }
     
-    private void instatiateHelper(GameObject rewardDuplicate, int i) {
+    private void placeRewardDuplicate(GameObject rewardDuplicate, int i) {
         RectTransform rewardRectTransform = rewardEntryObj.GetComponent<RectTransform>();
         RectTransform rewardDuplicateRectTransform = rewardDuplicate.GetComponent<RectTransform>();
         
@@ -380,8 +380,8 @@ public class ZenmezaGui_UIRewardsPage : ZenmezaGui_BaseRewardsPage {
             Debug.LogWarning("ZenmezaGui_UIRewardsPage[" + rewardIndex + "]: RewardPointsText not found!");                    
         }
         
-        Text titleText1 = titleTextObj.GetComponent<Text>();
-        titleText1.text = reward.name;
+        Text titleText = titleTextObj.GetComponent<Text>();
+        titleText.text = reward.name;
         
         Text descriptionText = descriptionTextObj.GetComponent<Text>();
         descriptionText.text = reward.description;
@@ -394,10 +394,10 @@ public class ZenmezaGui_UIRewardsPage : ZenmezaGui_BaseRewardsPage {
             zenmezaGuiUILazyLoad.rewardIndex = rewardIndex;
         }
         
-        RawImage tempRawImage1 = textureObj.GetComponent<RawImage>();
+        RawImage rewardRawImage = textureObj.GetComponent<RawImage>();
         if (reward.tex != null) {
-            if (tempRawImage1 != null && tempRawImage1.enabled) {
-                tempRawImage1.texture = reward.tex;
+            if (rewardRawImage != null && rewardRawImage.enabled) {
+                rewardRawImage.texture = reward.tex;
             } else {
                 Debug.Log ("UITexture texture1 is invalid!");
             }
