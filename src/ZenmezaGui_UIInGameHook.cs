@@ -16,7 +16,7 @@ public class ZenmezaGui_UIInGameHook : ZenmezaGui_BaseInGameHook
 
   private GameObject button1Obj;
   
-  private Image notificatonBackgroundImage;
+  private Image notificationBackgroundImage;
 
   private Vector3 positionOriginal = Vector3.zero;
   private Vector3 positionTarget = Vector3.zero;
@@ -51,9 +51,9 @@ public class ZenmezaGui_UIInGameHook : ZenmezaGui_BaseInGameHook
   public override void setBackgroundColor(Color inputBgColor)
   {
     base.setBackgroundColor(inputBgColor);
-    if(notificatonBackgroundImage != null)
+    if(notificationBackgroundImage != null)
     {
-      notificatonBackgroundImage.color = backgroundColor;
+      notificationBackgroundImage.color = backgroundColor;
     }
   }
 
@@ -248,7 +248,7 @@ public class ZenmezaGui_UIInGameHook : ZenmezaGui_BaseInGameHook
             notificationObjLabel2 = null;
             notificationObjLabel3 = null;
             button1Obj = null;
-            notificatonBackgroundImage = null;
+            notificationBackgroundImage = null;
           }
 #endif
         }
@@ -278,23 +278,23 @@ public class ZenmezaGui_UIInGameHook : ZenmezaGui_BaseInGameHook
 
     popupAchievement = ach;
 
-    notificationCanvasObj = (GameObject)GameObject.Instantiate(notificationCanvasPrefab);
+    notificationCanvasObj = GameObject.Instantiate(notificationCanvasPrefab);
     notificationCanvasObj.SetActive(true);
-    string s = GetGameObjectPath(notificationCanvasObj);
-    notificationObj = GameObject.Find(s + "/IANPanel");
-    notificationObjLabel1 = GameObject.Find(s + "/IANPanel/IANSubPanel/Text1");
-    notificationObjLabel2 = GameObject.Find(s + "/IANPanel/IANSubPanel/Text2");
-    notificationObjLabel3 = GameObject.Find(s + "/IANPanel/IANSubPanel/Text3");
-    button1Obj = GameObject.Find(s + "/IANPanel");
+    string canvasPath = GetGameObjectPath(notificationCanvasObj);
+    notificationObj = GameObject.Find(canvasPath + "/IANPanel");
+    notificationObjLabel1 = GameObject.Find(canvasPath + "/IANPanel/IANSubPanel/Text1");
+    notificationObjLabel2 = GameObject.Find(canvasPath + "/IANPanel/IANSubPanel/Text2");
+    notificationObjLabel3 = GameObject.Find(canvasPath + "/IANPanel/IANSubPanel/Text3");
+    button1Obj = GameObject.Find(canvasPath + "/IANPanel");
 
-    GameObject backgroundObj = GameObject.Find(s + "/IANPanel/IANSubPanel");
+    GameObject backgroundObj = GameObject.Find(canvasPath + "/IANPanel/IANSubPanel");
 
     if(backgroundObj != null)
     {
-      notificatonBackgroundImage = backgroundObj.GetComponent<Image>();
-      if(notificatonBackgroundImage != null)
+      notificationBackgroundImage = backgroundObj.GetComponent<Image>();
+      if(notificationBackgroundImage != null)
       {
-        notificatonBackgroundImage.color = backgroundColor;
+        notificationBackgroundImage.color = backgroundColor;
       }
     }
     if(notificationObjLabel2 != null)
@@ -459,7 +459,7 @@ public class ZenmezaGui_UIInGameHook : ZenmezaGui_BaseInGameHook
       notificationObjLabel2 = null;
       notificationObjLabel3 = null;
       button1Obj = null;
-      notificatonBackgroundImage = null;
+      notificationBackgroundImage = null;
     }
   }
 
