@@ -100,14 +100,14 @@ public class Zenmeza_Sequences_AchievementReachedSequence : MonoBehaviour
 			if (debugLevel > 0) Debug.Log("Achievements: " + appAchievements.Count);
 		}
 		
-		ZenmezaDataManager.Achievement ach = (ZenmezaDataManager.Achievement) appAchievements[0];
+		ZenmezaDataManager.Achievement ach = appAchievements[0];
 		
 		bool foundAchievement = false;
 		for (int i = 0; i < appAchievements.Count && foundAchievement == false; ++i) {
-			ZenmezaDataManager.Achievement searchAch = (ZenmezaDataManager.Achievement) appAchievements[i];
+			ZenmezaDataManager.Achievement searchAch = appAchievements[i];
 			
 			if (searchAch.id == achievementIdStr) {
-				ach = (ZenmezaDataManager.Achievement) appAchievements[i];
+				ach = appAchievements[i];
 				foundAchievement = true;
 			}
 		}
@@ -141,10 +141,10 @@ public class Zenmeza_Sequences_AchievementReachedSequence : MonoBehaviour
 					
 					for (int i = 0; i < errorsList.Count; ++i) {
 						Dictionary<string, object> errorDict = (Dictionary<string, object>) errorsList[i];
-						string errorMesssage = (string) errorDict["message"];
-						if (errorMesssage.CompareTo("LP maxed") == 0) {
+						string errorMessage = (string) errorDict["message"];
+						if (errorMessage.CompareTo("LP maxed") == 0) {
 							ZenmezaGui_BaseAchievementsPage.daily_max_reached = true;
-						} else if (errorMesssage.CompareTo("Redemption Limit reached") == 0) {
+						} else if (errorMessage.CompareTo("Redemption Limit reached") == 0) {
 							ZenmezaGui_BaseAchievementsPage.global_daily_max_reached = true;
 						} else {
 							ZenmezaGui_BaseAchievementsPage.unknown_error = true;
