@@ -129,9 +129,7 @@ public class Zenmeza_Sequences_AchievementReachedSequence : MonoBehaviour
 				if (callbackGameObj != null) callbackGameObj.SendMessage("onZenmezaSuccess", SendMessageOptions.DontRequireReceiver );
 				if (callbackGameObj != null) callbackGameObj.SendMessage("onAchievementReachedSuccess", "Coroutine AchievementReached: response: " + webAsync.resultStr, SendMessageOptions.DontRequireReceiver );
 				
-				long userLPBalance = dataMgr.getUserLPBalance ();
-				
-				Zenmeza.instance.zenmezaRewardsPage.userLPBalance = userLPBalance;
+				Zenmeza.instance.zenmezaRewardsPage.userLPBalance = dataMgr.getUserLPBalance ();
 				
 			} else {
 				Dictionary<string, object> dict = Json.Deserialize(webAsync.resultStr) as Dictionary<string, object>;

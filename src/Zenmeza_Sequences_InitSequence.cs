@@ -862,10 +862,9 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
                 Zenmeza.instance.zenmezaAchievementsPage.setUserAchievements(dataMgr.getUserAchievements());
             }
 
-            long userLPBalance = dataMgr.getUserLPBalance();
             if (Zenmeza.instance.zenmezaRewardsPage != null)
             {
-                Zenmeza.instance.zenmezaRewardsPage.userLPBalance = userLPBalance;
+                Zenmeza.instance.zenmezaRewardsPage.userLPBalance = dataMgr.getUserLPBalance();
             }
 
             Zenmeza.getUserAchievementsComplete = true;

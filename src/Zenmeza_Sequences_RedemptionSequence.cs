@@ -213,8 +213,7 @@ public class Zenmeza_Sequences_RedemptionSequence : MonoBehaviour
 			messageLog += redeemReward.message;
 
 			// Update balance point amount:
-			long userLPBalance = dataMgr.getUserLPBalance();
-			Zenmeza.instance.zenmezaRewardsPage.userLPBalance = userLPBalance;
+			Zenmeza.instance.zenmezaRewardsPage.userLPBalance = dataMgr.getUserLPBalance();
 
 			// Update reward entry
 			Zenmeza.instance.zenmezaRewardsPage.updateReward( redeemRewardIndex );
