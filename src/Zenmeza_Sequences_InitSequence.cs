@@ -90,7 +90,7 @@ public class Zenmeza_Sequences_InitSequence : MonoBehaviour
         System.Diagnostics.Stopwatch timer = System.Diagnostics.Stopwatch.StartNew();
 
         // Accept only certificates that pass the standard validation
-        ServicePointManager.ServerCertificateValidationCallback = (a, b, c, d) => { return d == SslPolicyErrors.None; };
+        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
 
         // GetSession
         if (debugLevel > 0) messageLog += "InitSequence[1]: GetSession \n";
