@@ -198,7 +198,7 @@ public class ZenmezaDataManager
 						if (textColorDict.ContainsKey ("B")) {
 								textColor.b = (byte)(long)textColorDict ["B"];
 						}
-						textColor.a = (byte)255;
+						textColor.a = 255;
 						if (debugLevel > 0) {
 								Debug.Log ("GetApp: text_color: " + textColor.ToString ());
 						}
@@ -218,7 +218,7 @@ public class ZenmezaDataManager
 						if (bgColorDict.ContainsKey ("B")) {
 								bgColor.b = (byte)(long)bgColorDict ["B"];
 						}
-						bgColor.a = (byte)255;
+						bgColor.a = 255;
 						if (debugLevel > 0) {
 								Debug.Log ("GetApp: background_color: " + bgColor.ToString ());
 						}
@@ -247,8 +247,8 @@ public class ZenmezaDataManager
 				}
 
 				if (dict.ContainsKey ("settings")) {
-						Dictionary<string, object> SettingsDict = (Dictionary<string, object>)dict ["settings"];
-						string sdkString = (string)SettingsDict ["sdk.enabled"];
+						Dictionary<string, object> settingsDict = (Dictionary<string, object>)dict ["settings"];
+						string sdkString = (string)settingsDict ["sdk.enabled"];
 						sdkEnabled = System.Convert.ToBoolean (sdkString);
 						results += "sdk.enabled: " + sdkEnabled + " \n";
 				}
