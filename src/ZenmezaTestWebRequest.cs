@@ -35,10 +35,9 @@ public class ZenmezaTestWebRequest : MonoBehaviour {
             Debug.Log("Coroutine PostTest: start");   
         }
         
-        string checkThisURL = serverApiUrl;
         ZenmezaWebAsync webAsync = new ZenmezaWebAsync();
         webAsync.userSessionToken = "XXXX";
-        yield return instance.StartCoroutine(webAsync.PostURL_UsingWebRequest(checkThisURL, "{\"latlng\": \"" + inputLocation + "\"}"));
+        yield return instance.StartCoroutine(webAsync.PostURL_UsingWebRequest(serverApiUrl, "{\"latlng\": \"" + inputLocation + "\"}"));
        
         if (webAsync.isResponseCompleted) {
             if (debugLevel > 0) {
@@ -66,10 +65,9 @@ public class ZenmezaTestWebRequest : MonoBehaviour {
             Debug.Log("Coroutine GetTest: start");   
         }
         
-        string checkThisURL = serverApiUrl;
         ZenmezaWebAsync webAsync = new ZenmezaWebAsync();
         webAsync.userSessionToken = "XXXX";
-        yield return instance.StartCoroutine(webAsync.GetURL_UsingWebRequest(checkThisURL));        
+        yield return instance.StartCoroutine(webAsync.GetURL_UsingWebRequest(serverApiUrl));        
         
         if (webAsync.isResponseCompleted) {
             if (debugLevel > 0) {
