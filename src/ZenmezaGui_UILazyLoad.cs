@@ -234,8 +234,7 @@ public class ZenmezaGui_UILazyLoad : MonoBehaviour
 
   public static GameObject GetGameObjectParent(GameObject obj)
   {
-    GameObject parentGameObj = obj.transform.parent.gameObject;
-    return parentGameObj;
+    return obj.transform.parent.gameObject;
   }
 
   public static string GetGameObjectPath(GameObject obj)
