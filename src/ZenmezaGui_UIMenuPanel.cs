@@ -41,7 +41,7 @@ public class ZenmezaGui_UIMenuPanel : MonoBehaviour
 	{
 		// Each Start creates a new copy of the canvas, and every lookup below is searched under
 		// this copy's root path.
-		menuPanelCanvasObj = Object.Instantiate(menuPanelCanvasPrefab) as GameObject;
+		menuPanelCanvasObj = Object.Instantiate(menuPanelCanvasPrefab);
 
 		// For a copy without a parent, the path is "/" plus its name, which Instantiate suffixes
 		// with "(Clone)".
