@@ -27,14 +27,14 @@ namespace MelriLor.FenbeLio.Tasks
                 runner.MachineMetaData["service"] = m_service;
             }
 
-            var obj = AuthServiceManager.Instance.GetAuthService(m_service);
-            if (obj == null)
+            var authService = AuthServiceManager.Instance.GetAuthService(m_service);
+            if (authService == null)
             {
                 CurrentState = State.Failure;
             }
             else
             {
-                obj.AuthenticateUser(true, OnAuthenticated);
+                authService.AuthenticateUser(true, OnAuthenticated);
             }
         }
 

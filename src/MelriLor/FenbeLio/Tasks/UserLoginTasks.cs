@@ -23,14 +23,14 @@ namespace MelriLor.FenbeLio.Tasks
         {
             ServerTaskMachine tasks = new ServerTaskMachine();
     
-            UserGetUserForAutoLoginTask cmd = new UserGetUserForAutoLoginTask();
+            UserGetUserForAutoLoginTask getUser = new UserGetUserForAutoLoginTask();
             UserLoginTask login = new UserLoginTask();
             UserLoginCheckTokenFailureTask failure = new UserLoginCheckTokenFailureTask();
             UserAuthTask auth = new UserAuthTask();
             UserLoginTask login2 = new UserLoginTask();
 
-            tasks.AddServerTasks(new ServerTask[]{cmd, auth, login, failure, login2});
-            tasks.LinkServerTask(cmd, login, null);
+            tasks.AddServerTasks(new ServerTask[]{getUser, auth, login, failure, login2});
+            tasks.LinkServerTask(getUser, login, null);
             tasks.LinkServerTask(login, null, failure);
             tasks.LinkServerTask(failure, auth, null);
             tasks.LinkServerTask(auth, login2, null);
