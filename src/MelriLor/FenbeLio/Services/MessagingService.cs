@@ -19,7 +19,7 @@ namespace MelriLor.FenbeLio.Services
 		{
 			var req = new Request("/inbox/get", m_userService.CurrentUser);
 			var op = new AsyncFenbeLioOperation<bool>(req);
-			req.SetCompleteCallback((Request req1) => OnMessagesRefreshed(req1, op, messageDataReceived));
+			req.SetCompleteCallback((Request r) => OnMessagesRefreshed(r, op, messageDataReceived));
 			m_requestManager.SendRequest(req);
 			return op;
 		}
@@ -32,7 +32,7 @@ namespace MelriLor.FenbeLio.Services
 			var req = new Request("/inbox/set_message_read", m_userService.CurrentUser);
 			var op = new AsyncFenbeLioOperation<bool>(req);
 			req.SetArgument("id", message.UserMessageID);
-			req.SetCompleteCallback((Request req1) => OnMessageMarkedRead(req1, message.UserMessageID, op, messageMarkedRead));
+			req.SetCompleteCallback((Request r) => OnMessageMarkedRead(r, message.UserMessageID, op, messageMarkedRead));
 			m_requestManager.SendRequest(req);
 			return op;
 		}
@@ -46,7 +46,7 @@ namespace MelriLor.FenbeLio.Services
 		{
 			var req = new Request("/inbox/user_send_user_message", m_userService.CurrentUser);
 			var op = new AsyncFenbeLioOperation<bool>(req);
-			req.SetCompleteCallback((Request req1) => OnMessageSent(req1, destinationUserId, op, messageSentCallback));
+			req.SetCompleteCallback((Request r) => OnMessageSent(r, destinationUserId, op, messageSentCallback));
 			req.SetArgument("content", content);
 			req.SetArgument("type", messageType);
 			req.SetArgument("user_id", destinationUserId);
