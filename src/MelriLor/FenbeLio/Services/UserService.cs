@@ -10,7 +10,7 @@ namespace MelriLor.FenbeLio.Services
         public delegate void UserServiceCallback(bool success, User user, RequestStatus error);
 
         // same, but a list of users instead
-        public delegate void UserServiceListCallback(bool success, IList<User> user, RequestStatus error);
+        public delegate void UserServiceListCallback(bool success, IList<User> users, RequestStatus error);
 
         public class UserOpCompleted
         {
