@@ -82,7 +82,7 @@ namespace MelriLor.FenbeLio.Services
             req.SetCompleteCallback((Request r) => OnCreateComplete(r, asyncOp, callback));
 
             req.SetArgument("login", new Dictionary<string, object> {
-                { "type", "guid" }
+                { "type", AuthType.Anonymous }
             });
 
             m_requestManager.SendRequest(req);
@@ -151,7 +151,7 @@ namespace MelriLor.FenbeLio.Services
             req.RequiresSession = false;
 
             req.SetArgument("login", new Dictionary<string, object> {
-                { "platform", "android" },
+                { "platform", Constants.FenbeLioPlatform },
                 { "type", authType },
                 { "token", authToken }
             });

@@ -53,7 +53,7 @@ namespace MelriLor.FenbeLio.Tasks
             if(success && !string.IsNullOrEmpty(token))
             {
                 // anonymous users keep their own stored token
-                if (m_targetUser != null && m_targetUser.PrimaryAuthService.Type == "guid")
+                if (m_targetUser != null && m_targetUser.PrimaryAuthService.Type == AuthType.Anonymous)
                 {
                     token = m_targetUser.PrimaryAuthService.Token;
                 }
