@@ -27,14 +27,14 @@ namespace MelriLor.FenbeLio.Tasks
                 runner.MachineMetaData["service"] = m_service;
             }
 
-            var obj = AuthServiceManager.Instance.GetAuthService(m_service);
-            if (obj == null)
+            var authService = AuthServiceManager.Instance.GetAuthService(m_service);
+            if (authService == null)
             {
                 CurrentState = State.Failure;
             }
             else
             {
-                obj.AuthenticateUser(true, OnAuthenticated);
+                authService.AuthenticateUser(true, OnAuthenticated);
             }
         }
 
@@ -53,7 +53,7 @@ namespace MelriLor.FenbeLio.Tasks
             if(success && !string.IsNullOrEmpty(token))
             {
                 // anonymous users keep their own stored token
-                if (m_targetUser != null && m_targetUser.PrimaryAuthService.Type == "guid")
+                if (m_targetUser != null && m_targetUser.PrimaryAuthService.Type == AuthType.Anonymous)
                 {
                     token = m_targetUser.PrimaryAuthService.Token;
                 }
