@@ -31,11 +31,11 @@ public class AchievementsScreenItem_InitialLetter : AchievementsScreenItem
             {
                 GameObject value_object = line.transform.FindChild( "Value" + j ).gameObject;
                 int row_letter_index = row_start_letter_index + j;
-                if( row_letter_index < "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length )
+                if( row_letter_index < GameDefines.Alphabet.Length )
                 {
                     value_object.SetActive( true );
                     Text text = value_object.GetComponent<Text>();
-                    string letter = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Substring( row_letter_index, 1 );
+                    string letter = GameDefines.Alphabet.Substring( row_letter_index, 1 );
                     text.text = letter;
 
                     if( achievement_state.IsComplete() )

@@ -110,7 +110,7 @@ public class AchievementsScreenItem_WordCompletion : AchievementsScreenItem {
                     Text value_text = next_value.GetComponent<Text>();
                     string letters_string = target_words[target_index].ToString();
                     
-                    if(achievement_state.achievement_data.id == "secret_edgy")
+                    if(achievement_state.achievement_data.id == AchievementsManager.EdgyAchievementID)
                     {
                         letters_string = "****";
                     }

@@ -353,7 +353,7 @@ public class DictionaryScreen : UISceneBase
         }
 
         // One entry per letter
-        string letters                          = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+        string letters                          = GameDefines.Alphabet;
         for (int i = 0; i < letters.Length; i++)
         {
             GameObject new_entry                = (GameObject)Instantiate( prefab_filterEntry );

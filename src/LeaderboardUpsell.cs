@@ -31,8 +31,8 @@ public class LeaderboardUpsell : MonoBehaviour
         {
             Data.StringTableData stringTable = Data.Database.Instance.GetData<Data.StringTableData>();
 
-            string title = stringTable.Translate("ID_FACEBOOK_INVITE_DIALOG_TITLE");
-            string message = stringTable.Translate("ID_FACEBOOK_INVITE_MESSAGE_TEXT");
+            string title = stringTable.Translate(GameDefines.FacebookInviteMessageTitle);
+            string message = stringTable.Translate(GameDefines.FacebookInviteMessageText);
             FacebookAppRequestConfig config = new FacebookAppRequestConfig(message, null, null, null, null, string.Empty, title);
 
             MelriLor.Social.FacebookManager.Instance.AppRequest(config, null);

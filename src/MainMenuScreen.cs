@@ -302,11 +302,11 @@ public class MainMenuScreen : UISceneBase
         {
             Data.StringTableData string_table = Data.Database.Instance.GetData<Data.StringTableData>();
 
-            String title = string_table.Translate("ID_FACEBOOK_INVITE_DIALOG_TITLE");
+            String title = string_table.Translate(GameDefines.FacebookInviteMessageTitle);
 
             // Only the translated message and title are filled in; the other request fields are
             // left null or empty.
-            MelriLor.Social.FacebookAppRequestConfig config = new MelriLor.Social.FacebookAppRequestConfig(string_table.Translate("ID_FACEBOOK_INVITE_MESSAGE_TEXT"), null, null, null, null, string.Empty, title);
+            MelriLor.Social.FacebookAppRequestConfig config = new MelriLor.Social.FacebookAppRequestConfig(string_table.Translate(GameDefines.FacebookInviteMessageText), null, null, null, null, string.Empty, title);
             MelriLor.Social.FacebookManager.Instance.AppRequest(config, null);
         }
     }

@@ -18,7 +18,7 @@ public class RateGameUpsellScreen : UISceneBase
 	public void OnRateGame()
 	{
 		Singleton<UpsellManager>.Instance.SetGameRated();
-		Application.OpenURL("http://links.example/play/fl");
+		Application.OpenURL(GameDefines.RateGameLink);
 
 		node_normal.SetActive(false);
 		node_thanks.SetActive(true);

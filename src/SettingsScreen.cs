@@ -58,7 +58,7 @@ public class SettingsScreen : UISceneBase
 
 	public void OnButtonClick_ContactUs()
 	{
-		string url = "http://support.example";
+		string url = GameDefines.SupportURL;
 		string query = string.Empty;
 		query += "?os=" + WWW.EscapeURL( MelriLor.Core.Parameters.OS );
 		query += "&osversion=" + WWW.EscapeURL( MelriLor.Core.Parameters.OsVersion );
@@ -85,7 +85,7 @@ public class SettingsScreen : UISceneBase
 		{
 			m_moreGames = new MelriLor.Core.WebView( "CrossClose" );
 			m_moreGames.WebViewClosed += OnMoreGamesClosed;
-			m_moreGames.Load( new System.Uri( "http://moregames.example/moregames/play?games=FL" ) );
+			m_moreGames.Load( new System.Uri( GameDefines.MoreGamesLink ) );
 			m_moreGames.Show();
 		}
 	}
