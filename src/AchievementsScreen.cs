@@ -108,7 +108,7 @@ public class AchievementsScreen : UISceneBase
     {
         this.StripList();
 
-        List<AchievementState> achievement_states = Singleton<AchievementsManager>.Instance.GetUnlockedAndCompleteAchievements( this.current_filter == AchievementsFilter.Secret ? true : false );
+        List<AchievementState> achievement_states = Singleton<AchievementsManager>.Instance.GetUnlockedAndCompleteAchievements( this.current_filter == AchievementsFilter.Secret );
         foreach( var achievement_state in achievement_states )
         {
             MelriLor.Core.Log.Debug( "Adding achievement " + achievement_state.achievement_data.id );

@@ -46,7 +46,7 @@ public class AchievementsScreenItem_WordCompletion : AchievementsScreenItem {
             else
             {
                 // Duplicate line etc.
-                next_line = Instantiate(line_parent_object) as GameObject;
+                next_line = Instantiate(line_parent_object);
             }
             lines_list.Add(next_line);
             next_line.transform.SetParent(transform.FindChild("Lines"));
@@ -108,7 +108,7 @@ public class AchievementsScreenItem_WordCompletion : AchievementsScreenItem {
                     next_value.SetActive(true);
                     
                     Text value_text = next_value.GetComponent<Text>();
-                    string letters_string = target_words[target_index].ToString();
+                    string letters_string = target_words[target_index];
                     
                     if(achievement_state.achievement_data.id == AchievementsManager.EdgyAchievementID)
                     {

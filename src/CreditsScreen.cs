@@ -159,7 +159,7 @@ public class CreditsScreen : UISceneBase
 
     private void SpawnCreditsRows()
     {
-        GameObject start = (GameObject)GameObject.Instantiate(m_startElement);
+        GameObject start = GameObject.Instantiate(m_startElement);
         start.transform.SetParent(m_creditsEntryParent);
         start.transform.localScale = Vector3.one;      
 
@@ -183,7 +183,7 @@ public class CreditsScreen : UISceneBase
             }
             if(prefabToCreate != null)
             {
-                GameObject go = (GameObject)GameObject.Instantiate(prefabToCreate);
+                GameObject go = GameObject.Instantiate(prefabToCreate);
                 go.transform.SetParent(m_creditsEntryParent);
                 go.transform.localScale = Vector3.one;
 
@@ -196,7 +196,7 @@ public class CreditsScreen : UISceneBase
             }
         }       
 
-        GameObject end = (GameObject)GameObject.Instantiate(m_endElement);
+        GameObject end = GameObject.Instantiate(m_endElement);
         end.transform.SetParent(m_creditsEntryParent);
         end.transform.localScale = Vector3.one;
     }

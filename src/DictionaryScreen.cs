@@ -14,7 +14,7 @@ public class DictionaryScreen : UISceneBase
     private const int NumEntriesPerPage_HighSpec = 96;
     private const int NumEntriesPerPage_StandardSpec = 60;
     private const int NumEntriesPerPage_LowSpec = 36;
-    private int                                 num_entries_per_page = (int)NumEntriesPerPage_LowSpec;
+    private int                                 num_entries_per_page = NumEntriesPerPage_LowSpec;
 
     public GameObject                           prefab_dictionaryEntry;
 	public GameObject                           prefab_filterEntry;
@@ -83,7 +83,7 @@ public class DictionaryScreen : UISceneBase
         {
             // Instantiate a new object
             int new_entry_index                 = entries.Count;
-            GameObject new_entry                = (GameObject)Instantiate( prefab_dictionaryEntry );
+            GameObject new_entry                = Instantiate( prefab_dictionaryEntry );
             new_entry.transform.SetParent( container_object.transform );
             new_entry.transform.localScale      = new Vector3( 1, 1, 1 );
             entries.Add( new_entry );
@@ -356,7 +356,7 @@ public class DictionaryScreen : UISceneBase
         string letters                          = GameDefines.Alphabet;
         for (int i = 0; i < letters.Length; i++)
         {
-            GameObject new_entry                = (GameObject)Instantiate( prefab_filterEntry );
+            GameObject new_entry                = Instantiate( prefab_filterEntry );
             DictionaryFilterItem script         = new_entry.GetComponent<DictionaryFilterItem>();
             string letter                       = letters.Substring( i, 1 );
             script.SetLetter( letter.ToCharArray()[0] );

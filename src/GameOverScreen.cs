@@ -175,7 +175,7 @@ public class GameOverScreen : UISceneBase
 				// the timer at 0.15, the fraction is 0.5 and the display shows 100; the cast
 				// truncates toward zero.
 				float fraction = 1.0f - (score_countdown_timer / m_ScoreCountdownPeriod);
-				int intermediate_score = (int)((float)target_score * fraction);
+				int intermediate_score = (int)(target_score * fraction);
 				score_value_text.text = intermediate_score.ToString();
 			}
 		}

@@ -228,7 +228,7 @@ public class StatisticsScreen : UISceneBase
 
 	private void AddSimpleEntry(string label, string value)
 	{
-        GameObject entry = (GameObject)GameObject.Instantiate(prefab_simpleStat);
+        GameObject entry = GameObject.Instantiate(prefab_simpleStat);
         UILocalise entry_label = entry.transform.FindChild( "Label" ).gameObject.GetComponent< UILocalise >();
         entry_label.SetKey( label );
 		Text entry_value = entry.transform.FindChild( "Value" ).gameObject.GetComponent< Text >();
@@ -239,7 +239,7 @@ public class StatisticsScreen : UISceneBase
 	
 	private void AddListEntry(string label, List<string> values)
 	{
-        GameObject entry = (GameObject)GameObject.Instantiate(prefab_listStat);
+        GameObject entry = GameObject.Instantiate(prefab_listStat);
         UILocalise entry_label = entry.transform.FindChild( "LabelHolder/Label" ).gameObject.GetComponent< UILocalise >();
         entry_label.SetKey( label );
 		GameObject text_line_prefab = entry.transform.FindChild( "ValueLine0" ).gameObject;
@@ -257,7 +257,7 @@ public class StatisticsScreen : UISceneBase
 			}
 			else
 			{
-				new_line = (GameObject)GameObject.Instantiate(text_line_prefab);
+				new_line = GameObject.Instantiate(text_line_prefab);
 			}
 			lines.Add(new_line);
 	        new_line.transform.SetParent(entry.transform);
@@ -291,7 +291,7 @@ public class StatisticsScreen : UISceneBase
 	
 	private void AddDictionaryEntry(DictionaryManager.DictionaryEntry dictionary_entry)
 	{
-        GameObject entry = (GameObject)GameObject.Instantiate(prefab_dictionaryStat);
+        GameObject entry = GameObject.Instantiate(prefab_dictionaryStat);
 		GameObject text_line_prefab = entry.transform.FindChild( "ValueLine0" ).gameObject;
 		
 		// Expand based on list of parameters we have to show
@@ -309,7 +309,7 @@ public class StatisticsScreen : UISceneBase
 			}
 			else
 			{
-				new_line = (GameObject)GameObject.Instantiate(text_line_prefab);
+				new_line = GameObject.Instantiate(text_line_prefab);
 			}
 			lines.Add(new_line);
 	        new_line.transform.SetParent(entry.transform);
