@@ -64,8 +64,7 @@ public class DictionaryScreen : UISceneBase
     // Core functions
     public void Awake()
     {
-        GameObject scroll_rect_object       = transform.FindChild( "ScrollRect" ).gameObject;
-        scroll_object                       = scroll_rect_object;
+        scroll_object                       = transform.FindChild( "ScrollRect" ).gameObject;
         container_object                    = transform.FindChild( "ScrollRect/Content" ).gameObject;
 
         filter_all                          = transform.FindChild( "Header/ButtonHolder/AllFilterButton" ).gameObject;
@@ -197,8 +196,7 @@ public class DictionaryScreen : UISceneBase
     {
         if (scroll_object == null || container_object == null)
         {
-            GameObject scroll_rect_object       = transform.FindChild( "ScrollRect" ).gameObject;
-            scroll_object                       = scroll_rect_object;
+            scroll_object                       = transform.FindChild( "ScrollRect" ).gameObject;
             container_object                    = transform.FindChild( "ScrollRect/Content" ).gameObject;
         }
 

@@ -269,11 +269,10 @@ public class SocialShareScreen : UISceneBase
 		Rect screenRect = new Rect(topLeft.x, topLeft.y, size.x, size.y );
 
 		// Create a texture the size of the screenshot zone, RGB24 format
-		Rect rectToUse = screenRect;
-		var tex = new Texture2D((int)rectToUse.width, (int)rectToUse.height, TextureFormat.RGB24, false );
+		var tex = new Texture2D((int)screenRect.width, (int)screenRect.height, TextureFormat.RGB24, false );
 	
 		// Read screen contents into the texture
-		tex.ReadPixels(rectToUse, 0, 0);
+		tex.ReadPixels(screenRect, 0, 0);
 		tex.Apply();
 
 		// Encode texture into PNG

@@ -373,7 +373,6 @@ public class StatisticsScreen : UISceneBase
 			++minutes;
 		}
 		int seconds_int = (int)time_seconds;
-		float seconds_fp = time_seconds;
 		
 		Data.StringTableData strings = Data.Database.Instance.GetData< Data.StringTableData >();
 		if (days != 0)
@@ -388,7 +387,7 @@ public class StatisticsScreen : UISceneBase
 		{
 			return string.Format(strings.Translate("ID_STATS_TIME_FORMAT_MINUTES"), minutes.ToString("0"), seconds_int.ToString("0"));
 		}
-		return string.Format(strings.Translate("ID_STATS_TIME_FORMAT_SECONDS"), seconds_fp.ToString("0.##"));
+		return string.Format(strings.Translate("ID_STATS_TIME_FORMAT_SECONDS"), time_seconds.ToString("0.##"));
 	}
 	
 	private string FormatQuantity(int quantity)
