@@ -12,21 +12,21 @@ public class DictionaryWordItem : MonoBehaviour
     //----------------------------------------------------------------------------------------------
     public void Refresh()
     {
-        GameObject on                               = transform.FindChild( "WordOff" ).gameObject;
-        GameObject off                              = transform.FindChild( "WordOn" ).gameObject;
+        GameObject word_off                         = transform.FindChild( "WordOff" ).gameObject;
+        GameObject word_on                          = transform.FindChild( "WordOn" ).gameObject;
 
         if (current_word.spell_count > 0)
         {
-            on.SetActive( false );
-            off.SetActive( true );
+            word_off.SetActive( false );
+            word_on.SetActive( true );
 
             // Setup text
-            GameObject text_object                  = off.transform.FindChild( "Text" ).gameObject;
+            GameObject text_object                  = word_on.transform.FindChild( "Text" ).gameObject;
             Text text                               = text_object.GetComponent<Text>();
             text.text                               = current_word.letters;
 
             // New badge
-            GameObject new_badge                    = off.transform.FindChild( "NewBadge" ).gameObject;
+            GameObject new_badge                    = word_on.transform.FindChild( "NewBadge" ).gameObject;
             if (current_word.definition_viewed == false)
             {
                 new_badge.SetActive( true );
@@ -36,8 +36,8 @@ public class DictionaryWordItem : MonoBehaviour
                 new_badge.SetActive( false );
             }
 
-            GameObject circle_holder_single         = off.transform.FindChild( "CircleHolderSingle" ).gameObject;
-            GameObject circle_holder_double         = off.transform.FindChild( "CircleHolderDouble" ).gameObject;
+            GameObject circle_holder_single         = word_on.transform.FindChild( "CircleHolderSingle" ).gameObject;
+            GameObject circle_holder_double         = word_on.transform.FindChild( "CircleHolderDouble" ).gameObject;
 
             // Gather terminology circles
             List< GameObject > circle_list          = new List<GameObject>();
@@ -96,8 +96,8 @@ public class DictionaryWordItem : MonoBehaviour
         }
         else
         {
-            off.SetActive( false );
-            on.SetActive( true );
+            word_on.SetActive( false );
+            word_off.SetActive( true );
         }
     }
 
