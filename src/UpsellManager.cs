@@ -245,9 +245,9 @@ public class UpsellManager : Singleton<UpsellManager>
 			return false;
 		}
 		
-		float lastRateGameTime = (float)KeyValueStorage.GetValue ("LastDisableAdsUpsellTime", 0.0f);
+		float lastDisableAdsUpsellTime = (float)KeyValueStorage.GetValue ("LastDisableAdsUpsellTime", 0.0f);
 		
-		if(lastRateGameTime == 0.0f)
+		if(lastDisableAdsUpsellTime == 0.0f)
 		{
 			if(Singleton<OverallStatsTracker>.Instance.StatPlayTime < Singleton<RemoteConfigSettings>.Instance.PlayTimeBeforeDisableAdsUpsell)
 			{
@@ -260,7 +260,7 @@ public class UpsellManager : Singleton<UpsellManager>
 		}
 		else
 		{
-			if((Singleton<OverallStatsTracker>.Instance.StatPlayTime - lastRateGameTime) < Singleton<RemoteConfigSettings>.Instance.PlayTimeBetweenDisableAdsUpsells)
+			if((Singleton<OverallStatsTracker>.Instance.StatPlayTime - lastDisableAdsUpsellTime) < Singleton<RemoteConfigSettings>.Instance.PlayTimeBetweenDisableAdsUpsells)
 			{
 				return false;
 			}
@@ -321,9 +321,9 @@ public class UpsellManager : Singleton<UpsellManager>
 			return false;
 		}
 		
-		float lastRateGameTime = (float)KeyValueStorage.GetValue ("LastFacebookConnectUpsellTime", 0.0f);
+		float lastFacebookConnectUpsellTime = (float)KeyValueStorage.GetValue ("LastFacebookConnectUpsellTime", 0.0f);
 		
-		if(lastRateGameTime == 0.0f)
+		if(lastFacebookConnectUpsellTime == 0.0f)
 		{
 			if(Singleton<OverallStatsTracker>.Instance.StatPlayTime < Singleton<RemoteConfigSettings>.Instance.PlayTimeBeforeFacebookConnectUpsell)
 			{
@@ -336,7 +336,7 @@ public class UpsellManager : Singleton<UpsellManager>
 		}
 		else
 		{
-			if((Singleton<OverallStatsTracker>.Instance.StatPlayTime - lastRateGameTime) < Singleton<RemoteConfigSettings>.Instance.PlayTimeBetweenFacebookConnectUpsells)
+			if((Singleton<OverallStatsTracker>.Instance.StatPlayTime - lastFacebookConnectUpsellTime) < Singleton<RemoteConfigSettings>.Instance.PlayTimeBetweenFacebookConnectUpsells)
 			{
 				return false;
 			}
