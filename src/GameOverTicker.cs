@@ -67,10 +67,10 @@ public class GameOverTicker : MonoBehaviour {
 		else
 		{
 			// Check leaderboard status
-			bool leaderboard_active = !LeaderboardManager.Instance.IsRequestActive();
+			bool leaderboard_idle = !LeaderboardManager.Instance.IsRequestActive();
 			bool leaderboard_enabled = ProfileManager.Instance.IsFacebookAuthenticated();
 
-			if( leaderboard_enabled && leaderboard_active )
+			if( leaderboard_enabled && leaderboard_idle )
 			{
 				// Perform display based on leaderboard stuff
 				if( LeaderboardManager.Instance.LeaderboardPositionChanged() )
