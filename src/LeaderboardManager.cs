@@ -329,31 +329,31 @@ public class LeaderboardManager : Singleton< LeaderboardManager >
 			// stay empty but are no longer null.
 			if ( prevScore != -1 && currScore != -1 )
 			{
-				foreach ( LeaderboardScore prevScore2 in m_previousReadNormal.Scores )
+				foreach ( LeaderboardScore previousFriendScore in m_previousReadNormal.Scores )
 				{
 					// The user's own entry is skipped. Friends missing from the latest read are
 					// never matched, so they are skipped too.
-					if ( prevScore2.UserID == Singleton< ProfileManager >.Instance.GetUserID() )
+					if ( previousFriendScore.UserID == Singleton< ProfileManager >.Instance.GetUserID() )
 					{
 						continue;
 					}
 
-					foreach ( LeaderboardScore currScore2 in m_latestReadNormal.Scores )
+					foreach ( LeaderboardScore latestFriendScore in m_latestReadNormal.Scores )
 					{
-						if ( prevScore2.UserID == currScore2.UserID )
+						if ( previousFriendScore.UserID == latestFriendScore.UserID )
 						{
 							// Example: a friend at 500 and the user at 400 before, then the friend
 							// at 500 and the user at 600 now, counts as overtaken. A friend at 300
 							// before and 700 now against the user at 400 and then 600 counts as
 							// overtaking the user. A tie in the earlier read counts for either
 							// case.
-							if ( ( prevScore2.Score >= prevScore ) && ( currScore2.Score < currScore ) )
+							if ( ( previousFriendScore.Score >= prevScore ) && ( latestFriendScore.Score < currScore ) )
 							{
-								m_normalPlayersOvertakenByUser.Add( currScore2 );
+								m_normalPlayersOvertakenByUser.Add( latestFriendScore );
 							}
-							else if ( ( prevScore2.Score <= prevScore ) && ( currScore2.Score > currScore ) )
+							else if ( ( previousFriendScore.Score <= prevScore ) && ( latestFriendScore.Score > currScore ) )
 							{
-								m_normalPlayersWhoOvertookUser.Add( currScore2 );
+								m_normalPlayersWhoOvertookUser.Add( latestFriendScore );
 							}
 							break;
 						}
