@@ -161,11 +161,11 @@ public class SocialShareScreen : UISceneBase
 	private GameObject AddHadleyDot()
 	{
 		GameObject new_hadley_dot = GameObject.Instantiate( prefab_hadleyDot );
-		GameObject full1 = new_hadley_dot.transform.FindChild( "Full" ).gameObject;
-		full1.SetActive( false );
+		GameObject full_dot = new_hadley_dot.transform.FindChild( "Full" ).gameObject;
+		full_dot.SetActive( false );
 		new_hadley_dot.transform.SetParent( hadley_dots_container.transform );
 		new_hadley_dot.transform.localScale = new Vector3( 1.0f, 1.0f, 1.0f );
-		return full1;
+		return full_dot;
 	}
 
 
@@ -199,13 +199,13 @@ public class SocialShareScreen : UISceneBase
 		// Slightly more complicated, we want to bold the appropriate portion of the example sentence
 		UnityEngine.UI.Text word_sentence_text = option_word_definition.transform.FindChild ("RightBox/BottomText").gameObject.GetComponent<UnityEngine.UI.Text> ();
 		string sentence_value = current_word.example;
-		System.Text.RegularExpressions.Regex regex_maker = new System.Text.RegularExpressions.Regex( string.Format( @"\b{0}\b", current_word.letters ), System.Text.RegularExpressions.RegexOptions.IgnoreCase );
-		System.Text.RegularExpressions.Match match_result = regex_maker.Match( sentence_value );
+		System.Text.RegularExpressions.Regex word_regex = new System.Text.RegularExpressions.Regex( string.Format( @"\b{0}\b", current_word.letters ), System.Text.RegularExpressions.RegexOptions.IgnoreCase );
+		System.Text.RegularExpressions.Match match_result = word_regex.Match( sentence_value );
 		while( match_result.Success )
 		{
 			sentence_value = sentence_value.Insert( match_result.Index, "<color=gray>" );
 			sentence_value = sentence_value.Insert( match_result.Index + "<color=gray>".Length + 4, "</color>" );
-			match_result = regex_maker.Match( sentence_value, match_result.Index + "<color=gray>".Length + 4 + "</color>".Length );
+			match_result = word_regex.Match( sentence_value, match_result.Index + "<color=gray>".Length + 4 + "</color>".Length );
 		}
 		word_sentence_text.text = "\"" + sentence_value + "\"";
 
@@ -536,26 +536,26 @@ public class SocialShareScreen : UISceneBase
 			secretAchievementDescription.OnLocalize();
 
 			//Localization
-			GameObject englishObject_2 = option_secret_achievement.transform.FindChild("LeftBox/English").gameObject;
-			GameObject internationalObject_2 = option_secret_achievement.transform.FindChild("LeftBox/International").gameObject;
+			GameObject secretEnglishObject = option_secret_achievement.transform.FindChild("LeftBox/English").gameObject;
+			GameObject secretInternationalObject = option_secret_achievement.transform.FindChild("LeftBox/International").gameObject;
 			
-			bool isEnglish_2 = Application.systemLanguage == SystemLanguage.English;
+			bool secretIsEnglish = Application.systemLanguage == SystemLanguage.English;
 			
 			//Check the language overriding
 			if( Data.Database.Instance.GetData<Data.StringTableData>().GetLanguageOverrideActive() )
 			{
-				isEnglish_2 = Data.Database.Instance.GetData<Data.StringTableData>().GetCurrentLanguage() == "english";
+				secretIsEnglish = Data.Database.Instance.GetData<Data.StringTableData>().GetCurrentLanguage() == "english";
 			}
 			
-			if( isEnglish_2 )
+			if( secretIsEnglish )
 			{
-				englishObject_2.SetActive( true );
-				internationalObject_2.SetActive( false );
+				secretEnglishObject.SetActive( true );
+				secretInternationalObject.SetActive( false );
 			}
 			else
 			{
-				englishObject_2.SetActive( false );
-				internationalObject_2.SetActive( true );
+				secretEnglishObject.SetActive( false );
+				secretInternationalObject.SetActive( true );
 			}
 			break;
 		}
