@@ -341,10 +341,10 @@ public class UIController : Singleton<UIController>
 		}
 		
 		// Create a new game scene and parent it under Menu
-		GameObject gameObject = Instantiate(Resources.Load("Prefabs/Game")) as GameObject;
-		gameObject.name = "Game";
+		GameObject gameScreen = Instantiate(Resources.Load("Prefabs/Game")) as GameObject;
+		gameScreen.name = "Game";
 
-		RectTransform gameTransform = gameObject.GetComponent<RectTransform>();
+		RectTransform gameTransform = gameScreen.GetComponent<RectTransform>();
 		gameTransform.SetParent(transform.FindChild("Menu"));
 		gameTransform.SetSiblingIndex(1);		// Make sure this appears after the background
 		
@@ -357,17 +357,17 @@ public class UIController : Singleton<UIController>
 		gameTransform.localScale = Vector3.one;
 		
 		// Activate the scene immediately
-		gameObject.SetActive(true);
-		gameObject.GetComponent<Animator>().Update(0.001f);
+		gameScreen.SetActive(true);
+		gameScreen.GetComponent<Animator>().Update(0.001f);
 
-		m_game_controller.OnGameScreenCreated( gameObject );
+		m_game_controller.OnGameScreenCreated( gameScreen );
 	}
 	
 	public void OnAnimEvent_DeactivateGameScreen()
 	{
 		// Disable the game screen
-		GameObject gameObject = transform.FindChild("Menu/Game").gameObject;	
-		gameObject.SetActive(false);
+		GameObject gameScreen = transform.FindChild("Menu/Game").gameObject;	
+		gameScreen.SetActive(false);
 	}
 	
 	public void OnAnimEvent_StartGameScreenIntro()
@@ -400,10 +400,10 @@ public class UIController : Singleton<UIController>
 		}
 		
 		// Create a new scene and parent it under Menu
-		GameObject gameObject = Instantiate(Resources.Load("Prefabs/GameOver")) as GameObject;
-		gameObject.name = "GameOver";
+		GameObject gameOverScreen = Instantiate(Resources.Load("Prefabs/GameOver")) as GameObject;
+		gameOverScreen.name = "GameOver";
 		
-		RectTransform gameTransform = gameObject.GetComponent<RectTransform>();
+		RectTransform gameTransform = gameOverScreen.GetComponent<RectTransform>();
 		gameTransform.SetParent(transform.FindChild("Menu"));
 		gameTransform.SetSiblingIndex(2);		// Make sure this appears after the background
 		
@@ -416,9 +416,9 @@ public class UIController : Singleton<UIController>
 		gameTransform.localScale = Vector3.one;
 		
 		// Activate the scene immediately
-		gameObject.SetActive(true);
-		gameObject.GetComponent<Animator>().Update(0.001f);
-		gameObject.GetComponent<GameOverScreen>().OnScreenEntry();
+		gameOverScreen.SetActive(true);
+		gameOverScreen.GetComponent<Animator>().Update(0.001f);
+		gameOverScreen.GetComponent<GameOverScreen>().OnScreenEntry();
 	}
 
 	public void OnAnimEvent_GameOverIntroFinished()
@@ -428,21 +428,21 @@ public class UIController : Singleton<UIController>
 
 	public void OnAnimEvent_SuspendGameOver()
 	{
-		GameObject gameObject = transform.FindChild("Menu/GameOver").gameObject;	
-		gameObject.GetComponent<GameOverScreen>().OnAnimEvent_Suspend();
+		GameObject gameOverScreen = transform.FindChild("Menu/GameOver").gameObject;	
+		gameOverScreen.GetComponent<GameOverScreen>().OnAnimEvent_Suspend();
 	}
 
 	public void OnAnimEvent_ResumeGameOver()
 	{
-		GameObject gameObject = transform.FindChild("Menu/GameOver").gameObject;	
-		gameObject.GetComponent<GameOverScreen>().OnAnimEvent_Resume();
+		GameObject gameOverScreen = transform.FindChild("Menu/GameOver").gameObject;	
+		gameOverScreen.GetComponent<GameOverScreen>().OnAnimEvent_Resume();
 	}
 	
 	public void OnAnimEvent_DeactivateGameOverScreen()
 	{
 		// Disable the game screen
-		GameObject gameObject = transform.FindChild("Menu/GameOver").gameObject;	
-		gameObject.SetActive(false);
+		GameObject gameOverScreen = transform.FindChild("Menu/GameOver").gameObject;	
+		gameOverScreen.SetActive(false);
 	}
 	
 	// Handle stuff from the UI code
@@ -469,10 +469,10 @@ public class UIController : Singleton<UIController>
 		// Set up remote config first
 		yield return StartCoroutine(Singleton<RemoteConfigSettings>.Instance.Initialise());
 		
-		ZenmezaManager lm = FindObjectOfType<ZenmezaManager>();
-		if(lm != null)
+		ZenmezaManager zenmezaManager = FindObjectOfType<ZenmezaManager>();
+		if(zenmezaManager != null)
 		{
-			lm.Initialise();
+			zenmezaManager.Initialise();
 		}
 
 		// Fetch remote config from the P^3 server if specified which includes overrides
