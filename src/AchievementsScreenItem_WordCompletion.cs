@@ -28,7 +28,7 @@ public class AchievementsScreenItem_WordCompletion : AchievementsScreenItem {
         // We need one row per N words
 
         // We're going to extend this achievement to include a row stating that the achievement is completed in total
-        GameObject comlete_line = transform.FindChild("Lines/Complete").gameObject;
+        GameObject complete_line = transform.FindChild("Lines/Complete").gameObject;
 
         GameObject line_parent_object = transform.FindChild("Lines/ValueLine0").gameObject;
 
@@ -53,7 +53,7 @@ public class AchievementsScreenItem_WordCompletion : AchievementsScreenItem {
         }
 
         // Add the complete stuff;
-        comlete_line.transform.SetSiblingIndex(num_lines_to_add);
+        complete_line.transform.SetSiblingIndex(num_lines_to_add);
 
         // Set the height of the component for all this stuff
         float preferred_height = 200 + ((num_lines_to_add-1) * 35);
@@ -75,8 +75,8 @@ public class AchievementsScreenItem_WordCompletion : AchievementsScreenItem {
             complete_image.color = colour_bg_complete;
 
             // Show the complete bit
-            GameObject comlete_line = transform.FindChild("Lines/Complete").gameObject;
-            comlete_line.SetActive(true);
+            GameObject complete_line = transform.FindChild("Lines/Complete").gameObject;
+            complete_line.SetActive(true);
         }
 
         // Set the common stuff
