@@ -60,9 +60,9 @@ public class AdManager : Singleton<AdManager>
         }
     }
 
-    private void InterstitialFinished (Interstitial return_object){
+    private void InterstitialFinished (Interstitial interstitial){
         ShowBanner ();
-        if (return_object != null){
+        if (interstitial != null){
             if (EventInterstitialAdvertFinished != null){
                 EventInterstitialAdvertFinished ();
             }
