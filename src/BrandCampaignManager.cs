@@ -101,8 +101,8 @@ public class BrandCampaignManager : MonoBehaviour
             return;
         }
         
-        BrandCampaignData campaign_data = resource.Payload.assetBundle.LoadAsset(campaign_object_name, typeof(BrandCampaignData)) as BrandCampaignData;
-        SetBrandCampaign(campaign_data);
+        BrandCampaignData new_campaign_data = resource.Payload.assetBundle.LoadAsset(campaign_object_name, typeof(BrandCampaignData)) as BrandCampaignData;
+        SetBrandCampaign(new_campaign_data);
     }
 
     private void InitBrandCampaignData()
@@ -288,7 +288,7 @@ public class BrandCampaignManager : MonoBehaviour
         }
     }
 
-	void OnGameOverScreenEntry(GameObject game_over_screen_)
+	void OnGameOverScreenEntry(GameObject game_over_screen)
 	{
 		show_upsell_game_countdown -= 1;
 		upsell_shown_this_loop = false;
